@@ -19,6 +19,11 @@ namespace EmailParserBackendApi
         private static ServiceHost service_host;
         private static SetConsoleCtrlEventHandler console_ctrl_handler;
 
+        // The frontend starts the backend and dials this address; a backend started otherwise
+        // listens on the address followed by its process id.
+        private const string pipe_address = "net.pipe://localhost/email_parser_api";
+        private const string front_end_process_name = "EmailParserFrontendApp";
+
         public static ManualResetEvent settings_not_saved_flag = new ManualResetEvent(false);
         private static ConcurrentDictionary<AutoResetEvent, Source> dictionary_email_source_events = new ConcurrentDictionary<AutoResetEvent, Source>();
 
@@ -32,7 +37,14 @@ namespace EmailParserBackendApi
                 Thread.CurrentThread.Name = "[main thread]";
                 MailBee.Global.LicenseKey = "YOUR-MAILBEE-LICENSE-KEY";
                 console_ctrl_handler = new SetConsoleCtrlEventHandler(SignalHandler);
-                SetConsoleCtrlHandler(console_ctrl_handler, true);
+                try
+                {
+                    SetConsoleCtrlHandler(console_ctrl_handler, true);
+                }
+                catch (Exception e)
+                {
+                    OutputHandler.SendMessage("[console signal handler failed] " + e.Message, OutputHandler.MessageType.debug);
+                }
 
                 try
                 {
@@ -454,29 +466,46 @@ namespace EmailParserBackendApi
             binding.MaxReceivedMessageSize = 52428800L;
 
             string process_id = Process.GetCurrentProcess().Id.ToString();
-            if (GetParentProcess().ProcessName.Equals("[front end process name]", StringComparison.InvariantCultureIgnoreCase))
+            bool started_by_front_end = false;
+            try
             {
-                host.AddServiceEndpoint(typeof(Api.Service), binding, "[pipe address]");
+                started_by_front_end = GetParentProcess().ProcessName.Equals(front_end_process_name, StringComparison.InvariantCultureIgnoreCase);
+            }
+            catch (Exception e)
+            {
+                OutputHandler.SendMessage("[parent process lookup failed] " + e.Message, OutputHandler.MessageType.debug);
+            }
+            if (started_by_front_end)
+            {
+                host.AddServiceEndpoint(typeof(Api.Service), binding, pipe_address);
             }
             else
             {
-                host.AddServiceEndpoint(typeof(Api.Service), binding, "[pipe address]" + process_id);
+                host.AddServiceEndpoint(typeof(Api.Service), binding, pipe_address + process_id);
             }
 
             ServiceMetadataBehavior metadata_behavior = new ServiceMetadataBehavior();
-            metadata_behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            try
+            {
+                metadata_behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            }
+            catch (Exception e)
+            {
+                OutputHandler.SendMessage("[metadata policy version not set] " + e.Message, OutputHandler.MessageType.debug);
+            }
             host.Description.Behaviors.Add(metadata_behavior);
+            host.Description.Endpoints[0].EndpointBehaviors.Add(new ShowChannelErrorsOnTheConsoleBehavior());
 
             string mex_address;
-            if (GetParentProcess().ProcessName.Equals("[front end process name]", StringComparison.InvariantCultureIgnoreCase))
+            if (started_by_front_end)
             {
-                mex_address = "[metadata pipe address]";
+                mex_address = pipe_address + "/mex";
             }
             else
             {
-                mex_address = "[pipe address]" + process_id + "[metadata suffix]";
+                mex_address = pipe_address + process_id + "/mex";
             }
-            host.AddServiceEndpoint("[metadata contract]", MetadataExchangeBindings.CreateMexNamedPipeBinding(), mex_address);
+            host.AddServiceEndpoint("IMetadataExchange", MetadataExchangeBindings.CreateMexNamedPipeBinding(), mex_address);
             host.Open();
             return host;
         }
@@ -493,8 +522,8 @@ namespace EmailParserBackendApi
             string indexed_process_name = null;
             for (int index = 0; index < processes_by_name.Length; index++)
             {
-                indexed_process_name = index == 0 ? process_name : process_name + "[instance separator]" + index.ToString();
-                PerformanceCounter process_id_counter = new PerformanceCounter("[process counter category]", "[process id counter]", indexed_process_name);
+                indexed_process_name = index == 0 ? process_name : process_name + "#" + index.ToString();
+                PerformanceCounter process_id_counter = new PerformanceCounter("Process", "ID Process", indexed_process_name);
                 if ((int)process_id_counter.NextValue() == pid)
                 {
                     return indexed_process_name;
@@ -505,7 +534,7 @@ namespace EmailParserBackendApi
 
         private static Process FindPidFromIndexedProcessName(string indexedProcessName)
         {
-            PerformanceCounter parent_id_counter = new PerformanceCounter("[process counter category]", "[parent process id counter]", indexedProcessName);
+            PerformanceCounter parent_id_counter = new PerformanceCounter("Process", "Creating Process ID", indexedProcessName);
             return Process.GetProcessById((int)parent_id_counter.NextValue());
         }
 

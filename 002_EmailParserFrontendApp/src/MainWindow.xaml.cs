@@ -833,7 +833,7 @@ namespace EmailParserFrontendApp
                     {
                         if (license_status.license_status == LicenseStatus.licensed || license_status.license_status == LicenseStatus.license_expired)
                         {
-                            Title = Title + " - licensed to " + license_status.licensed_to + " for " + license_status.license_duration_in_months + " months (from purchase data)";
+                            Title = Title + " - licensed to " + license_status.licensed_to + " for " + (((license_status.license_expires_on.Year - license_status.license_issued_on.Year) * 12) + license_status.license_expires_on.Month - license_status.license_issued_on.Month) + " months (from purchase data)";
                         }
                     });
                 }

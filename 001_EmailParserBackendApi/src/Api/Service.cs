@@ -2955,7 +2955,7 @@ namespace EmailParserBackendApi.Api
                     // An empty UID list is accepted and does nothing.
                     if (uids.Count > 0)
                     {
-                        source.EnqueueEmails(uids);
+                        source.EnqueueEmails(uids, false);
                     }
                 }
             }

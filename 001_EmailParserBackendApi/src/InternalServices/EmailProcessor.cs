@@ -84,23 +84,23 @@ namespace EmailParserBackendApi.InternalServices
 
                 Tuple<string, string> h = GetTitleAndFrom(email_being_processed);
                 string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue("ProviderUID"));
-                ulong aida = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Email title: " + System.Net.WebUtility.HtmlEncode(h.Item1) + $"<br>From: " + System.Net.WebUtility.HtmlEncode(h.Item2) + "</div>", OutputHandler.MessageType.processing_email_header, email_being_processed: email_being_processed, forbid_msg_saving: true);
+                ulong aida = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Email title: " + System.Net.WebUtility.HtmlEncode(h.Item1) + $"<br>From: " + System.Net.WebUtility.HtmlEncode(h.Item2) + "</div>", OutputHandler.MessageType.processing_email_header, email_to_show: email_being_processed);
                 ulong aidaa = OutputHandler.SendMessage($"Started running ... (elements will fade and appear as they run)", OutputHandler.MessageType.general);
 
-                ulong aidb = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields: email_being_processed.fields, email_being_processed: email_being_processed);
+                ulong aidb = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: email_being_processed.fields, email_to_show: email_being_processed);
 
                 // These early returns still go through the finally block, so the email is stored,
                 // the cache is refreshed and the finished events are sent.
                 if (License.GetLicenseStatus() == LicenseStatus.evaluation_expired)
                 {
-                    ulong s2d = OutputHandler.SendMessage(GetEvaluationExpiredMessage(), OutputHandler.MessageType.general, email_being_processed: null, forbid_msg_saving: true);
+                    ulong s2d = OutputHandler.SendMessage(GetEvaluationExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
                    
                     return;
 
                 }
                 else if (License.GetLicenseStatus() == LicenseStatus.license_expired)
                 {
-                    ulong s2d = OutputHandler.SendMessage(GetLicenseExpiredMessage(), OutputHandler.MessageType.general, email_being_processed: null, forbid_msg_saving: true);
+                    ulong s2d = OutputHandler.SendMessage(GetLicenseExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
                    
                     return;
 
@@ -129,7 +129,7 @@ namespace EmailParserBackendApi.InternalServices
 
                 if (every_item_is_off && every_filter_is_off)
                 {
-                    ulong qqg6f = OutputHandler.SendMessage("There were no enabled items to work on.", OutputHandler.MessageType.general, email_being_processed: null, forbid_msg_saving: true);
+                    ulong qqg6f = OutputHandler.SendMessage("There were no enabled items to work on.", OutputHandler.MessageType.general, email_to_show: null);
                     ulong qqg6g = OutputHandler.SendMessage("", OutputHandler.MessageType.error);
                     OutputHandler.SendMessage("", OutputHandler.MessageType.error);
                 }
@@ -209,7 +209,7 @@ namespace EmailParserBackendApi.InternalServices
                     
 
                     string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue("ProviderUID"));
-                    ulong aidz = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Finished.</div>", OutputHandler.MessageType.general_fading_background, email_being_processed: null, forbid_msg_saving: true);
+                    ulong aidz = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Finished.</div>", OutputHandler.MessageType.general_fading_background, email_to_show: null);
 
                     // Cleared last. The lines above still read email_being_processed, and the
                     // static field must not point to a finished email while another may start.
@@ -345,7 +345,7 @@ namespace EmailParserBackendApi.InternalServices
                     foreach (Filter filter in children_of_emailsource_to_run.Where(x => x.has_been_run == false))
                     {
                         // Run child filter if its parent criteria is satisfied.
-                        if (filter.additional_filters_condition == AdditionalFiltersCondition.AbsentOrHasBeenRun || HasBeenRun(filter.ids_of_additional_filters))
+                        if (filter.additional_filters_condition == Filter.AdditionalFilterCondition.None || HasBeenRun(filter.ids_of_additional_filters))
                         {
                             try
                             {

@@ -23,6 +23,11 @@ namespace EmailParserBackendApi.Model
     public class Email : IDisposable
     {
         /// <summary>
+        /// Name of the field that holds the email's uid in its source.
+        /// </summary>
+        public const string UID_FIELD = "#uid";
+
+        /// <summary>
         /// Starts at -1 and is changed only by the constructor that takes a source.
         /// </summary>
         [XmlIgnore]

@@ -17,6 +17,11 @@ namespace EmailParserBackendApi.Model
     [Serializable]
     public class FieldValueList
     {
+        /// <summary>
+        /// Default subject of a forwarded email.
+        /// </summary>
+        public const string EMAIL_SUBJECT_PLACEHOLDER = "Fwd: [[#subject]]";
+
         [DataMember]
         Dictionary<string, List<string>> internal_dict;
 

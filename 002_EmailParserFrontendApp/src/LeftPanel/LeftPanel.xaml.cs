@@ -2,7 +2,7 @@ using EmailParserFrontendApp;
 using EmailParserFrontendApp.ApiClient.Model;
 using EmailParserFrontendApp.ApiClient.Model.Fields;
 using EmailParserFrontendApp.ApiClient.Model.Parsers;
-using EmailParserFrontendApp.ApiClient.Proxy;
+using static EmailParserFrontendApp.ApiClient.Proxy;
 using EmailParserFrontendApp.InternalServices;
 using System;
 using System.Collections.Generic;

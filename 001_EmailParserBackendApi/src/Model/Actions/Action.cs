@@ -159,14 +159,14 @@ namespace EmailParserBackendApi.Model.Actions
                 {
                     // Children marked this way are skipped when the parent is a script action.
                     // They run only when the script calls them itself.
-                    if (calling_action.run_condition == Item.RunCondition.AfterCalledByActionCsOrJs)
+                    if (calling_action.run_condition == RunCondition.AfterCalledByActionCsOrJs)
                     {
                         if (this is ActionScriptCS || this is ActionScriptJS)
                         {
                             continue;
                         }
                     }
-                    if (calling_action.run_condition == Item.RunCondition.AfterActionConditionMet && this is ActionBifurcator)
+                    if (calling_action.run_condition == RunCondition.AfterActionConditionMet && this is ActionBifurcator)
                     {
                         // A bifurcator with no result yet (null) runs neither branch.
                         if (((ActionBifurcator)this).last_result != null && ((ActionBifurcator)this).last_result == true)
@@ -178,7 +178,7 @@ namespace EmailParserBackendApi.Model.Actions
                             continue;
                         }
                     }
-                    if (calling_action.run_condition == Item.RunCondition.AfterActionConditionNotMet && this is ActionBifurcator)
+                    if (calling_action.run_condition == RunCondition.AfterActionConditionNotMet && this is ActionBifurcator)
                     {
                         if (((ActionBifurcator)this).last_result != null && ((ActionBifurcator)this).last_result == false)
                         {
@@ -189,7 +189,7 @@ namespace EmailParserBackendApi.Model.Actions
                             continue;
                         }
                     }
-                    if (calling_action.run_condition == Item.RunCondition.AfterAction)
+                    if (calling_action.run_condition == RunCondition.AfterAction)
                     {
                         var msg_id = InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
                         ulong msg_id1 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);

@@ -43,6 +43,14 @@ namespace EmailParserBackendApi.Model.Actions
         [DataMember]
         public string js_script { get; set; } = "";
 
+        /// <summary>
+        /// Name prefix of the functions the action owns, and the markers of its description. The
+        /// script marker is 8 characters long: the hash follows it.
+        /// </summary>
+        private const string g_LambdaFunctionPrefix = "ep_rule_";
+        private const string g_LambdaFunctionPropertyAction = "Action: ";
+        private const string g_LambdaFunctionPropertyScript = " Script:";
+
         public ActionAwsLambda() : base()
         {
 

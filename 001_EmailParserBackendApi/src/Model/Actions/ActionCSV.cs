@@ -134,10 +134,10 @@ namespace EmailParserBackendApi.Model.Actions
             try
             {
 
-                OutputHandler.SendMessage("Parsed fields that have been extracted (in a proper table):", OutputHandler.MessageType.general, fields_to_export: null, matrix_with_fields_to_export: null, email: null, MSGID_unread_children: -1, url: "");
+                OutputHandler.SendMessage("Parsed fields that have been extracted (in a proper table):", OutputHandler.MessageType.general, field_value_list: null, value_table: null, email_to_show: null, related_item_id: -1, related_item_name: "");
 
 
-                ulong MSGID4 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields_to_export: null, matrix_with_fields_to_export: arr2, email: null, MSGID_unread_children: -1, url: "");
+                ulong MSGID4 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: null, value_table: arr2, email_to_show: null, related_item_id: -1, related_item_name: "");
 
             }
             catch
@@ -155,7 +155,7 @@ namespace EmailParserBackendApi.Model.Actions
                 {
                     if (e.InnerException.Message.Contains("Stream was not readable"))
                     {
-                        ulong MSGID3 = OutputHandler.SendMessage("The file appears to have the wrong format or the file is empty. Please check that the path is correct and points to a CSV file that can be loaded by Excel.", OutputHandler.MessageType.error, fields_to_export: null, matrix_with_fields_to_export: null, email: null, MSGID_unread_children: -1, url: "");
+                        ulong MSGID3 = OutputHandler.SendMessage("The file appears to have the wrong format or the file is empty. Please check that the path is correct and points to a CSV file that can be loaded by Excel.", OutputHandler.MessageType.error, field_value_list: null, value_table: null, email_to_show: null, related_item_id: -1, related_item_name: "");
                         return;
                     }
                 }

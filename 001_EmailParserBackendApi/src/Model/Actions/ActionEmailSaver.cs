@@ -100,7 +100,7 @@ namespace EmailParserBackendApi.Model.Actions
             ulong MSGID4 = OutputHandler.SendMessage("");
 
             ulong MSGID11 = OutputHandler.SendMessage("<b>Email Saved:</b> ", OutputHandler.MessageType.general);
-            ulong MSGID3 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields_to_export: new_fields, email: EmailProcessor.email_being_processed);
+            ulong MSGID3 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: new_fields, email_to_show: EmailProcessor.email_being_processed);
 
 
 

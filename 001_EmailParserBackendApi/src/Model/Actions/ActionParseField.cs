@@ -42,7 +42,7 @@ namespace EmailParserBackendApi.Model.Actions
                     {
                         if (this.field is FieldAttachmentReader)
                             continue;
-                        FieldParsingResults parsing_results = this.field.Parse(value_of_field_to_parse_from);
+                        FieldParsingResults parsing_results = this.field.Parse(value_of_field_to_parse_from, null);
                         if(parsing_results.result_type == FieldParsingResults.ResultType.Error)
                         {
                             OutputHandler.SendMessage("Parsing of field " + this.field.name + " generated error:", OutputHandler.MessageType.error);

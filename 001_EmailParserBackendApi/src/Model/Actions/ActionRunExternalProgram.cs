@@ -1,4 +1,5 @@
 using System;
+using EmailParserBackendApi.InternalServices;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Diagnostics;

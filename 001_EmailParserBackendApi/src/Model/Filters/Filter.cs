@@ -633,7 +633,7 @@ namespace EmailParserBackendApi.Model.Filters
         /// </summary>
         /// <param name="msg">MailMessage object to be filtered.</param>
         /// <returns>true or false, depending on message being allowed or not to be part of the search results.</returns>
-        public bool RunScript(MailMessage msg)
+        public bool RunScript(System.Net.Mail.MailMessage msg)
         {
             InternalServices.OutputHandler.SendMessage(Labels.MessageIdType.MSG_ID_P_200070, InternalServices.OutputHandler.MessageType.general);
             // The compiled assembly is cached until OnFinishedProcessingABatchOfEmails, so the

@@ -43,6 +43,11 @@ namespace EmailParserBackendApi.Model.Sources
     [DataContract]
     public abstract class Source : Item
     {
+        /// <summary>
+        /// Folder name that stands for the inbox, and prefix of the public folders (Exchange).
+        /// </summary>
+        public const string INBOX_NAME = "Inbox";
+        public const string COMMON_RULES_PREFIX = "Inbox\\";
 
         // ------------------------------------------------------------
         // 

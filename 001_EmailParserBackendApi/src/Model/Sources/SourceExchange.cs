@@ -15,6 +15,8 @@ using MailBee;
 
 namespace EmailParserBackendApi.Model.Sources
 {
+    using Item = Microsoft.Exchange.WebServices.Data.Item;
+
     /// <summary>
     /// Watches one Exchange folder through SyncFolderItems and enqueues newly created messages. A
     /// saved sync state lets it resume where it stopped, and recent state lets it recover messages

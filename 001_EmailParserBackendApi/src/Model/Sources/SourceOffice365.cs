@@ -132,7 +132,7 @@ using System.Web;
                                 // Distinct keeps an id that shows up more than once in the delta
                                 // result from being queued twice.
                                 EnqueueEmails(new_email_ids.Distinct().ToList(), true);
-                                ulong event_id1 = OutputHandler.SendEvent(new Event() { event_type = Event.EventType.inbox_email_list_changed, ep_item_id = id });
+                                ulong event_id1 = OutputHandler.SendEvent(new Event() { event_type = EventType.inbox_email_list_changed, ep_item_id = id });
                             }
                         }
                     }
@@ -235,7 +235,7 @@ using System.Web;
 
             private delegate void download_progress_event_function(long percent);
 
-            public override Tuple<List<string>, int> GetListOfEmailUidsSpecific(string search_query, Source.EmailSortOrder sort_order, int page_number, int emails_per_page, Source.ReportProgressFunc report_progress_func, Source.IsTaskCancelled is_task_cancelled_funct)
+            public override Tuple<List<string>, int> GetListOfEmailUidsSpecific(string search_query, EmailSortOrder sort_order, int page_number, int emails_per_page, ReportProgressFunc report_progress_func, IsTaskCancelled is_task_cancelled_funct)
             {
                 report_progress_func(0, L.Get("SRC_14"));// "Checking credentials");
                 lock (mutex_using_cached_graph_client)
@@ -263,16 +263,16 @@ using System.Web;
                         {
                             switch (sort_order)
                             {
-                                case Source.EmailSortOrder.by_date_ascending:
+                                case EmailSortOrder.by_date_ascending:
                                     options.Add(new QueryOption("orderBy", "sentDateTime asc"));
                                     break;
-                                case Source.EmailSortOrder.by_date_descending:
+                                case EmailSortOrder.by_date_descending:
                                     options.Add(new QueryOption("orderBy", "sentDateTime desc"));
                                     break;
-                                case Source.EmailSortOrder.by_sender_address_ascending:
+                                case EmailSortOrder.by_sender_address_ascending:
                                     options.Add(new QueryOption("orderBy", "from/emailAddress/address asc"));
                                     break;
-                                case Source.EmailSortOrder.by_sender_address_descending:
+                                case EmailSortOrder.by_sender_address_descending:
                                     options.Add(new QueryOption("orderBy", "from/emailAddress/address desc"));
                                     break;
                             }
@@ -513,7 +513,7 @@ using System.Web;
                 }
             }
 
-            public override int GetPageNumberForEmailSpecific(string search_query, Source.EmailSortOrder sort_order, string email_uid)
+            public override int GetPageNumberForEmailSpecific(string search_query, EmailSortOrder sort_order, string email_uid)
             {
                 // Always page 1, whatever the query, order or uid.
                 return 1;

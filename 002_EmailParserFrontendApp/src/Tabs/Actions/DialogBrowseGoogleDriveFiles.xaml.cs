@@ -202,7 +202,7 @@ namespace EmailParserFrontendApp.Tabs.Actions
                 EmailParserFrontendApp.ApiClient.Model.TaskResultOfArrayOfGoogleDriveItemInfo google_drive_items_task_result;
                 int count = 0;
                 // The result is fetched before each one-second sleep, so at most 20 polls are made
-                // over about 20 seconds. The loop ends on the first status other than InProgress.
+                // over about 20 seconds. The loop ends on the first status other than Running.
                 do
                 {
                     // retrieve task result
@@ -214,7 +214,7 @@ namespace EmailParserFrontendApp.Tabs.Actions
                     // inc count
                     count++;
 
-                } while (google_drive_items_task_result.status == ApiClient.Model.TaskStatus.InProgress && count < 20);
+                } while (google_drive_items_task_result.status == ApiClient.Model.TaskStatus.Running && count < 20);
 
 
                 // throw exception if finished with error
@@ -250,7 +250,7 @@ namespace EmailParserFrontendApp.Tabs.Actions
                         foreach (var item in google_drive_items_task_result.result)
                         {
                             // spreadsheets
-                            if (item.mime_type.Equals("application/vnd.google-apps.spreadsheet"))
+                            if ("application/vnd.google-apps.spreadsheet".Equals(item.extra))
                             {
                                 // Only items with the spreadsheet MIME type are kept. A non-empty
                                 // result with no spreadsheets still ends in the loaded state with

@@ -750,7 +750,6 @@ namespace EmailParserFrontendApp.Tabs.Fields
 
                 has_multiple_values = false,
                 convert_html_to_plain_text = false,
-                ignore_case = true,
                 name = "",
                 get_field_from = "text -> {Email Body}",
             };

@@ -217,22 +217,22 @@ namespace EmailParserFrontendApp.Tabs.Parsers.ParserOverviewGraph
 				}
 				else if (f is FieldAttachmentReader far)
 				{
-					SetValue(IconProperty, EFontAwesomeIcon.Solid_PaperclipSolid);
+					SetValue(IconProperty, EFontAwesomeIcon.Solid_Paperclip);
 					SetValue(TooltipTextProperty, VariousStrings.PRODUCES_ATTACHMENTS(destination_name, origin_name));
 				}
 				else if (f is FieldFilteringAndReplacing ffar)
 				{
-					SetValue(IconProperty, EFontAwesomeIcon.Solid_HandScissorsSolid);
+					SetValue(IconProperty, EFontAwesomeIcon.Solid_HandScissors);
 					SetValue(TooltipTextProperty, VariousStrings.PRODUCES_MODIFICATIONS(destination_name, origin_name));
 				}
 				else if (f is FieldRegExp frix)
 				{
-					SetValue(IconProperty, EFontAwesomeIcon.Solid_CodeSolid);
+					SetValue(IconProperty, EFontAwesomeIcon.Solid_Code);
 					SetValue(TooltipTextProperty, VariousStrings.PRODUCES_MATCHES(destination_name, origin_name));
 				}
 				else if (f is FieldHTMLTag fht)
 				{
-					SetValue(IconProperty, EFontAwesomeIcon.Solid_HtmlFiveBrands);
+					SetValue(IconProperty, EFontAwesomeIcon.Brands_Html5);
 					SetValue(TooltipTextProperty, VariousStrings.PRODUCES_TAG_CONTENT(destination_name, origin_name));
 				}
 				else if (f is FieldScriptCS fscs)
@@ -243,7 +243,7 @@ namespace EmailParserFrontendApp.Tabs.Parsers.ParserOverviewGraph
 				}
 				else if (f is FieldStartsWithContinuesUntil fswcu)
 				{
-					SetValue(IconProperty, EFontAwesomeIcon.Solid_ArrowsAltHSolid);
+					SetValue(IconProperty, EFontAwesomeIcon.Solid_ArrowsAltH);
 					SetValue(TooltipTextProperty, VariousStrings.PRODUCES_VALUE_FOR(destination_name, origin_name));
 				}
 			}

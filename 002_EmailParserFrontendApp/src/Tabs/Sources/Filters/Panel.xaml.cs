@@ -19,7 +19,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
     /// <summary>
     /// Interaction logic for Panel.xaml
     /// </summary>
-    public partial class PanelFilter : InternalServices.EpItemPanel
+    public partial class PanelFilter : Tabs.EpItemPanel
     {
         public PanelFilter()
         {
@@ -216,7 +216,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                     email_filter.apply_script_filter_cs == false)
                 {
                     // A rule without ticked filters, or no rule at all, has nothing to describe.
-                    if (email_filter.additional_filters_condition == Filter.AdditionalFilterCondition.Must_not_be_configured ||
+                    if (email_filter.additional_filters_condition == Filter.AdditionalFilterCondition.None ||
                         email_filter.ids_of_additional_filters.Count == 0)
                     {
                         return "";
@@ -230,7 +230,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                 // Counts the criteria that will appear as clauses. The combination clause counts
                 // whenever a rule other than Must_not_be_configured is chosen, even if no other
                 // filters are ticked. For example, TO and Subject on with no rule gives 2.
-                int number_of_possible_references = new bool[] { email_filter.apply_to, email_filter.apply_from, email_filter.apply_cc, email_filter.apply_subject, email_filter.apply_body, email_filter.apply_script_filter_cs, email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.Must_not_be_configured }.Where(b => b == true).Count();
+                int number_of_possible_references = new bool[] { email_filter.apply_to, email_filter.apply_from, email_filter.apply_cc, email_filter.apply_subject, email_filter.apply_body, email_filter.apply_script_filter_cs, email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.None }.Where(b => b == true).Count();
                 string number_of_possible_references_output = " and  ";
                 // count_down reaches 0 at the last clause, which then gets no separator. With TO
                 // and Subject on, TO leaves 1 and is followed by "  and  ", and Subject leaves 0
@@ -364,7 +364,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                 }
 
 
-                if (email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.Must_not_be_configured)
+                if (email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.None)
                 {
                     count_down--;
 
@@ -411,7 +411,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
 
                 // No text is shown without a combination rule or when the filter's email source is
                 // not found.
-                if (email_filter.additional_filters_condition == Filter.AdditionalFilterCondition.Must_not_be_configured || email_source == null)
+                if (email_filter.additional_filters_condition == Filter.AdditionalFilterCondition.None || email_source == null)
                     return "";
 
 
@@ -430,7 +430,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                 }
 
 
-                if (email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.Must_not_be_configured)
+                if (email_filter.additional_filters_condition != Filter.AdditionalFilterCondition.None)
                 {
                     if (email_filter.ids_of_additional_filters.Count > 0)
                     {

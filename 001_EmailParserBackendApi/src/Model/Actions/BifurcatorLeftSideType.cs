@@ -1,0 +1,9 @@
+namespace EmailParserBackendApi.Model.Actions
+{
+    public enum BifurcatorLeftSideType
+    {
+        FieldExpression,
+        FullEmailOutput,
+        LastActionOutput
+    }
+}

@@ -1,0 +1,13 @@
+namespace EmailParserBackendApi.Model.Actions
+{
+    public enum RunCondition
+    {
+        NotSet,
+        AfterFilterPassed,
+        AfterFilterNotPassed,
+        AfterAction,
+        AfterActionConditionMet,
+        AfterActionConditionNotMet,
+        AfterCalledByActionCsOrJs
+    }
+}

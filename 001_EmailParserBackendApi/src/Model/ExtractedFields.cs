@@ -1,0 +1,14 @@
+namespace EmailParserBackendApi.Model
+{
+    /// <summary>
+    /// Names of the fields that actions add to the email.
+    /// </summary>
+    public static class ExtractedFields
+    {
+        public static class FieldName
+        {
+            public const string ep_saved_attachments = "ep_saved_attachments";
+            public const string ep_email_datetime = "ep_email_datetime";
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace EmailParserBackendApi.Model
+{
+    public enum LicenseCodeValidationResult
+    {
+        valid,
+        valid_but_expired,
+        invalid
+    }
+}

@@ -1,0 +1,10 @@
+namespace EmailParserBackendApi.Model
+{
+    public enum LicenseStatus
+    {
+        evaluation,
+        evaluation_expired,
+        licensed,
+        license_expired
+    }
+}

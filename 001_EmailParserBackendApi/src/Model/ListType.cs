@@ -1,0 +1,12 @@
+namespace EmailParserBackendApi.Model
+{
+    public enum ListType
+    {
+        none,
+        sources,
+        filters,
+        parsers,
+        fields,
+        actions
+    }
+}

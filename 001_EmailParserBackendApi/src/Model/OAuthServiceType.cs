@@ -1,0 +1,9 @@
+namespace EmailParserBackendApi.Model
+{
+    public enum OAuthServiceType
+    {
+        GMail,
+        GoogleSheets,
+        MicrosoftGraph
+    }
+}

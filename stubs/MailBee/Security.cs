@@ -1,0 +1,65 @@
+// Stand-in for MailBee.NET's MailBee.Security namespace (not served by any registry): only the
+// members the backend calls. Mapped onto MailKit's SecureSocketOptions and SslProtocols.
+using System;
+using System.Security.Authentication;
+using MailKit.Security;
+
+namespace MailBee.Security
+{
+    /// <summary>
+    /// When TLS starts. OnConnect: TLS right after the socket opens (ports 993/995).
+    /// Manual: no TLS unless asked for.
+    /// </summary>
+    public enum SslStartupMode
+    {
+        OnConnect,
+        UseStartTls,
+        UseStartTlsIfSupported,
+        Manual
+    }
+
+    [Flags]
+    public enum SecurityProtocol
+    {
+        Auto = 0,
+        Ssl2 = 1,
+        Ssl3 = 2,
+        Tls1 = 4,
+        Tls11 = 8,
+        Tls12 = 16
+    }
+
+    internal static class SecurityMapping
+    {
+        public static SecureSocketOptions ToSocketOptions(SslStartupMode mode)
+        {
+            switch (mode)
+            {
+                case SslStartupMode.OnConnect:
+                    return SecureSocketOptions.SslOnConnect;
+                case SslStartupMode.UseStartTls:
+                    return SecureSocketOptions.StartTls;
+                case SslStartupMode.UseStartTlsIfSupported:
+                    return SecureSocketOptions.StartTlsWhenAvailable;
+                default:
+                    return SecureSocketOptions.None;
+            }
+        }
+
+        public static SslProtocols ToSslProtocols(SecurityProtocol protocol)
+        {
+            SslProtocols result = SslProtocols.None;
+#pragma warning disable 618
+            if ((protocol & SecurityProtocol.Ssl3) != 0)
+                result |= SslProtocols.Ssl3;
+#pragma warning restore 618
+            if ((protocol & SecurityProtocol.Tls1) != 0)
+                result |= SslProtocols.Tls;
+            if ((protocol & SecurityProtocol.Tls11) != 0)
+                result |= SslProtocols.Tls11;
+            if ((protocol & SecurityProtocol.Tls12) != 0)
+                result |= SslProtocols.Tls12;
+            return result;
+        }
+    }
+}
