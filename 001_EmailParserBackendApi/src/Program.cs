@@ -487,7 +487,9 @@ namespace EmailParserBackendApi
             ServiceMetadataBehavior metadata_behavior = new ServiceMetadataBehavior();
             try
             {
-                metadata_behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+                // A method of its own (the lambda), so that where the runtime lacks the setter only
+                // this call fails and not the whole of CreateNamedPipeHost.
+                new System.Action(() => metadata_behavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15)();
             }
             catch (Exception e)
             {

@@ -159,7 +159,7 @@ namespace Amazon.Lambda
 
         SignedHttpResponse SendJson(string method, string path, JObject body)
         {
-            return Send(method, path, null, Encoding.UTF8.GetBytes(body.ToString(Newtonsoft.Json.Formatting.None)));
+            return Send(method, path, null, Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(body)));
         }
 
         /// <summary>Sends a request; an error answer becomes an AmazonLambdaException.</summary>

@@ -82,7 +82,7 @@ namespace LogicNP.CryptoLicensing
             {
                 string path = GetStoragePath();
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, LicenseCode, Encoding.UTF8);
+                File.WriteAllText(path, LicenseCode, new UTF8Encoding(false));
                 return true;
             }
             catch (IOException)

@@ -458,7 +458,7 @@ namespace MailBee.ImapMail
                     string query = string.IsNullOrWhiteSpace(searchCondition) ? "ALL" : searchCondition;
                     if (!string.IsNullOrEmpty(charset))
                         query = "CHARSET " + charset + " " + query;
-                    uids = SelectedFolder.Search(query, Token);
+                    uids = SelectedFolder.Search(query, Token).UniqueIds;
                 }
                 return ToCollection(uids, returnUids);
             });
@@ -480,7 +480,7 @@ namespace MailBee.ImapMail
                 else
                 {
                     string query = "(" + sortCondition + ") " + (string.IsNullOrEmpty(charset) ? "US-ASCII" : charset) + " " + (string.IsNullOrWhiteSpace(searchCondition) ? "ALL" : searchCondition);
-                    uids = SelectedFolder.Sort(query, Token);
+                    uids = SelectedFolder.Sort(query, Token).UniqueIds;
                 }
                 return ToCollection(uids, returnUids);
             }));
@@ -587,7 +587,7 @@ namespace MailBee.ImapMail
             }
             catch (ImapCommandException e)
             {
-                throw new MailBeeImapNegativeResponseException(e.Message + " " + e.ResponseText, e);
+                throw new MailBeeImapNegativeResponseException(e.Message, e);
             }
             catch (OperationCanceledException e)
             {

@@ -429,6 +429,9 @@ namespace MailBee.Mime
     /// </summary>
     public class MailMessage : IDisposable
     {
+        // Messages are written with CRLF line ends on every platform.
+        static readonly FormatOptions CrLf = CreateCrLfOptions();
+
         MimeMessage mime;
         byte[] raw;
         long? size;
@@ -500,7 +503,7 @@ namespace MailBee.Mime
             if (raw != null)
                 stream.Write(raw, 0, raw.Length);
             else
-                ToMimeMessage().WriteTo(stream);
+                ToMimeMessage().WriteTo(CrLf, stream);
             return true;
         }
 
@@ -593,7 +596,10 @@ namespace MailBee.Mime
             }
             set
             {
-                mime.Date = value == DateTime.MinValue ? DateTimeOffset.MinValue : new DateTimeOffset(value);
+                if (value == DateTime.MinValue)
+                    mime.Headers.Remove(HeaderId.Date);
+                else
+                    mime.Date = new DateTimeOffset(value);
                 Changed();
             }
         }
@@ -612,7 +618,7 @@ namespace MailBee.Mime
                 }
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    ToMimeMessage().Headers.WriteTo(stream);
+                    ToMimeMessage().Headers.WriteTo(CrLf, stream);
                     return Encoding.UTF8.GetString(stream.ToArray());
                 }
             }
@@ -631,7 +637,7 @@ namespace MailBee.Mime
                 {
                     using (MemoryStream stream = new MemoryStream())
                     {
-                        ToMimeMessage().WriteTo(stream);
+                        ToMimeMessage().WriteTo(CrLf, stream);
                         size = stream.Length;
                     }
                 }
@@ -716,6 +722,13 @@ namespace MailBee.Mime
 
         #region Private
 
+        static FormatOptions CreateCrLfOptions()
+        {
+            FormatOptions options = FormatOptions.Default.Clone();
+            options.NewLineFormat = NewLineFormat.Dos;
+            return options;
+        }
+
         void Reset(MimeMessage message, byte[] data)
         {
             mime = message;
@@ -784,10 +797,27 @@ namespace MailBee.Mime
                 }
                 found.AddEntity(entity);
             }
-            body_plain = plain != null ? (plain.Text ?? "") : "";
-            body_html = html != null ? (html.Text ?? "") : "";
+            body_plain = plain != null ? DecodeText(plain) : "";
+            body_html = html != null ? DecodeText(html) : "";
             found.Changed = BodyChanged;
             attachments = found;
+        }
+
+        /// <summary>
+        /// The decoded text with its line ends as sent (TextPart.Text would turn CRLF into the
+        /// platform's new line), in the charset MimeKit picks for the part.
+        /// </summary>
+        static string DecodeText(TextPart part)
+        {
+            if (part.Content == null)
+                return "";
+            Encoding encoding;
+            part.GetText(out encoding);
+            using (MemoryStream stream = new MemoryStream())
+            {
+                part.Content.DecodeTo(stream);
+                return encoding.GetString(stream.ToArray()).TrimStart('\uFEFF');
+            }
         }
 
         /// <summary>

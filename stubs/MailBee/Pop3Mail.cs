@@ -165,8 +165,14 @@ namespace MailBee.Pop3Mail
             if (count < 0)
                 count = client.Count - startIndex + 1;
             MailMessageCollection result = new MailMessageCollection();
-            for (int index = startIndex; index < startIndex + count; index++)
-                result.Add(Download(index, true));
+            if (count <= 0)
+                return result;
+            IList<Stream> streams = client.GetStreams(startIndex - 1, count, true);
+            for (int i = 0; i < streams.Count; i++)
+            {
+                using (Stream stream = streams[i])
+                    result.Add(ToMessage(stream, startIndex + i));
+            }
             return result;
         }
 
@@ -190,6 +196,11 @@ namespace MailBee.Pop3Mail
         MailMessage Download(int index, bool headersOnly)
         {
             using (Stream stream = client.GetStream(index - 1, headersOnly))
+                return ToMessage(stream, index);
+        }
+
+        static MailMessage ToMessage(Stream stream, int index)
+        {
             using (MemoryStream copy = new MemoryStream())
             {
                 stream.CopyTo(copy);

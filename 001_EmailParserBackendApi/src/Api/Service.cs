@@ -806,7 +806,7 @@ namespace EmailParserBackendApi.Api
         [OperationContract]
         public string GetSettingsPath()
         {
-            // path: "%AppData%\EmailParserPlugin\current_version"
+            // path: "%AppData%\EmailParser\current_version", the folder of settings.xml
             lock (mutex_operation_in_progress)
             {
                 try
@@ -814,7 +814,7 @@ namespace EmailParserBackendApi.Api
                     // The folder includes the entry assembly's version, so each installed version
                     // reads and writes its own settings folder.
                     return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
-                           + @"\EmailParserPlugin\" + Assembly.GetEntryAssembly().GetName().Version;
+                           + @"\EmailParser\" + Assembly.GetEntryAssembly().GetName().Version;
                 }
                 catch (Exception e)
                 {
@@ -3204,7 +3204,7 @@ namespace EmailParserBackendApi.Api
                     if (offset == 0)
                     {
                         // This is the first call to upload, create the file
-                        temp_path_to_saved_config_from_the_client = Path.GetTempFileName() + ".pep";
+                        temp_path_to_saved_config_from_the_client = Path.GetTempFileName() + ".epsettings";
                         var ofs = new FileStream(temp_path_to_saved_config_from_the_client,
                             FileMode.Create, FileAccess.Write);
                         // The file is sized to total_size up front, so chunks can land at their

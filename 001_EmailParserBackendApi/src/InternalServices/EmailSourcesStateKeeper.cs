@@ -76,6 +76,7 @@ namespace EmailParserBackendApi.InternalServices
                     // The path contains the entry assembly version, so each version keeps and
                     // reads its own file.
                     var file_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\EmailParserLogFiles\" + Assembly.GetEntryAssembly().GetName().Version?.ToString() + @"\file15.xml";
+                    Directory.CreateDirectory(Path.GetDirectoryName(file_path));
 
                     if (File.Exists(file_path))
                     {

@@ -543,7 +543,7 @@ namespace EmailParserBackendApi.InternalServices {
                     // The version written to the file comes from this library's assembly, while
                     // the load path and the checks use the entry assembly's version. Both must
                     // agree for the version check to pass.
-                    sfm_save.config_file_format = Assembly.GetAssembly(typeof(ItemsStore)).GetName().Version.ToString();
+                    sfm_save.config_file_format = "v" + Assembly.GetAssembly(typeof(ItemsStore)).GetName().Version.ToString();
 
                     serializer.Serialize(stream, sfm_save);
                     stream.Unlock(0, long.MaxValue);

@@ -50,6 +50,7 @@ namespace EmailParserBackendApi.InternalServices
         {
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(log_file_path));
                 if (File.Exists(log_file_path))
                     log = new StreamWriter(log_file_path, append: true);
                 else

@@ -120,7 +120,19 @@ namespace EmailParserBackendApi.InternalServices
 
                 var listener = new HttpListener();
                 listener.Prefixes.Add(redirect_uri);
-                listener.Start();
+                try
+                {
+                    listener.Start();
+                }
+                catch (HttpListenerException)
+                {
+                    // Windows lets a user without administrator rights listen on "localhost" only.
+                    listener.Close();
+                    redirect_uri = "http://localhost:" + port + "/";
+                    listener = new HttpListener();
+                    listener.Prefixes.Add(redirect_uri);
+                    listener.Start();
+                }
 
                 string authorize_url = BuildAuthorizeUrl(email, service_type, redirect_uri, state);
                 var cancel_flag = new ManualResetEvent(false);

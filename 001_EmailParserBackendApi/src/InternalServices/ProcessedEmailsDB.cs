@@ -42,6 +42,7 @@ namespace EmailParserBackendApi.InternalServices
             lock (_object_lock)
             {
                 string db_file_path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/" + "Alvavo" + "/" + System.Reflection.Assembly.GetEntryAssembly().GetName().Version?.ToString() +  "/ProcessedEmailsDB.sqlite";
+                Directory.CreateDirectory(Path.GetDirectoryName(db_file_path));
                 db_connection = new SQLiteConnection("Data Source=" + db_file_path + ";Version=3;");
 
                 // A new file gets its tables from CreateDBFile, which also opens the connection.

@@ -41,6 +41,11 @@ namespace EmailParserFrontendApp.InternalServices
                 if (src_field.PropertyType.GetInterface("IList", true) != null)
                 {
                     var generic_collection = (IList)src_field.GetValue(source_object);
+                    if (generic_collection == null)
+                    {
+                        // an unset list stays unset in the clone
+                        continue;
+                    }
 
                     // A fresh list of the property's type is created, so the clone never shares
                     // the source list.

@@ -31,7 +31,7 @@ namespace EmailParserFrontendApp.InternalServices
                         var handler = this.PropertyChanged;
                         
                         if (handler != null)
-                            handler(this, new PropertyChangedEventArgs("Value")); //It will pass the string where it is binded to this object
+                            handler(this, new PropertyChangedEventArgs("value")); //It will pass the string where it is binded to this object
                     }
                 }
             }

@@ -87,6 +87,7 @@ namespace EmailParserFrontendApp.LeftPanel
             this.ep_items_list.ChangeUIState(ui_state);
             this.connection_status_panel.ChangeUIState(ui_state);
             this.ep_items_groups_tabs.ChangeUIState(ui_state);
+            this.control_flow_arrows.ChangeUIState(ui_state);
 
             // Only the Loaded state enables the list area and the item toolbar. The settings
             // toolbar stays usable in every state.

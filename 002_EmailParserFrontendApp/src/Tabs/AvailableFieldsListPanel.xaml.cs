@@ -31,6 +31,7 @@ namespace EmailParserFrontendApp.Tabs
         {
             public String field_name { get; set; } = "";
             public int parent_ep_item_id { get; set; } = -1; 
+            public String parent_ep_item_name { get; set; } = "";
 
             public AvailableFieldListItem()
             {
@@ -96,7 +97,9 @@ namespace EmailParserFrontendApp.Tabs
                         available_field_list.Add(new AvailableFieldListItem()
                         {
                             field_name = field,
-                            parent_ep_item_id = item.item_id
+                            parent_ep_item_id = item.item_id,
+                            // The backend sends the item's name; the id stands in when it is blank.
+                            parent_ep_item_name = String.IsNullOrWhiteSpace(item.item_name) ? item.item_id.ToString() : item.item_name
                         });
                     }
                 }
@@ -108,9 +111,9 @@ namespace EmailParserFrontendApp.Tabs
                 // Set up the grouping for the field names, so that we can show the user what components created these fields: 
                 var view = (CollectionView) CollectionViewSource.GetDefaultView(listview_available_fields.ItemsSource);
 
-                // Groups by the raw item id. The header binds the group's Name, which is that id
-                // value, so fields from item 12 appear under a header reading "12".
-                var groupDescription = new PropertyGroupDescription("parent_ep_item_id");
+                // Groups by the name of the item that produces the fields. The header binds the
+                // group's Name, so fields from the parser "Invoices" appear under "Invoices".
+                var groupDescription = new PropertyGroupDescription("parent_ep_item_name");
                 // The collection is new on every context change, so its default view is new too
                 // and group descriptions don't pile up.
                 view.GroupDescriptions.Add(groupDescription);

@@ -201,25 +201,23 @@ namespace EmailParserBackendApi.Model.Actions
             ulong msg_id3 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
         }
 
-        // Replaces each "[name]" with the last value of that field. A name that is unknown, or
+        // Replaces each "[[name]]" with the last value of that field. A name that is unknown, or
         // whose lookup throws, becomes empty text, and a null value leaves the placeholder as it
         // is.
         protected string ReplacePlaceHoldersWithFieldValues(string str_with_placeholders, FieldValueList field_set, FieldValueEncodeType encode_field_value_mode = FieldValueEncodeType.None)
         {
             var final = "";
 
-            // Matches one bracketed name with no nested brackets, shortest first. For example
-            // "[a][b]" gives two matches.
-            System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(@"\[[^\[\]]+?\]");
+            // Matches one doubly bracketed name with no nested brackets, shortest first. For
+            // example "[[a]][[b]]" gives two matches.
+            System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(@"\[\[[^\[\]]+?\]\]");
             System.Text.RegularExpressions.MatchCollection matches = re.Matches(str_with_placeholders);
 
             var field_names = new List<string>();
             var field_values = new List<string>();
             for (int i = 0; i < matches.Count; i++)
             {
-                // Drops two characters from each end. For "[[name]]" this gives "name", but a
-                // single-bracket "[abcd]" gives "bc". The Replace below always searches for single
-                // brackets around that result.
+                // Drops the two brackets at each end: "[[name]]" gives "name".
                 string possible_field_name = matches[i].Value.Substring(2, matches[i].Value.Length - 4);
                 string value_being_replaced;
                 try
@@ -239,9 +237,9 @@ namespace EmailParserBackendApi.Model.Actions
             final += str_with_placeholders;
             for (int i = 0; i < field_names.Count; i++)
             {
-                // Replacing in match order means a value that itself contains "[other]" can be
+                // Replacing in match order means a value that itself contains "[[other]]" can be
                 // replaced again by a later name.
-                final = final.Replace("[" + field_names[i] + "]", field_values[i]);
+                final = final.Replace("[[" + field_names[i] + "]]", field_values[i]);
             }
 
             return final;

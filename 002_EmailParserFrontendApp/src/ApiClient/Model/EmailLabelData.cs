@@ -1,4 +1,4 @@
-// Data contract of the backend's EmailParserBackendApi.Model.EmailLabelData (class), as the service sends and receives it.
+// Data contract of the backend's EmailParserBackendApi.Model.EmailLabelData ([Serializable] class: every member required), as the service sends it.
 namespace EmailParserFrontendApp.ApiClient.Model {
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -29,7 +29,7 @@ namespace EmailParserFrontendApp.ApiClient.Model {
             }
         }
 
-        [System.Runtime.Serialization.DataMemberAttribute()]
+        [System.Runtime.Serialization.DataMemberAttribute(IsRequired=true)]
         public EmailParserFrontendApp.ApiClient.Model.Email.LabelColor label_color {
             get {
                 return this.label_colorField;
@@ -42,7 +42,7 @@ namespace EmailParserFrontendApp.ApiClient.Model {
             }
         }
 
-        [System.Runtime.Serialization.DataMemberAttribute()]
+        [System.Runtime.Serialization.DataMemberAttribute(IsRequired=true)]
         public string label_text {
             get {
                 return this.label_textField;
@@ -55,7 +55,7 @@ namespace EmailParserFrontendApp.ApiClient.Model {
             }
         }
 
-        [System.Runtime.Serialization.DataMemberAttribute()]
+        [System.Runtime.Serialization.DataMemberAttribute(IsRequired=true)]
         public string uid {
             get {
                 return this.uidField;

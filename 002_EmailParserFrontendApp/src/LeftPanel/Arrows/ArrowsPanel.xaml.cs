@@ -67,7 +67,7 @@ namespace EmailParserFrontendApp.LeftPanel.Arrows
                 thumb_on_arrow_start.DragCompleted += The_thumb_DragCompleted;
                 thumb_on_arrow_start.MouseEnter += Thumb_on_arrow_start_MouseEnter;
                 thumb_on_arrow_start.MouseLeave += Thumb_on_arrow_start_MouseLeave;
-                thumb_on_arrow_start.PreviewMouseDown += Thumb_on_arrow_end_PreviewMouseDown;
+                thumb_on_arrow_start.PreviewMouseDown += Thumb_on_arrow_start_PreviewMouseDown;
                 thumb_on_arrow_start.Visibility = System.Windows.Visibility.Collapsed;
                 this.Children.Add(thumb_on_arrow_start);
 

@@ -3,6 +3,9 @@ using System.Windows.Controls;
 
 namespace EmailParserFrontendApp.LeftPanel.Tips
 {
+    /// <summary>
+    /// Shown by the main window once it has created the sample configuration.
+    /// </summary>
     public partial class ExampleSettingsTip : UserControl
     {
         public ExampleSettingsTip()

@@ -25,6 +25,21 @@ namespace EmailParserFrontendApp.Tabs.Fields
         }
 
         /// <summary>
+        /// The table's ItemsSource is registered under a hidden name, so it is set here rather
+        /// than bound in XAML.
+        /// </summary>
+        private void EpItemSubPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var field = e.NewValue as FieldHTMLTag;
+            if (field == null) { return; }
+            if (field.css_property_name_values == null)
+            {
+                field.css_property_name_values = new System.Collections.ObjectModel.ObservableCollection<NameValueTuple>();
+            }
+            this.table_css_property_name_values.ItemsSource = field.css_property_name_values;
+        }
+
+        /// <summary>
         /// Opens the emails of the parser's source in a viewer in pick mode. ScriptManager, called by
         /// the script in the shown email, stores the clicked element's XPath in the viewer and sets
         /// its event; a background wait then copies the XPath into the field.

@@ -87,8 +87,12 @@ namespace EmailParserFrontendApp.Tabs.Fields
                         UploadFile(path, checksum);
                     }
 
-                    Dispatcher.Invoke(() => field.test_file_checksum = checksum);
-                    ItemsStore.ManuallyTriggerItemUpdateInTheBackend(field);
+                    // The backend tests its own copy of the field, which must name the file.
+                    Dispatcher.Invoke(() =>
+                    {
+                        field.test_file_checksum = checksum;
+                        ItemsStore.ManuallyTriggerItemUpdateInTheBackend(field);
+                    });
                     results = Proxy.client.TestField(field.id);
                 }
                 catch (Exception ex)

@@ -94,6 +94,8 @@ namespace EmailParserFrontendApp.Tabs.Fields
             if (tested_field == null) { return; }
 
             tested_field.test_input_text = this.texteditor_test_input.Text;
+            // Sends the field now (on the UI thread, as the store expects).
+            ItemsStore.ManuallyTriggerItemUpdateInTheBackend(tested_field);
             this.button_test.IsEnabled = false;
             this.textblock_result_summary.Text = "Testing...";
 
@@ -103,7 +105,6 @@ namespace EmailParserFrontendApp.Tabs.Fields
                 string error = null;
                 try
                 {
-                    ItemsStore.ManuallyTriggerItemUpdateInTheBackend(tested_field);
                     results = Proxy.client.TestField(tested_field.id);
                 }
                 catch (Exception ex)

@@ -38,15 +38,15 @@ namespace EmailParserFrontendApp.Tabs.Sources {
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e) {
+			// The backend connects with its own copy of the source, so the URL and
+			// credentials being edited are sent first.
+			ItemsStore.ManuallyTriggerItemUpdateInTheBackend(email_source_to_browse_folders);
 			get_folders_worker.RunWorkerAsync(email_source_to_browse_folders);
 		}
 
 		private void Get_folders_worker_DoWork(object sender, DoWorkEventArgs e) {
 			try {
 				SourceExchange email_source = (e.Argument as SourceExchange);
-				// The backend connects with its own copy of the source, so the URL and
-				// credentials being edited are sent first.
-				ItemsStore.ManuallyTriggerItemUpdateInTheBackend(email_source);
 				int task_id = Proxy.client.BeginTaskGetExchangeFolders(email_source.id);
 
 				ApiClient.Model.TaskResultOfArrayOfstring task = null;

@@ -39,15 +39,15 @@ namespace EmailParserFrontendApp.Tabs.Sources {
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e) {
+			// The backend reads the mailbox with its own copy of the source (the name is the
+			// account), so the edited source is sent first.
+			ItemsStore.ManuallyTriggerItemUpdateInTheBackend(email_source_to_browse_folders);
 			get_folders_worker.RunWorkerAsync(email_source_to_browse_folders);
 		}
 
 		private void Get_folders_worker_DoWork(object sender, DoWorkEventArgs e) {
 			try {
 				SourceOffice365 email_source = (e.Argument as SourceOffice365);
-				// The backend reads the mailbox with its own copy of the source (the name is the
-				// account), so the edited source is sent first.
-				ItemsStore.ManuallyTriggerItemUpdateInTheBackend(email_source);
 				int task_id = Proxy.client.BeginTaskGetOffice365Folders(email_source.id);
 
 				ApiClient.Model.TaskResultOfArrayOfOffice365FolderInfo task = null;

@@ -39,6 +39,10 @@ namespace EmailParserFrontendApp.Tabs.Sources
 
         private OAuthPanelParameters parameters;
         /// <summary>
+        /// The sign-in address StartOAuthFlow answered with; the backend opens it itself.
+        /// </summary>
+        private string sign_in_url;
+        /// <summary>
         /// Each check or flow gets a new source; replacing it stops the previous one's polling.
         /// </summary>
         private CancellationTokenSource polling_cancellation = new CancellationTokenSource();
@@ -95,9 +99,10 @@ namespace EmailParserFrontendApp.Tabs.Sources
                     Dispatcher.Invoke(() => { if (!token.IsCancellationRequested) { ShowState(state, null); } });
                     if (state != OAuthState.waiting_from_authorization_in_browser)
                     {
+                        // The editors read their DataContext in OnAuthorized, so it runs on the UI thread.
                         if (was_waiting && state == OAuthState.authorized && p.OnAuthorized != null)
                         {
-                            p.OnAuthorized();
+                            Dispatcher.Invoke(() => p.OnAuthorized());
                         }
                         return;
                     }
@@ -142,6 +147,7 @@ namespace EmailParserFrontendApp.Tabs.Sources
             if (parameters == null) { return; }
             var p = parameters;
             var token = RestartPolling();
+            this.textblock_open_sign_in_page.Visibility = Visibility.Collapsed;
             ShowState(OAuthState.waiting_from_authorization_in_browser, null);
 
             Task.Run(() =>
@@ -154,7 +160,11 @@ namespace EmailParserFrontendApp.Tabs.Sources
                     string answer = Proxy.client.StartOAuthFlow(email_address, p.service_type);
                     if (!string.IsNullOrEmpty(answer) && (answer.StartsWith("http://") || answer.StartsWith("https://")))
                     {
-                        Process.Start(answer);
+                        Dispatcher.Invoke(() =>
+                        {
+                            sign_in_url = answer;
+                            this.textblock_open_sign_in_page.Visibility = Visibility.Visible;
+                        });
                     }
                 }
                 catch (TimeoutException) { }
@@ -165,6 +175,14 @@ namespace EmailParserFrontendApp.Tabs.Sources
                 }
                 FollowState(p, token, true);
             });
+        }
+
+        /// <summary>
+        /// For a backend that cannot show a browser to the user (e.g. running as a service).
+        /// </summary>
+        private void hyperlink_open_sign_in_page_Click(object sender, RoutedEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(sign_in_url)) { Process.Start(sign_in_url); }
         }
 
         private void button_cancel_waiting_Click(object sender, RoutedEventArgs e)

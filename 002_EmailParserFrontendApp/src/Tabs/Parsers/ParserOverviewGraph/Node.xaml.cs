@@ -63,6 +63,7 @@ namespace EmailParserFrontendApp.Tabs.Parsers.ParserOverviewGraph
 			DataContext = this;
 
 			InitializeComponent();
+			textblock_field_name_when_default.Visibility = Visibility.Collapsed;
 		}
 
 		public Node(string field_name_when_default)
@@ -73,6 +74,7 @@ namespace EmailParserFrontendApp.Tabs.Parsers.ParserOverviewGraph
 			DataContext = this;
 
 			InitializeComponent();
+			textblock_field_name_when_normal.Visibility = Visibility.Collapsed;
 		}
 
 		public Node()

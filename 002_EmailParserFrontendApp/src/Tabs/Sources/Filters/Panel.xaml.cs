@@ -65,6 +65,10 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
             */
             if (!(DataContext is Filter)) return;
 
+            // Shows a saved combination as switched on.
+            var filter = DataContext as Filter;
+            checkbox_filter_combination_enable.IsChecked = filter.additional_filters_condition != Filter.AdditionalFilterCondition.None || (filter.ids_of_additional_filters != null && filter.ids_of_additional_filters.Count > 0);
+
             UpdateGeneralFilterSummaryText();
             UpdateFiltersCombinationListAndSummaryText();
         }
@@ -146,6 +150,11 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
         }
         private void checkbox_filter_combination_enable_Unchecked(object sender, RoutedEventArgs e)
         {
+            // Switching the combination off leaves no rule for the backend to apply.
+            if (DataContext is Filter)
+            {
+                (DataContext as Filter).additional_filters_condition = Filter.AdditionalFilterCondition.None;
+            }
             SetValue(FilterCombinationSummaryProperty, BuildCombinationFilterSummary());
         }
 
@@ -154,6 +163,19 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
             SetValue(FilterCombinationSummaryProperty, BuildCombinationFilterSummary());
         }
 
+
+        /// <summary>
+        /// Ticks the check boxes of the filters the saved combination already holds.
+        /// </summary>
+        private void checkbox_other_filter_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var checkbox = sender as CheckBox;
+                checkbox.IsChecked = (DataContext as Filter).ids_of_additional_filters.Contains((checkbox.DataContext as Filter).id);
+            }
+            catch { }
+        }
 
         private void checkbox_other_filter_Checked(object sender, RoutedEventArgs e)
         {
@@ -167,6 +189,8 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                 if (email_filter.ids_of_additional_filters.Where(i => i == associated_checkbox_filter_id).Count() == 0)
                 {
                     email_filter.ids_of_additional_filters.Add(associated_checkbox_filter_id);
+                    // Adding to the list raises no property change, so the backend is told here.
+                    InternalServices.ItemsStore.ManuallyTriggerItemUpdateInTheBackend(email_filter);
                 }
 
                 SetValue(FilterCombinationSummaryProperty, BuildCombinationFilterSummary());
@@ -183,6 +207,10 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
                 // Removes one occurrence of the id. An id that was never added leaves the list
                 // unchanged.
                 bool success = (DataContext as Filter).ids_of_additional_filters.Remove(associated_checkbox_filter_id);
+                if (success)
+                {
+                    InternalServices.ItemsStore.ManuallyTriggerItemUpdateInTheBackend(DataContext as Filter);
+                }
 
                 SetValue(FilterCombinationSummaryProperty, BuildCombinationFilterSummary());
             }
