@@ -675,6 +675,53 @@ namespace EmailParserFrontendApp
             var proc = Process.Start("http://emailparser.online");
         }
 
+        private void CommandNeedsConnection_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = current_ui_state == UIState.Loaded;
+        }
+
+        /// <summary>
+        /// F5: the selected sources (all enabled ones when none is selected) read and process their
+        /// emails again.
+        /// </summary>
+        private void RunCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            var selected_sources = left_panel.ep_items_list.GetCurrentlySelectedItemsInCurrentGroup().OfType<Source>().ToList();
+            var ids = (selected_sources.Count > 0 ? selected_sources : ItemsStore.sources.Where(s => s.enabled).ToList()).Select(s => s.id).ToList();
+            Task.Run(() =>
+            {
+                try
+                {
+                    foreach (var id in ids)
+                    {
+                        Proxy.client.ResetSource(id);
+                    }
+                    force_output_and_event_refresh.Set();
+                }
+                catch (Exception ex)
+                {
+                    tab_manager.output_panel.ShowDebugMessageFromClient(ex.Message);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Esc: the selected sources stop taking in emails (they are disabled).
+        /// </summary>
+        private void StopCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            var selected_sources = left_panel.ep_items_list.GetCurrentlySelectedItemsInCurrentGroup().OfType<Source>().Cast<Item>().ToList();
+            ItemsStore.EnableOrDisableItemsLocal(selected_sources, false);
+        }
+
+        /// <summary>
+        /// F10: the settings dialog on its Debug tab.
+        /// </summary>
+        private void ShowDebugDialogCommand_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ShowSettingsDialog(1);
+        }
+
         /// <summary>
         /// This wakes the connection loop, also after it has stopped retrying on its own.
         /// </summary>
@@ -975,7 +1022,7 @@ namespace EmailParserFrontendApp
                         var field_2 = new EmailParserFrontendApp.ApiClient.Model.Fields.FieldStartsWithContinuesUntil();
                         field_2.id = new_ids.Dequeue();
                         field_2.name = "NOMBRE";
-                        field_2.get_field_from = "raw_body";
+                        field_2.get_field_from = "#body_text";
                         field_2.start_delimiter_type = FieldStartsWithContinuesUntil.DelimiterType.text;
                         field_2.start_delimiter = "Con el email ";
                         field_2.end_delimiter_type = FieldStartsWithContinuesUntil.DelimiterType.end_of_line;
@@ -990,7 +1037,7 @@ namespace EmailParserFrontendApp
                         var field_3 = new FieldRegExp();
                         field_3.id = new_ids.Dequeue();
                         field_3.name = "COD_SUM_DESDE";
-                        field_3.get_field_from = "raw_body";
+                        field_3.get_field_from = "#body_text";
                         field_3.expression = "SUM[0-9]{10}(?= )";
                         field_3.has_multiple_values = false;
                         field_3.test_input_text = "\r\nN\u00FAmero de contrato~20050403401~\r\nPunto de suministro~SUM0001586782 	REINIANO LL SUM0001814841  -Av\r\nC.I.F.suministrador~A-80013270~\r\nC\u00F3digo de instalaci\u00F3n~0121001789~\r\nTitular del contrato~20050403401~\r\nC\u00F3d. Postal~36210~";
@@ -1002,7 +1049,7 @@ namespace EmailParserFrontendApp
                         var field_4 = new FieldStartsWithContinuesUntil();
                         field_4.id = new_ids.Dequeue();
                         field_4.name = "CIF_SUMINISTRADOR";
-                        field_4.get_field_from = "raw_body";
+                        field_4.get_field_from = "#body_text";
                         field_4.start_delimiter_type = FieldStartsWithContinuesUntil.DelimiterType.text;
                         field_4.start_delimiter = "C.I.F.suministrador~";
                         field_4.end_delimiter_type = FieldStartsWithContinuesUntil.DelimiterType.end_of_line;

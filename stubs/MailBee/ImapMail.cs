@@ -41,8 +41,6 @@ namespace MailBee.ImapMail
 
         public long Uid { get; internal set; }
 
-        public int MessageNumber { get; internal set; }
-
         /// <summary>
         /// When the server received the message (INTERNALDATE).
         /// </summary>
@@ -258,15 +256,11 @@ namespace MailBee.ImapMail
         {
             if ((authMethods & AuthenticationMethods.Auto) == 0)
             {
-                // Only the SASL mechanisms allowed stay; LOGIN is the fallback MailKit uses when
-                // none is left.
+                // SASL PLAIN stays only when allowed; the LOGIN command is MailKit's fallback when
+                // no mechanism is left.
                 foreach (string mechanism in client.AuthenticationMechanisms.ToList())
                 {
-                    bool keep = (mechanism == "PLAIN" && (authMethods & AuthenticationMethods.SaslPlain) != 0)
-                        || (mechanism == "LOGIN" && (authMethods & AuthenticationMethods.SaslLogin) != 0)
-                        || (mechanism == "CRAM-MD5" && (authMethods & AuthenticationMethods.SaslCramMD5) != 0)
-                        || (mechanism == "NTLM" && (authMethods & AuthenticationMethods.SaslNtlm) != 0);
-                    if (!keep)
+                    if (mechanism != "PLAIN" || (authMethods & AuthenticationMethods.SaslPlain) == 0)
                         client.AuthenticationMechanisms.Remove(mechanism);
                 }
             }
@@ -599,7 +593,6 @@ namespace MailBee.ImapMail
         {
             Envelope envelope = new Envelope();
             envelope.Uid = summary.UniqueId.Id;
-            envelope.MessageNumber = summary.Index + 1;
             envelope.DateReceived = summary.InternalDate.HasValue ? summary.InternalDate.Value.LocalDateTime : DateTime.MinValue;
             envelope.Date = DateTime.MinValue;
             if (summary.Envelope != null)

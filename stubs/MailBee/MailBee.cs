@@ -22,10 +22,7 @@ namespace MailBee
     {
         None = 0,
         Regular = 1,
-        SaslLogin = 2,
         SaslPlain = 4,
-        SaslCramMD5 = 8,
-        SaslNtlm = 16,
         SaslOAuth2 = 32,
         Auto = 0x10000
     }
@@ -67,18 +64,30 @@ namespace MailBee
         {
         }
 
+        /// <summary>
+        /// Client data; passwords and tokens MailKit marks as secrets are replaced by '*'.
+        /// </summary>
         public void LogClient(byte[] buffer, int offset, int count)
         {
-            Raise(sent(), buffer, offset, count);
+            DataTransferEventHandler handler = sent();
+            if (handler == null)
+                return;
+            byte[] data = new byte[count];
+            Buffer.BlockCopy(buffer, offset, data, 0, count);
+            if (AuthenticationSecretDetector != null)
+            {
+                foreach (AuthenticationSecret secret in AuthenticationSecretDetector.DetectSecrets(buffer, offset, count))
+                {
+                    for (int i = secret.StartIndex; i < secret.StartIndex + secret.Length; i++)
+                        data[i - offset] = (byte)'*';
+                }
+            }
+            handler(sender, new DataTransferEventArgs(data));
         }
 
         public void LogServer(byte[] buffer, int offset, int count)
         {
-            Raise(received(), buffer, offset, count);
-        }
-
-        void Raise(DataTransferEventHandler handler, byte[] buffer, int offset, int count)
-        {
+            DataTransferEventHandler handler = received();
             if (handler == null)
                 return;
             byte[] data = new byte[count];

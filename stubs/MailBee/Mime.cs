@@ -424,8 +424,9 @@ namespace MailBee.Mime
 
     /// <summary>
     /// An e-mail message over a MimeKit MimeMessage. A loaded message keeps its original bytes
-    /// (for Size, RawHeader and SaveMessage) until something in it is changed; then it is written
-    /// out again by MimeKit. Body texts are "" when the message has no such body.
+    /// (for Size and SaveMessage) until something in it is changed, and its original header text
+    /// until a header is changed; after that MimeKit writes them again. Body texts are "" when the
+    /// message has no such body.
     /// </summary>
     public class MailMessage : IDisposable
     {
@@ -434,6 +435,8 @@ namespace MailBee.Mime
 
         MimeMessage mime;
         byte[] raw;
+        string raw_header;
+        bool raw_header_is_original;
         long? size;
         EmailAddress from;
         EmailAddressCollection to, cc, bcc, reply_to;
@@ -580,7 +583,7 @@ namespace MailBee.Mime
         public string Subject
         {
             get { return mime.Subject ?? ""; }
-            set { mime.Subject = value ?? ""; Changed(); }
+            set { mime.Subject = value ?? ""; HeadersChanged(); }
         }
 
         /// <summary>
@@ -600,27 +603,28 @@ namespace MailBee.Mime
                     mime.Headers.Remove(HeaderId.Date);
                 else
                     mime.Date = new DateTimeOffset(value);
-                Changed();
+                HeadersChanged();
             }
         }
 
         /// <summary>
-        /// The header section as text (the original bytes of a loaded, unchanged message).
+        /// The header section as text: as received for a loaded message until one of its headers
+        /// is changed.
         /// </summary>
         public string RawHeader
         {
             get
             {
-                if (raw != null)
+                if (raw_header == null)
                 {
-                    int end = HeaderEnd(raw);
-                    return Encoding.UTF8.GetString(raw, 0, end);
+                    using (MemoryStream stream = new MemoryStream())
+                    {
+                        SaveMessage(stream);
+                        byte[] data = stream.ToArray();
+                        raw_header = Encoding.UTF8.GetString(data, 0, HeaderEnd(data));
+                    }
                 }
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    ToMimeMessage().Headers.WriteTo(CrLf, stream);
-                    return Encoding.UTF8.GetString(stream.ToArray());
-                }
+                return raw_header;
             }
         }
 
@@ -733,6 +737,8 @@ namespace MailBee.Mime
         {
             mime = message;
             raw = data;
+            raw_header = data != null ? Encoding.UTF8.GetString(data, 0, HeaderEnd(data)) : null;
+            raw_header_is_original = data != null;
             size = null;
             from = null;
             to = cc = bcc = reply_to = null;
@@ -760,12 +766,17 @@ namespace MailBee.Mime
         void HeadersChanged()
         {
             headers_changed = true;
+            raw_header = null;
+            raw_header_is_original = false;
             Changed();
         }
 
         void BodyChanged()
         {
             body_changed = true;
+            // The received header text stays; a built one gets a new Content-Type.
+            if (!raw_header_is_original)
+                raw_header = null;
             Changed();
         }
 

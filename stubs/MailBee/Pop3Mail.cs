@@ -17,9 +17,7 @@ namespace MailBee.Pop3Mail
     /// </summary>
     public enum Pop3InboxPreloadOptions
     {
-        None = 0,
-        List = 1,
-        Uidl = 2
+        None = 0
     }
 
     /// <summary>
@@ -76,10 +74,7 @@ namespace MailBee.Pop3Mail
             {
                 foreach (string mechanism in client.AuthenticationMechanisms.ToList())
                 {
-                    bool keep = (mechanism == "PLAIN" && (authMethods & AuthenticationMethods.SaslPlain) != 0)
-                        || (mechanism == "LOGIN" && (authMethods & AuthenticationMethods.SaslLogin) != 0)
-                        || (mechanism == "CRAM-MD5" && (authMethods & AuthenticationMethods.SaslCramMD5) != 0);
-                    if (!keep)
+                    if (mechanism != "PLAIN" || (authMethods & AuthenticationMethods.SaslPlain) == 0)
                         client.AuthenticationMechanisms.Remove(mechanism);
                 }
             }
@@ -153,7 +148,8 @@ namespace MailBee.Pop3Mail
 
         public MailMessage DownloadEntireMessage(int index)
         {
-            return Download(index, false);
+            using (Stream stream = client.GetStream(index - 1))
+                return ToMessage(stream, index);
         }
 
         /// <summary>
@@ -191,12 +187,6 @@ namespace MailBee.Pop3Mail
         public void Dispose()
         {
             client.Dispose();
-        }
-
-        MailMessage Download(int index, bool headersOnly)
-        {
-            using (Stream stream = client.GetStream(index - 1, headersOnly))
-                return ToMessage(stream, index);
         }
 
         static MailMessage ToMessage(Stream stream, int index)

@@ -13,8 +13,6 @@ namespace MailBee.Security
     public enum SslStartupMode
     {
         OnConnect,
-        UseStartTls,
-        UseStartTlsIfSupported,
         Manual
     }
 
@@ -22,8 +20,6 @@ namespace MailBee.Security
     public enum SecurityProtocol
     {
         Auto = 0,
-        Ssl2 = 1,
-        Ssl3 = 2,
         Tls1 = 4,
         Tls11 = 8,
         Tls12 = 16
@@ -33,26 +29,12 @@ namespace MailBee.Security
     {
         public static SecureSocketOptions ToSocketOptions(SslStartupMode mode)
         {
-            switch (mode)
-            {
-                case SslStartupMode.OnConnect:
-                    return SecureSocketOptions.SslOnConnect;
-                case SslStartupMode.UseStartTls:
-                    return SecureSocketOptions.StartTls;
-                case SslStartupMode.UseStartTlsIfSupported:
-                    return SecureSocketOptions.StartTlsWhenAvailable;
-                default:
-                    return SecureSocketOptions.None;
-            }
+            return mode == SslStartupMode.OnConnect ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None;
         }
 
         public static SslProtocols ToSslProtocols(SecurityProtocol protocol)
         {
             SslProtocols result = SslProtocols.None;
-#pragma warning disable 618
-            if ((protocol & SecurityProtocol.Ssl3) != 0)
-                result |= SslProtocols.Ssl3;
-#pragma warning restore 618
             if ((protocol & SecurityProtocol.Tls1) != 0)
                 result |= SslProtocols.Tls;
             if ((protocol & SecurityProtocol.Tls11) != 0)

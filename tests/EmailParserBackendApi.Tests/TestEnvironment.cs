@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using Xunit;
 
@@ -25,6 +26,16 @@ namespace EmailParserBackendApi.Tests
 
         public static void EnsureInitialized()
         {
+        }
+
+        /// <summary>Sets an appSettings value of the running test process, as the backend's App.config would.</summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            configuration.AppSettings.Settings.Remove(key);
+            configuration.AppSettings.Settings.Add(key, value);
+            configuration.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         /// <summary>A new empty folder under the test run's temporary folder.</summary>

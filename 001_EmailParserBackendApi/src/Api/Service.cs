@@ -3002,17 +3002,16 @@ namespace EmailParserBackendApi.Api
                 {
                     OutputHandler.SendMessage("GetSourceIdAndEmailIdOfEmailBeingProcessed called",
                         OutputHandler.MessageType.debug);
-                    // An email counts as in progress only when it carries a non-blank EmailUID
-                    // field.
+                    // An email counts as in progress only when it carries a non-blank uid field.
                     if (EmailProcessor.email_being_processed != null)
                     {
                         if (!String.IsNullOrWhiteSpace(
-                            EmailProcessor.email_being_processed.fields.GetValue("EmailUID")))
+                            EmailProcessor.email_being_processed.fields.GetValue(Email.UID_FIELD)))
                         {
                             return new SourceIdEmailUidPair
                             {
                                 source_id = EmailProcessor.email_being_processed.associated_email_source_id,
-                                email_uid = EmailProcessor.email_being_processed.fields.GetValue("EmailUID")
+                                email_uid = EmailProcessor.email_being_processed.fields.GetValue(Email.UID_FIELD)
                             };
                         }
                     }

@@ -83,7 +83,7 @@ namespace EmailParserBackendApi.InternalServices
                 ulong id_of_the_processing_email_event = OutputHandler.SendEvent(new Event() { event_type = EventType.email_processing, ep_item_id = email_source.id, event_extra_info = email_uid });
 
                 Tuple<string, string> h = GetTitleAndFrom(email_being_processed);
-                string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue("ProviderUID"));
+                string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue(Email.UID_FIELD));
                 ulong aida = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Email title: " + System.Net.WebUtility.HtmlEncode(h.Item1) + $"<br>From: " + System.Net.WebUtility.HtmlEncode(h.Item2) + "</div>", OutputHandler.MessageType.processing_email_header, email_to_show: email_being_processed);
                 ulong aidaa = OutputHandler.SendMessage($"Started running ... (elements will fade and appear as they run)", OutputHandler.MessageType.general);
 
@@ -208,7 +208,7 @@ namespace EmailParserBackendApi.InternalServices
                     ulong id_of_no_running_items_event = OutputHandler.SendEvent(new Event() { event_type = EventType.no_running_items });
                     
 
-                    string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue("ProviderUID"));
+                    string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue(Email.UID_FIELD));
                     ulong aidz = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Finished.</div>", OutputHandler.MessageType.general_fading_background, email_to_show: null);
 
                     // Cleared last. The lines above still read email_being_processed, and the
@@ -231,9 +231,9 @@ namespace EmailParserBackendApi.InternalServices
         {
             try
             {
-                string title, subject = email.fields.GetValue(nameof(MailBee.Mime.MailMessage.Subject));
+                string title, subject = email.fields.GetValue(EmailFields.Subject);
 
-                string From = email.fields.GetValue(nameof(MailBee.Mime.MailMessage.From));
+                string From = email.fields.GetValue(EmailFields.From);
                 // Parsing the From field through EmailAddress yields just the address part for
                 // display.
                 MailBee.Mime.EmailAddress EmailTo = new MailBee.Mime.EmailAddress() { AsString = From };

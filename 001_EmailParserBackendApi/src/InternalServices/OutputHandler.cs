@@ -363,7 +363,7 @@ namespace EmailParserBackendApi.InternalServices
             foreach (string field_name in field_value_list.GetFieldNames()) {
                 var field_value = field_value_list.GetValues(field_name);
                 string field_value_download_link = " href=\"/Output/" + email_to_show.associated_email_source_id.ToString()
-                    + "?email_guid=" + Uri.EscapeDataString(email_to_show.fields.GetValue("guid"))
+                    + "?email_guid=" + Uri.EscapeDataString(email_to_show.fields.GetValue(Email.UID_FIELD))
                     + "&field_name=" + Uri.EscapeDataString(field_name) + "\" download";
 
                 for (int i = 0; i < field_value.Count(); i += 1) {

@@ -192,7 +192,7 @@ namespace EmailParserBackendApi.InternalServices
                         TrimDBFileSize();
                     }
 
-                    string email_uid = email.fields.GetValue("Email_UID");
+                    string email_uid = email.fields.GetValue(Email.UID_FIELD);
                     Regex fragmentPrefixRegex = new Regex("^Fragment_[0-9]+$", RegexOptions.IgnoreCase);
 
                     //Delete all corresponding rows from all tables, every change of email will occupy new space in the DB file in addition to the new data insertion. 
@@ -239,9 +239,9 @@ namespace EmailParserBackendApi.InternalServices
                         int r2 = insertCommand.Parameters.Add(parameterFieldName);
                         int r3 = insertCommand.Parameters.Add(parameterFieldValue);
 
-                        // This command is created and run without the @emailID parameter.
                         using (SQLiteCommand clearCommand = new SQLiteCommand("DELETE FROM additional_fields WHERE email_id= @emailID", db_connection))
                         {
+                            clearCommand.Parameters.Add(parameterEmailID);
                             int r4 = clearCommand.ExecuteNonQuery();
 
                             //Insert fields, skipping Fragment_ fields
@@ -449,10 +449,10 @@ namespace EmailParserBackendApi.InternalServices
                                     try
                                     {
                                         string uid_with_prefix = reader.GetTextReader(0).ReadToEnd();
-                                        // Stored ids use "_" between source id and uid, but the
-                                        // split here is on '-'. If the result is not a map key,
-                                        // the lookup throws and the inner catch skips that row.
-                                        string uid = uid_with_prefix.Substring(uid_with_prefix.IndexOf('-') + 1);
+                                        // Stored ids use "_" between source id and uid. If the
+                                        // result is not a map key, the lookup throws and the inner
+                                        // catch skips that row.
+                                        string uid = uid_with_prefix.Substring(uid_with_prefix.IndexOf('_') + 1);
                                         temp_email_map[uid].is_processed = true;
                                         temp_email_map[uid].label_text = reader.GetTextReader(1).ReadToEnd();
                                         temp_email_map[uid].label_color = IntToLabelColor(reader.GetInt32(2));

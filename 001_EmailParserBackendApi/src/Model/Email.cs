@@ -28,6 +28,17 @@ namespace EmailParserBackendApi.Model
         public const string UID_FIELD = "#uid";
 
         /// <summary>
+        /// The email's standard fields: the constructor writes each of them, RemoveNonStandardFields
+        /// keeps them and Source.ReturnedFields offers them, in this order.
+        /// </summary>
+        public static readonly List<string> STANDARD_FIELD_NAMES = new List<string>
+        {
+            "Today_UTC", "YesterDay_UTC", "Today_Local", "YesterDay_Local", "EmailDateTime_UTC", "EmailDateTime_Local", "EmailDateTimeUnixEpoch_123",
+            "#subject", "SenderEmailAddress", "ReceiverEmailAddress", "SenderName", "ReceiverName",
+            "#from", "#to", "#cc", "#bcc", "#body_text", "#body_html", "#sent_date_time", "#raw_header", "#attached_file", UID_FIELD
+        };
+
+        /// <summary>
         /// Starts at -1 and is changed only by the constructor that takes a source.
         /// </summary>
         [XmlIgnore]
@@ -118,6 +129,17 @@ namespace EmailParserBackendApi.Model
             // hh is the 12-hour clock with no AM/PM marker, so 14:05 and 02:05 both give 02:05.
             fields.SetValue("#sent_date_time", downloaded_message.Date.ToString("yyyy-MM-dd hh:mm:ss"));
             fields.SetValue("#raw_header", downloaded_message.RawHeader);
+            fields.SetValue("Today_UTC", DateTime.UtcNow.ToString("yyyy-MM-dd"));
+            fields.SetValue("YesterDay_UTC", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+            fields.SetValue("Today_Local", DateTime.Now.ToString("yyyy-MM-dd"));
+            fields.SetValue("YesterDay_Local", DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"));
+            fields.SetValue("EmailDateTime_UTC", downloaded_message.Date.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+            fields.SetValue("EmailDateTime_Local", downloaded_message.Date.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+            fields.SetValue("EmailDateTimeUnixEpoch_123", new DateTimeOffset(downloaded_message.Date.ToUniversalTime()).ToUnixTimeSeconds().ToString());
+            fields.SetValue("SenderEmailAddress", downloaded_message.From.Email);
+            fields.SetValue("SenderName", downloaded_message.From.DisplayName);
+            fields.SetValues("ReceiverEmailAddress", downloaded_message.To.Cast<EmailAddress>().Select(to_recipient => to_recipient.Email).ToList());
+            fields.SetValues("ReceiverName", downloaded_message.To.Cast<EmailAddress>().Select(to_recipient => to_recipient.DisplayName).ToList());
             // A failure while reading attachment names is swallowed; names added before the
             // failure stay.
             try
@@ -150,8 +172,8 @@ namespace EmailParserBackendApi.Model
         }
 
         /// <summary>
-        /// Keeps only fields whose names are $ followed by at least one character: "$total" stays,
-        /// while "#subject" and a lone "$" are removed.
+        /// Keeps only the standard fields and those whose names are $ followed by at least one
+        /// character: "$total" and "#subject" stay, while a lone "$" is removed.
         /// </summary>
         public void RemoveNonStandardFields()
         {
@@ -160,7 +182,7 @@ namespace EmailParserBackendApi.Model
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^\$.+", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             // ToList copies the names first, so removing fields does not change the sequence being
             // enumerated.
-            foreach (var field_name in fields.GetFieldNames().Where((s) => { return (!regex.IsMatch(s)); }).ToList())
+            foreach (var field_name in fields.GetFieldNames().Where((s) => { return (!regex.IsMatch(s) && !STANDARD_FIELD_NAMES.Contains(s)); }).ToList())
                 fields.RemoveField(field_name);
 
         }

@@ -8,7 +8,8 @@ namespace EmailParserBackendApi.Model
         public static class FieldName
         {
             public const string ep_saved_attachments = "ep_saved_attachments";
-            public const string ep_email_datetime = "ep_email_datetime";
+            // The email's sent date and time, one of the standard fields.
+            public const string ep_email_datetime = "#sent_date_time";
         }
     }
 }

@@ -89,12 +89,19 @@ namespace EmailParserFrontendApp.InternalServices
             applying_backend_state = true;
             try
             {
-                ReplaceList(sources, Proxy.client.GetList(ListType.sources).OfType<Source>());
-                ReplaceList(filters, Proxy.client.GetList(ListType.filters).OfType<Filter>());
-                ReplaceList(parsers, Proxy.client.GetList(ListType.parsers).OfType<Parser>());
-                ReplaceList(fields, Proxy.client.GetList(ListType.fields).OfType<Field>());
-                ReplaceList(actions, Proxy.client.GetList(ListType.actions).OfType<Action>());
-                ReplaceList(groups, Proxy.client.GetGroupsList());
+                // all lists are read before any is replaced, so a failed read changes nothing
+                var new_sources = Proxy.client.GetList(ListType.sources).OfType<Source>().ToList();
+                var new_filters = Proxy.client.GetList(ListType.filters).OfType<Filter>().ToList();
+                var new_parsers = Proxy.client.GetList(ListType.parsers).OfType<Parser>().ToList();
+                var new_fields = Proxy.client.GetList(ListType.fields).OfType<Field>().ToList();
+                var new_actions = Proxy.client.GetList(ListType.actions).OfType<Action>().ToList();
+                var new_groups = Proxy.client.GetGroupsList().ToList();
+                ReplaceList(sources, new_sources);
+                ReplaceList(filters, new_filters);
+                ReplaceList(parsers, new_parsers);
+                ReplaceList(fields, new_fields);
+                ReplaceList(actions, new_actions);
+                ReplaceList(groups, new_groups);
                 own_updates_expected.Clear();
                 full_reload_needed = lists_resync_needed = groups_resync_needed = false;
             }
@@ -399,7 +406,19 @@ namespace EmailParserFrontendApp.InternalServices
                 own_updates_expected.TryGetValue(item.id, out expected);
                 own_updates_expected[item.id] = expected + 1;
             }
-            Proxy.client.UpdateItems(new ObservableCollection<Item>(items));
+            try
+            {
+                Proxy.client.UpdateItems(new ObservableCollection<Item>(items));
+            }
+            catch
+            {
+                // no event comes back for a failed update
+                foreach (var item in items)
+                {
+                    own_updates_expected[item.id]--;
+                }
+                throw;
+            }
         }
 
         private static void FlushPendingUpdates()
@@ -489,13 +508,14 @@ namespace EmailParserFrontendApp.InternalServices
         {
             foreach (var item in items.ToList())
             {
-                // a parser's fields go with it
-                if (item is Parser parser)
+                // a parser's fields and a source's filters go with it
+                foreach (var field in fields.Where(f => item is Parser && f.belongs_to_the_parser_id == item.id).ToList())
                 {
-                    foreach (var field in fields.Where(f => f.belongs_to_the_parser_id == parser.id).ToList())
-                    {
-                        fields.Remove(field);
-                    }
+                    fields.Remove(field);
+                }
+                foreach (var filter in filters.Where(f => item is Source && f.filters_email_from_the_email_source_id == item.id).ToList())
+                {
+                    filters.Remove(filter);
                 }
                 GetListOf(item).Remove(item);
             }

@@ -275,6 +275,10 @@ namespace EmailParserFrontendApp.LeftPanel
                 list_view.UnselectAll();
             }
             is_rebuilding = was_rebuilding;
+            if (!is_rebuilding)
+            {
+                SelectionChanged?.Invoke(this, GetCurrentlySelectedItemsAcrossLists2());
+            }
         }
 
         /// <summary>

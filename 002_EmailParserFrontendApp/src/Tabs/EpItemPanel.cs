@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -17,19 +19,29 @@ namespace EmailParserFrontendApp.Tabs
         }
 
         /// <summary>
-        /// First descendant of type T in the visual tree of depObj (depth first), or null.
+        /// First descendant of type T of depObj (depth first), or null. Parts not rendered yet
+        /// (no visual children) are searched through their logical children.
         /// </summary>
         public T GetChildOfType<T>(DependencyObject depObj) where T : DependencyObject
         {
             if (depObj == null) return null;
 
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
+            foreach (var child in GetChildren(depObj))
             {
-                var child = VisualTreeHelper.GetChild(depObj, i);
                 var result = (child as T) ?? GetChildOfType<T>(child);
                 if (result != null) return result;
             }
             return null;
+        }
+
+        private static IEnumerable<DependencyObject> GetChildren(DependencyObject depObj)
+        {
+            var count = depObj is Visual ? VisualTreeHelper.GetChildrenCount(depObj) : 0;
+            if (count > 0)
+            {
+                return Enumerable.Range(0, count).Select(i => VisualTreeHelper.GetChild(depObj, i));
+            }
+            return LogicalTreeHelper.GetChildren(depObj).OfType<DependencyObject>();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Text;
 using System.Windows;
@@ -11,6 +12,8 @@ namespace EmailParserFrontendApp.Tabs
     /// </summary>
     public partial class OutputPanel : UserControl
     {
+        private const int MAX_NODES = 5000;
+
         /// <summary>
         /// HTML received before the browser's document is ready.
         /// </summary>
@@ -25,6 +28,18 @@ namespace EmailParserFrontendApp.Tabs
                 is_document_ready = true;
                 AppendToDocument(pending_html.ToString());
                 pending_html.Clear();
+            };
+            // a clicked link must not replace the output: web links open in the browser
+            webbrowser_output.Navigating += (s, e) =>
+            {
+                if (is_document_ready && e.Uri != null)
+                {
+                    e.Cancel = true;
+                    if (e.Uri.Scheme == "http" || e.Uri.Scheme == "https")
+                    {
+                        try { Process.Start(e.Uri.ToString()); } catch { }
+                    }
+                }
             };
             Loaded += (s, e) =>
             {
@@ -65,6 +80,11 @@ namespace EmailParserFrontendApp.Tabs
                 }
                 dynamic document = webbrowser_output.Document;
                 document.body.insertAdjacentHTML("beforeEnd", html);
+                // the oldest output goes once the panel holds a lot
+                while (document.body.childNodes.length > MAX_NODES)
+                {
+                    document.body.removeChild(document.body.firstChild);
+                }
                 document.parentWindow.scrollTo(0, document.body.scrollHeight);
             }
             catch

@@ -157,8 +157,9 @@ private Assembly CompileToAssembly(string script)
 
         cp.ReferencedAssemblies.Add("System.dll");
         cp.ReferencedAssemblies.Add("System.Core.dll");
+        // These three and System.IO.dll are facades, found in the runtime's Facades folder.
+        cp.CompilerOptions = "-lib:\"" + System.IO.Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "Facades") + "\"";
         cp.ReferencedAssemblies.Add("System.Linq.dll");
-        cp.ReferencedAssemblies.Add("System.Text.dll");
         cp.ReferencedAssemblies.Add("System.Text.RegularExpressions.dll");
         cp.ReferencedAssemblies.Add("System.IO.dll");
         cp.ReferencedAssemblies.Add("System.Collections.Specialized.dll");

@@ -967,22 +967,7 @@ namespace EmailParserBackendApi.Model.Sources
 
             // A fixed list. Its order is the display order of built-in fields, not the order they
             // are produced in.
-            return new List<string>
-                    {
-                            "Today_UTC",
-                            "YesterDay_UTC",
-                            "Today_Local",
-                            "YesterDay_Local",
-                            "EmailDateTime_UTC",
-                            "EmailDateTime_Local",
-                            "EmailDateTimeUnixEpoch_123",
-                            "Subject",
-                            "SenderEmailAddress",
-                            "ReceiverEmailAddress",
-                            "SenderName",
-                            "ReceiverName",
-
-                        };
+            return new List<string>(Email.STANDARD_FIELD_NAMES);
 
         }
 

@@ -406,7 +406,7 @@ namespace EmailParserBackendApi.Model.Sources
             }
 
             // Move the file
-            string source_file_path = email_being_moved.fields.GetValue("_pd_full_path_and_filename");
+            string source_file_path = email_being_moved.fields.GetValue(Email.UID_FIELD);
             if (!File.Exists(source_file_path)) { throw new Exception("Tried to move the file " + source_file_path + " but it appears to be missing."); }
             string file_name_without_path = Path.GetFileName(source_file_path);
             OutputHandler.SendMessage("Moving from " + file_name_without_path + " to path: " + label_or_folder_name, OutputHandler.MessageType.general);

@@ -602,9 +602,9 @@ namespace EmailParserBackendApi.Model.Sources
                     // case included.
                     bool was_folder_created_ok = cached_logged_on_imap_interface.CreateFolder(destination_label_or_folder_name);
                 }
-                // The UID comes from the "ims_uid" field of the email. The true argument makes the
+                // The UID comes from the uid field of the email. The true argument makes the
                 // value count as a UID, not a sequence number.
-                bool was_move_successful = cached_logged_on_imap_interface.MoveMessages(email_being_moved.fields.GetValue("ims_uid"), true, destination_label_or_folder_name);
+                bool was_move_successful = cached_logged_on_imap_interface.MoveMessages(email_being_moved.fields.GetValue(Email.UID_FIELD), true, destination_label_or_folder_name);
                 // Once the move has run, the expunge removes the messages flagged as deleted from
                 // the folder.
                 bool was_delete_old_copy_successful = cached_logged_on_imap_interface.Expunge();//Expunge the move, meaning delete it from its old folder

@@ -584,9 +584,9 @@ using System.Web;
                             }
                         }
 
-                        // The message to move is identified by the email's "id" field, not by a
+                        // The message to move is identified by the email's uid field, not by a
                         // uid argument.
-                        cached_client.Me.Messages[email_being_moved.fields.GetValue("id")].Move(destination_folder_name_and_id_when_moving_emails.Item2).Request().PostAsync().Wait();
+                        cached_client.Me.Messages[email_being_moved.fields.GetValue(Email.UID_FIELD)].Move(destination_folder_name_and_id_when_moving_emails.Item2).Request().PostAsync().Wait();
                     }
                 }
                 catch (Exception err)

@@ -111,6 +111,8 @@ namespace EmailParserFrontendApp.LeftPanel.Arrows
                 main_window.left_panel.ep_items_groups_tabs.SelectedGroupChanged += Ep_items_groups_tabs_SelectedGroupChanged;
 
                 ItemsStore.ItemGraphUpdated += ItemsStore_ItemGraphUpdated;
+                // a collapsed or expanded list moves the items below it
+                CollapsedFiltersAndFieldsLists.ItemCollapsedStateChanged += ItemsStore_ItemGraphUpdated;
             }
             catch { }
         }

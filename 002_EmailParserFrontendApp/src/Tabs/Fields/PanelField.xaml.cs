@@ -405,20 +405,21 @@ namespace EmailParserFrontendApp.Tabs.Fields
                 // reads them back.
                 var text_to_display = "text -> {email part}";
                 var field_category = "text -> {other field}";
-                // The value stored in get_field_from is this exact text. Other code compares
-                // against the same literals, e.g. "text -> {Email Body}" and "text -> {Email
-                // Header}", so the strings must change together.
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Header}", actual_field_name = "text -> {Email Header}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Date}", actual_field_name = "text -> {Email Date}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Body}", actual_field_name = "text -> {Email Body}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Body HTML}", actual_field_name = "text -> {Email Body HTML}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Sender}", actual_field_name = "text -> {Email Sender}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Subject}", actual_field_name = "text -> {Email Subject}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients To}", actual_field_name = "text -> {Email Recipients To}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients Cc}", actual_field_name = "text -> {Email Recipients Cc}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients Bcc}", actual_field_name = "text -> {Email Recipients Bcc}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email To Address}", actual_field_name = "text -> {Email To Address}", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Start Absolute File Path}", actual_field_name = "text -> {Start Absolute File Path}", category = text_to_display });
+                // The value stored in get_field_from is the backend's name of the email's standard
+                // field, e.g. "#body_text" for "text -> {Email Body}". Other code compares against
+                // the same names, so the strings must change together. For a folder source the uid
+                // is the path of the email's file.
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Header}", actual_field_name = "#raw_header", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Date}", actual_field_name = "#sent_date_time", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Body}", actual_field_name = "#body_text", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Body HTML}", actual_field_name = "#body_html", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Sender}", actual_field_name = "#from", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Subject}", actual_field_name = "#subject", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients To}", actual_field_name = "#to", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients Cc}", actual_field_name = "#cc", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients Bcc}", actual_field_name = "#bcc", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email To Address}", actual_field_name = "ReceiverEmailAddress", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Start Absolute File Path}", actual_field_name = "#uid", category = text_to_display });
                 combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Parent Directory Absolute File Path}", actual_field_name = "text -> {Parent Directory Absolute File Path}", category = text_to_display });
 
                 foreach (var f in list_of_fields_in_this_parser)
@@ -509,9 +510,9 @@ namespace EmailParserFrontendApp.Tabs.Fields
 
                         // Email Body becomes Email Body HTML for an HTML tag field. Any other
                         // source leaves the new field's default, which is also Email Body HTML.
-                        if ((this.combobox_capture_field_from.SelectedValue as string).Equals("text -> {Email Body}"))
+                        if ((this.combobox_capture_field_from.SelectedValue as string).Equals("#body_text"))
                         {
-                            new_field_with_appropriate_values.get_field_from = "text -> {Email Body HTML}"; //text from the HTML tag in the email body.
+                            new_field_with_appropriate_values.get_field_from = "#body_html"; //text from the HTML tag in the email body.
                         }
                     }
                     else if (new_field_with_appropriate_values is FieldAttachmentReader)
@@ -574,7 +575,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
 
                     if (field_from_cache is FieldAttachmentReader)
                     {
-                        field_from_cache.get_field_from = "text -> {Email Header}";
+                        field_from_cache.get_field_from = "#raw_header";
                     }
                     else
                     {
@@ -621,7 +622,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                     convert_html_to_plain_text = false,
                     enabled = true,
                     name = "",
-                    get_field_from = "text -> {Email Body}",
+                    get_field_from = "#body_text",
                     start_delimiter_type = FieldStartsWithContinuesUntil.DelimiterType.text,
                     start_delimiter = "",
                     start_line_pos = 1,
@@ -645,7 +646,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                 new_field.convert_html_to_plain_text = false;
                 new_field.name = "";
                 new_field.ignore_case = true;
-                new_field.get_field_from = "text -> {Email Body}";
+                new_field.get_field_from = "#body_text";
 
                 new_field.remove_blank_lines = false;
                 new_field.remove_all_line_breaks = false;
@@ -678,7 +679,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                     convert_html_to_plain_text = false,
                     name = "",
                     expression = "",
-                    get_field_from = "text -> {Email Body}"
+                    get_field_from = "#body_text"
                 };
             }
 
@@ -701,7 +702,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                     tag_class = "",
                     tag_id = "",
                     css_property_name_values = new System.Collections.ObjectModel.ObservableCollection<NameValueTuple>(),
-                    get_field_from = "text -> {Email Body HTML}",
+                    get_field_from = "#body_html",
                 };
             }
 
@@ -717,7 +718,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                     has_multiple_values = false,
                     convert_html_to_plain_text = false,
                     name = "",
-                    get_field_from = "text -> {Email Header}",
+                    get_field_from = "#raw_header",
                 };
             }
 
@@ -736,7 +737,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                     convert_html_to_plain_text = false,
                     referenced_assemblies = new System.Collections.ObjectModel.ObservableCollection<string>(),
                     name = "",
-                    get_field_from = "text -> {Email Body}",
+                    get_field_from = "#body_text",
                     script = Properties.Resources.SampleScriptFieldCS,
                 };
             }
@@ -751,7 +752,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                 has_multiple_values = false,
                 convert_html_to_plain_text = false,
                 name = "",
-                get_field_from = "text -> {Email Body}",
+                get_field_from = "#body_text",
             };
         }
 
