@@ -286,24 +286,19 @@ namespace CloudStandIn
             int n = 0;
             foreach (string part in text.Split(new[] { "--" + boundary }, StringSplitOptions.None))
             {
-                string p = part.Replace("\r\n", "\n");
+                string p = part.Replace("\r\n", "\n").TrimStart('\n');
                 if (p.Trim().Length == 0 || p.StartsWith("--"))
                     continue;
-                // The part's own headers, then the HTTP request.
-                int request_start = p.IndexOf("\n\n", p.TrimStart('\n').Length == p.Length ? 0 : p.Length - p.TrimStart('\n').Length);
-                string request = p.Substring(request_start + 2);
-                string[] lines = request.Split('\n');
+                // The part's own headers, then the HTTP request: request line, headers, body. The
+                // outer request's token stands for every part.
+                string[] lines = p.Substring(p.IndexOf("\n\n") + 2).Split('\n');
                 string[] request_line = lines[0].Trim().Split(' ');
-                string account = outer_account;
                 int i = 1;
-                for (; i < lines.Length && lines[i].Trim().Length > 0; i++)
-                {
-                    if (lines[i].StartsWith("Authorization:", StringComparison.OrdinalIgnoreCase) && lines[i].Contains("Bearer "))
-                        account = Store.AccountOfToken(lines[i].Substring(lines[i].IndexOf("Bearer ") + 7).Trim());
-                }
+                while (i < lines.Length && lines[i].Trim().Length > 0)
+                    i++;
                 string part_body = string.Join("\n", lines.Skip(i + 1)).Trim();
                 Uri url = new Uri(new Uri(Http.base_address), request_line[1]);
-                Answer a = Call(account, request_line[0], url.PathAndQuery, Encoding.UTF8.GetBytes(part_body));
+                Answer a = Call(outer_account, request_line[0], url.PathAndQuery, Encoding.UTF8.GetBytes(part_body));
                 answer.Append("--" + answer_boundary + "\r\n");
                 answer.Append("Content-Type: application/http\r\nContent-ID: <response-" + (++n) + ">\r\n\r\n");
                 answer.Append("HTTP/1.1 " + a.status + " " + (HttpStatusCode)a.status + "\r\n");

@@ -258,12 +258,9 @@ namespace EmailParserBackendApi.Api
                     var item = ItemsStore.GetItemFromId(aws_lambda_action_id);
                     if (item == null)
                     {
-                        // This WebFaultException is caught just below and rewrapped as a plain
-                        // FaultException, so the client receives only the message, not the HTTP
-                        // status.
-                        throw new WebFaultException<string>(
-                            "Item with id " + aws_lambda_action_id + " was not found.",
-                            HttpStatusCode.BadRequest);
+                        // A plain FaultException: Mono's WCF has no WebFaultException<T>, and the
+                        // catch below passes on only the message anyway.
+                        throw new FaultException("Item with id " + aws_lambda_action_id + " was not found.");
                     }
 
                     if (!(item is ActionAwsLambda))

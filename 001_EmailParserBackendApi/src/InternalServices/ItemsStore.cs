@@ -145,11 +145,12 @@ namespace EmailParserBackendApi.InternalServices {
                     modified_the_loaded_xml = true;
                 }
                 // Remove all non-XML characters matching the following Unicode ranges:
-                // - 0x00 - 0x1F  → C0 control characters (except some allowed exceptions)
+                // - 0x00 - 0x1F  → C0 control characters (except tab, line feed and carriage return)
                 // - 0xD800 - 0xDFFF → Unpaired UTF-16 surrogate halves
                 // - 0xFFFE - 0xFFFF → Special characters that are invalid in XML
-                // - \u1F150-\u1F1FF -> Unicode enclosed flags, these don't seem to be supported in xml ...
-                string cleanedXml = Regex.Replace(config_xml, @"[\x00-\x1F\x7F\uFFFE\uFFFF\u1F150-\u1F170\uFEFF]", "");
+                // - U+1F150-U+1F170 -> Unicode enclosed letters, these don't seem to be supported in
+                //   xml ... (one surrogate pair each: a regular expression cannot name them with \u)
+                string cleanedXml = Regex.Replace(config_xml, @"[\x00-\x08\x0B\x0C\x0E-\x1F\x7F\uFFFE\uFFFF\uFEFF]|\uD83C[\uDD50-\uDD70]", "");
                 // A length change means something was stripped, so the file will be written back
                 // in the cleaned form.
                 if (cleanedXml.Length != config_xml.Length) {

@@ -188,8 +188,23 @@ namespace EmailParserBackendApi.Model
         }
 
 
+        /// <summary>
+        /// Makes the email's fields what a script holds in field_set: a field whose values differ
+        /// takes field_set's values, and a field that field_set no longer has is removed.
+        /// </summary>
         public void CompareAndUpdateFieldsOnEmail(NameValueCollection field_set)
-        { }
+        {
+            foreach (string field_name in fields.GetFieldNames())
+                if (field_set.GetValues(field_name) == null)
+                    fields.RemoveField(field_name);
+            foreach (string field_name in field_set.AllKeys)
+            {
+                if (field_name == null) continue;
+                List<string> new_values = (field_set.GetValues(field_name) ?? new string[0]).ToList();
+                if (!fields.ContainsFieldName(field_name) || !fields.GetValues(field_name).SequenceEqual(new_values))
+                    fields.SetValues(field_name, new_values);
+            }
+        }
 
         /// <summary>
         /// Strips angle brackets, double quotes, parentheses and every space, so "(x y)" becomes

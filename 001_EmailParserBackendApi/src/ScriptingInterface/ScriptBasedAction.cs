@@ -25,7 +25,7 @@ namespace EmailParserBackendApi.ScriptingInterface
             // An unknown name throws here, before any event or output is sent.
             if(action_to_call==null)
             {
-                throw new Exception("Attempting to call action named \"" + action_name + Environment.NewLine);
+                throw new Exception("Attempting to call action named \"" + action_name + "\", but no action has that name." + Environment.NewLine);
             }
 
             // run_with_the_fields_from_this_email must be set before calling, or this line throws
@@ -44,6 +44,11 @@ namespace EmailParserBackendApi.ScriptingInterface
             var history_id = EmailParserBackendApi.InternalServices.OutputHandler.SendMessage("--- " + "CALLING ACTION" + " ---",
                 InternalServices.OutputHandler.MessageType.title, null, null, null, action_to_call.id, action_to_call.name);
             action_to_call.Run();
+
+            // The script goes on with the fields as the called action left them, and the script
+            // action writes them back to the email when the script ends.
+            field_set.Clear();
+            field_set.Add(run_with_the_fields_from_this_email.fields.ToNameValueCollection());
         }
 
         public EmailParserBackendApi.Model.Email run_with_the_fields_from_this_email;

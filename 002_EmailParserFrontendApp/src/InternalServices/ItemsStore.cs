@@ -317,12 +317,17 @@ namespace EmailParserFrontendApp.InternalServices
         }
 
         /// <summary>
-        /// A Move(old, new) of an ObservableCollection, as the backend's MoveItems2 (put in front of
-        /// the item that follows the new place) or, when moving to the end, as adjacent swaps.
+        /// A Move(old, new) of an ObservableCollection: a swap of neighbours, else the backend's
+        /// MoveItems2 (put in front of the item that follows the new place) or, when moving to the
+        /// end, adjacent swaps.
         /// </summary>
         private static void PushMove(ListType list_type, int count, int old_index, int new_index)
         {
-            if (new_index < old_index)
+            if (Math.Abs(new_index - old_index) == 1)
+            {
+                Proxy.client.SwapItems(list_type, new ObservableCollection<SwapPair> { new SwapPair() { index_a = old_index, index_b = new_index } });
+            }
+            else if (new_index < old_index)
             {
                 Proxy.client.MoveItems2(list_type, new ObservableCollection<int> { old_index }, new_index);
             }
@@ -518,6 +523,10 @@ namespace EmailParserFrontendApp.InternalServices
                     filters.Remove(filter);
                 }
                 GetListOf(item).Remove(item);
+                if (CollapsedFiltersAndFieldsLists.IsCollapsedItem(item.id))
+                {
+                    CollapsedFiltersAndFieldsLists.SetCollapsedItem(item.id, false);
+                }
             }
         }
 
@@ -540,6 +549,11 @@ namespace EmailParserFrontendApp.InternalServices
                 if (item is Parser)
                 {
                     new_parser_ids.Add(clone.id);
+                }
+                // a clone's filters or fields list starts as collapsed as its original's
+                if (CollapsedFiltersAndFieldsLists.IsCollapsedItem(item.id))
+                {
+                    CollapsedFiltersAndFieldsLists.SetCollapsedItem(clone.id, true);
                 }
             }
 

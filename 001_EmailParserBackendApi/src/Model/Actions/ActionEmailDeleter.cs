@@ -28,7 +28,7 @@ namespace EmailParserBackendApi.Model.Actions
             Item associated_email_source = EmailParserBackendApi.InternalServices.ItemsStore.GetItemFromId(EmailProcessor.email_being_processed.associated_email_source_id);
             if (associated_email_source == null || (associated_email_source is EmailParserBackendApi.Model.Sources.Source) == false)
                 throw new Exception("It looks like the configuration has a problem and this action is being executed without having an email source associated.");
-            (associated_email_source as Source).DeleteEmail(EmailProcessor.email_being_processed.fields.GetValue(FieldNames.EMAIL_SUBJECT));
+            (associated_email_source as Source).DeleteEmail(EmailProcessor.email_being_processed.fields.GetValue(Email.UID_FIELD));
         }
 
         public override List<string> ActionGetAddedFields()

@@ -189,7 +189,7 @@ namespace EmailParserBackendApi.Model.Actions
                                 {
                                     (request.Content as MultipartFormDataContent).Add(new StringContent(ReplacePlaceHoldersWithFieldValues(name_value_i.value, EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None)), name_value_i.name);
                                 }
-                                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                                // The content keeps its multipart/form-data type with the boundary its parts are cut by.
                                 break;
                             }
                         case BodyType.None:

@@ -106,8 +106,11 @@ namespace EmailParserBackendApi.Model.Actions
                 posts_to_send.Add(post_to_send);
             }
 
-            string iftttWebHookURL = "https://maker.ifttt.com/trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + this.ifttt_webhook_key;
-            string iftttWebHookURLForLog = "https://maker.ifttt.com/trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + "********";
+            // The service address is an app setting, so that it can point at another server.
+            string ifttt_base_uri = System.Configuration.ConfigurationManager.AppSettings["IftttBaseUri"] ?? "https://maker.ifttt.com/";
+            if (!ifttt_base_uri.EndsWith("/")) ifttt_base_uri += "/";
+            string iftttWebHookURL = ifttt_base_uri + "trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + this.ifttt_webhook_key;
+            string iftttWebHookURLForLog = ifttt_base_uri + "trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + "********";
 
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             using (var http_client = new HttpClient())

@@ -83,7 +83,8 @@ protected override void RunSpecific()
             if (potentialConstructor != null && potentialConstructor.IsPublic)
             {
                 var objectInstance = potentialConstructor.Invoke(null) as ScriptingInterface.ScriptBasedAction;
-                System.Net.Mail.MailMessage email_for_script = InternalServices.ItemsStore.ConvertToSystemNetMailMessage(new MailBee.Mime.MailMessage());
+                // The script gets the email being processed (an email made only of fields has no message).
+                System.Net.Mail.MailMessage email_for_script = InternalServices.ItemsStore.ConvertToSystemNetMailMessage(InternalServices.EmailProcessor.email_being_processed.mailbee_email ?? new MailBee.Mime.MailMessage());
                 if (objectInstance != null)
                 {
                     try
@@ -92,7 +93,7 @@ protected override void RunSpecific()
                         NameValueCollection original_fields = new NameValueCollection(
                             InternalServices.EmailProcessor.email_being_processed.fields.ToNameValueCollection());
                         var fields_for_script = InternalServices.EmailProcessor.email_being_processed.fields.ToNameValueCollection();
-                        objectInstance.Run(email_for_script, fields_for_script); // email has no recipient and no subject, but that's not necessary for this task
+                        objectInstance.Run(email_for_script, fields_for_script);
 
                         InternalServices.EmailProcessor.email_being_processed.fields = new FieldValueList(fields_for_script);
 

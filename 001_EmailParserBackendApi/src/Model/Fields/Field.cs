@@ -195,8 +195,8 @@ namespace EmailParserBackendApi.Model.Fields
                     // Did the user specify that all the empty lines should be removed from the email text?
                     if (remove_empty_lines)
                     {
-                        // Remove all runs of 2 or more line breaks
-                        text = System.Text.RegularExpressions.Regex.Replace(text, @"(\r)?(\n){2,}", "", System.Text.RegularExpressions.RegexOptions.Multiline);
+                        // Collapse each run of 2 or more line breaks (CRLF or LF) into its first one
+                        text = System.Text.RegularExpressions.Regex.Replace(text, @"(\r?\n)(\r?\n)+", "$1", System.Text.RegularExpressions.RegexOptions.Multiline);
                     }
                 }
             }

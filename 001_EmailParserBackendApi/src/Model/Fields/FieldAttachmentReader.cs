@@ -48,16 +48,28 @@ namespace EmailParserBackendApi.Model.Fields
                 return results;
             }
             string pdf_convert_options = "";
+            // Poppler's pdftotext (used where the Assets exe is absent) has no -autospace, and its
+            // page range is -f first -l last.
+            bool poppler = GetPDFToText() == "pdftotext";
             if (pdf_sort_text_by_position)
                 pdf_convert_options += "-layout ";
             else
                 pdf_convert_options += "-raw ";
-            if (pdf_auto_spacing)
-                pdf_convert_options += "-autospace on ";
+            if (poppler)
+            {
+                Match page_range = Regex.Match(pdf_page_range, @"^\s*(\d+)\s*(-\s*(\d+))?\s*$");
+                if (page_range.Success)
+                    pdf_convert_options += "-f " + page_range.Groups[1].Value + " -l " + (page_range.Groups[3].Success ? page_range.Groups[3].Value : page_range.Groups[1].Value);
+            }
             else
-                pdf_convert_options += "-autospace off ";
-            if (Regex.IsMatch(pdf_page_range, @"^(\d Of the +-)*"))
-                pdf_convert_options += "-f " + pdf_page_range;
+            {
+                if (pdf_auto_spacing)
+                    pdf_convert_options += "-autospace on ";
+                else
+                    pdf_convert_options += "-autospace off ";
+                if (Regex.IsMatch(pdf_page_range, @"^(\d Of the +-)*"))
+                    pdf_convert_options += "-f " + pdf_page_range;
+            }
             foreach (MailBee.Mime.Attachment att in attachments)
             {
                 bool include = false;
@@ -133,7 +145,13 @@ namespace EmailParserBackendApi.Model.Fields
                     }
                 }
                 else if (Regex.IsMatch(fname, @"\.htm$", RegexOptions.IgnoreCase)
-                   || Regex.IsMatch(fname, @"\.html$", RegexOptions.IgnoreCase)
+                   || Regex.IsMatch(fname, @"\.html$", RegexOptions.IgnoreCase))
+                {
+                    // pdftotext cannot read HTML: it is converted here.
+                    retval = new HtmlToText().Convert(fname);
+                    return retval;
+                }
+                else if (Regex.IsMatch(fname, @"\.pdf$", RegexOptions.IgnoreCase)
                    || Regex.IsMatch(fname, @"\.rtf$", RegexOptions.IgnoreCase)
                    || Regex.IsMatch(fname, @"\.doc$", RegexOptions.IgnoreCase)
                    || Regex.IsMatch(fname, @"\.docx$", RegexOptions.IgnoreCase))
@@ -189,7 +207,8 @@ namespace EmailParserBackendApi.Model.Fields
             string file = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Assets\\pdftotext.exe";
             if (!File.Exists(file))
             {
-                throw new Exception("The following required file not found: " + file);
+                // Elsewhere (Linux) poppler's pdftotext is taken from the PATH.
+                return "pdftotext";
             }
             return file;
         }

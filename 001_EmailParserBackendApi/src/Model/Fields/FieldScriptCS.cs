@@ -151,7 +151,7 @@ namespace EmailParserBackendApi.Model.Fields
 			parameters.ReferencedAssemblies.Add("System.Net.Http.dll");
 			parameters.ReferencedAssemblies.Add("System.Xml.dll");
 			parameters.ReferencedAssemblies.Add("System.Xml.Linq.dll");
-			parameters.ReferencedAssemblies.Add(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HtmlAgilityPack.dll"));
+			parameters.ReferencedAssemblies.Add(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "HtmlAgilityPack.dll"));
 
 			foreach (string assembly_name in referenced_assemblies)
 			{
