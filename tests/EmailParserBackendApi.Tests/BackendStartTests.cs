@@ -90,8 +90,9 @@ namespace EmailParserBackendApi.Tests
 
         public static BackendRun Start()
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "email_parser_api.exe");
-            var setup = new AppDomainSetup() { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = exe + ".config" };
+            string folder = Path.GetDirectoryName(typeof(BackendRun).Assembly.Location);
+            string exe = Path.Combine(folder, "email_parser_api.exe");
+            var setup = new AppDomainSetup() { ApplicationBase = folder, ConfigurationFile = exe + ".config" };
             var run = new BackendRun() { domain = AppDomain.CreateDomain("backend " + Guid.NewGuid().ToString("N"), null, setup) };
             run.main = Task.Run(() => run.domain.ExecuteAssembly(exe));
             for (int i = 0; i < 100 && !run.Get<bool>("host_opened"); i++)

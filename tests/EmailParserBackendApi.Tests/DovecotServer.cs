@@ -30,6 +30,7 @@ namespace EmailParserBackendApi.Tests
         public readonly int pop3s_port;
         readonly string folder;
         readonly string config;
+        readonly Process server;
 
         public DovecotServer()
         {
@@ -80,7 +81,8 @@ namespace EmailParserBackendApi.Tests
                 "protocol pop3 {", "  mail_max_userip_connections = 50", "}",
                 ""
             }));
-            Run(Tool("dovecot"), "-c " + config);
+            // In the foreground as a child process: a daemon would keep the output pipes of Run open.
+            server = Process.Start(new ProcessStartInfo(Tool("dovecot"), "-F -c " + config) { UseShellExecute = false });
 
             DateTime give_up = DateTime.Now.AddSeconds(30);
             while (true)
@@ -93,7 +95,7 @@ namespace EmailParserBackendApi.Tests
                 }
                 catch (Exception e) when (e is SocketException || e is IOException || e is ImapProtocolException)
                 {
-                    if (DateTime.Now > give_up)
+                    if (server.HasExited || DateTime.Now > give_up)
                         throw new Exception("Dovecot did not start: " + Log());
                     Thread.Sleep(100);
                 }
@@ -223,6 +225,14 @@ namespace EmailParserBackendApi.Tests
                 Run(Tool("doveadm"), "-c " + config + " stop");
             }
             catch (Exception)
+            {
+            }
+            try
+            {
+                if (!server.WaitForExit(10000))
+                    server.Kill();
+            }
+            catch (InvalidOperationException)
             {
             }
             try

@@ -76,12 +76,14 @@ namespace EmailParserBackendApi.Tests
                     name = "script",
                     filters_email_from_the_email_source_id = folder.source.id,
                     apply_script_filter_cs = true,
+                    // The script uses System.Xml, which only the filter's own reference list brings in.
+                    script_cs_referenced_assemblies = new List<string> { "System.Xml.dll" },
                     script_filter_cs =
                         "using System.Net.Mail;\n" +
                         "public class InvoicesFromAlice : EmailParserBackendApi.ScriptingInterface.ScriptBasedEmailFilter {\n" +
                         "    public override bool FilterEmail(MailMessage msg) {\n" +
                         "        Print(\"script saw \" + msg.From.Address + \" / \" + msg.Subject);\n" +
-                        "        return msg.From.Address == \"alice@shop.example\" && msg.Subject.StartsWith(\"Invoice\");\n" +
+                        "        return msg.From.Address == \"alice@shop.example\" && System.Xml.XmlConvert.ToBoolean(msg.Subject.StartsWith(\"Invoice\") ? \"true\" : \"false\");\n" +
                         "    }\n" +
                         "}\n"
                 });

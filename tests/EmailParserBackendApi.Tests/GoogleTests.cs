@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using EmailParserBackendApi.InternalServices;
@@ -30,12 +32,12 @@ namespace EmailParserBackendApi.Tests
             TestEnvironment.EnsureInitialized();
             this.server = server;
             string base_address = server.Start();
-            TestEnvironment.SetAppSetting("GoogleAuthorizeUri", base_address + "/o/oauth2/v2/auth");
-            TestEnvironment.SetAppSetting("GoogleTokenUri", base_address + "/token");
-            TestEnvironment.SetAppSetting("GmailApiBaseUri", base_address + "/");
-            TestEnvironment.SetAppSetting("GmailApiBatchUri", base_address + "/batch/gmail/v1");
-            TestEnvironment.SetAppSetting("DriveApiBaseUri", base_address + "/drive/v3/");
-            TestEnvironment.SetAppSetting("SheetsApiBaseUri", base_address + "/");
+            SetSetting("GoogleAuthorizeUri", base_address + "/o/oauth2/v2/auth");
+            SetSetting("GoogleTokenUri", base_address + "/token");
+            SetSetting("GmailApiBaseUri", base_address + "/");
+            SetSetting("GmailApiBatchUri", base_address + "/batch/gmail/v1");
+            SetSetting("DriveApiBaseUri", base_address + "/drive/v3/");
+            SetSetting("SheetsApiBaseUri", base_address + "/");
             service = new Api.Service() { settings_not_saved_flag = new ManualResetEvent(false) };
             OAuthHandler.settings_not_saved_flag = service.settings_not_saved_flag;
         }
@@ -47,6 +49,25 @@ namespace EmailParserBackendApi.Tests
         }
 
         // ---- helpers ----
+
+        /// <summary>
+        /// Mono's configuration system keeps the configuration it read first (the test host's) and its
+        /// RefreshSection does nothing, so under Mono the value is set in that kept configuration.
+        /// </summary>
+        private static void SetSetting(string key, string value)
+        {
+            object config_system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            var kept = ConfigurationManager.AppSettings != null && config_system != null
+                ? config_system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(config_system) as Configuration
+                : null;
+            if (kept == null)
+            {
+                TestEnvironment.SetAppSetting(key, value);
+                return;
+            }
+            kept.AppSettings.Settings.Remove(key);
+            kept.AppSettings.Settings.Add(key, value);
+        }
 
         private static string NewAccount()
         {

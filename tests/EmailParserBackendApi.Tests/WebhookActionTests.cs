@@ -135,14 +135,6 @@ namespace EmailParserBackendApi.Tests
             }
         }
 
-        static void TmpSetAppSetting(string key, string value)
-        {
-            System.Web.HttpUtility.UrlEncode("");
-            System.Collections.Specialized.NameValueCollection settings = System.Configuration.ConfigurationManager.AppSettings;
-            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(settings, false);
-            settings.Set(key, value);
-        }
-
         const string FieldNamesSubject = EmailParserBackendApi.Model.Items.FieldNames.EMAIL_SUBJECT;
 
         [Fact]
@@ -151,7 +143,7 @@ namespace EmailParserBackendApi.Tests
             using (HttpRecorder recorder = new HttpRecorder())
             using (EmailFolder folder = new EmailFolder("ifttt"))
             {
-                TmpSetAppSetting("IftttBaseUri", recorder.base_uri);
+                TestEnvironment.SetAppSetting("IftttBaseUri", recorder.base_uri);
                 try
                 {
                     folder.Add(new ActionIFTTT { name = "ifttt", apply_to_output_from_id = folder.source.id, ifttt_event_name = "new order", ifttt_webhook_key = "key-1", fields_to_send = new List<string> { "$order", "$items", FieldNamesSubject } });
@@ -160,7 +152,7 @@ namespace EmailParserBackendApi.Tests
 
                     string output = folder.Process(Invoice(folder));
                     log.WriteLine(output);
-                    log.WriteLine("SECOND " + folder.Process(folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter))));
+                    folder.Process(folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter)));
 
                     List<HttpRecorder.Request> posts = recorder.Requests;
                     Assert.All(posts, p => Assert.Equal("POST", p.method));
@@ -177,7 +169,7 @@ namespace EmailParserBackendApi.Tests
                 }
                 finally
                 {
-                    try { TmpSetAppSetting("IftttBaseUri", "https://maker.ifttt.com/"); } catch (Exception e) { log.WriteLine("RESTORE FAILED " + e); }
+                    TestEnvironment.SetAppSetting("IftttBaseUri", "https://maker.ifttt.com/");
                 }
             }
         }

@@ -2058,6 +2058,7 @@ namespace EmailParserBackendApi.Api
                             foreach (var item in to_move)
                             {
                                 ItemsStore.sources.Insert(index_of_new_place, item);
+                                ans.Add(OutputHandler.SendEvent(new Event { ep_item_id = item.id, event_type = EventType.item_moved, item_moved_new_index = index_of_new_place }));
                             }
 
                             break;
@@ -2090,6 +2091,7 @@ namespace EmailParserBackendApi.Api
                             foreach (var item in to_move)
                             {
                                 ItemsStore.filters.Insert(index_of_new_place, item);
+                                ans.Add(OutputHandler.SendEvent(new Event { ep_item_id = item.id, event_type = EventType.item_moved, item_moved_new_index = index_of_new_place }));
                             }
 
                             break;
@@ -2122,6 +2124,7 @@ namespace EmailParserBackendApi.Api
                             foreach (var item in to_move)
                             {
                                 ItemsStore.parsers.Insert(index_of_new_place, item);
+                                ans.Add(OutputHandler.SendEvent(new Event { ep_item_id = item.id, event_type = EventType.item_moved, item_moved_new_index = index_of_new_place }));
                             }
 
                             break;
@@ -2154,6 +2157,7 @@ namespace EmailParserBackendApi.Api
                             foreach (var item in to_move)
                             {
                                 ItemsStore.fields.Insert(index_of_new_place, item);
+                                ans.Add(OutputHandler.SendEvent(new Event { ep_item_id = item.id, event_type = EventType.item_moved, item_moved_new_index = index_of_new_place }));
                             }
 
                             break;
@@ -2186,6 +2190,7 @@ namespace EmailParserBackendApi.Api
                             foreach (var item in to_move)
                             {
                                 ItemsStore.actions.Insert(index_of_new_place, item);
+                                ans.Add(OutputHandler.SendEvent(new Event { ep_item_id = item.id, event_type = EventType.item_moved, item_moved_new_index = index_of_new_place }));
                             }
 
                             break;

@@ -214,10 +214,24 @@ namespace EmailParserBackendApi.Model.Actions
                     break;
 
                 case HtmlNodeType.Text:
-                    // script and style must not be output
+                    // style must not be output
                     string parentName = node.ParentNode.Name;
-                    if ((parentName == "script") || (parentName == "style"))
+                    if (parentName == "style")
                         break;
+
+                    // Output items are scripts: their messages are the quoted 'content' strings,
+                    // and a field table is the HTML between the first '<' and the last '>'.
+                    if (parentName == "script")
+                    {
+                        string script_text = ((HtmlTextNode)node).Text;
+                        foreach (Match content in Regex.Matches(script_text, @"'content' : '((?:[^'\\]|\\.)*)'"))
+                            outText.Write(ConvertToPlainText(Regex.Unescape(content.Groups[1].Value)) + "\r\n");
+                        int table_start = script_text.IndexOf('<');
+                        int table_end = script_text.LastIndexOf('>');
+                        if (table_start >= 0 && table_end > table_start)
+                            outText.Write(ConvertToPlainText(script_text.Substring(table_start, table_end - table_start + 1)) + "\r\n");
+                        break;
+                    }
 
                     // get text
                     html = ((HtmlTextNode)node).Text;

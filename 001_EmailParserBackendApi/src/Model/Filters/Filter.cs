@@ -696,11 +696,12 @@ namespace EmailParserBackendApi.Model.Filters
             // more assembly.
             compiler_params.GenerateInMemory = true;
             // The script is compiled against this assembly, so it can reference
-            // ScriptBasedEmailFilter. Only System.dll is added besides it. The entries in
-            // script_cs_referenced_assemblies are not passed to the compiler here, and
-            // System.Net.Mail lives in System.dll.
+            // ScriptBasedEmailFilter, System.dll (where System.Net.Mail lives) and the
+            // assemblies the user listed in script_cs_referenced_assemblies.
             compiler_params.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
             compiler_params.ReferencedAssemblies.Add("System.dll");
+            foreach (string referenced_assembly in script_cs_referenced_assemblies)
+                compiler_params.ReferencedAssemblies.Add(referenced_assembly);
 
             CompilerResults results = provider.CompileAssemblyFromSource(compiler_params, cs_script);
 
