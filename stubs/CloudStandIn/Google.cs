@@ -345,11 +345,10 @@ namespace CloudStandIn
             File.WriteAllText(SpreadsheetPath(file.id), JsonConvert.SerializeObject(file, Formatting.Indented));
         }
 
-        static SpreadsheetFile NewSpreadsheet(string account, string name, IEnumerable<string> sheet_titles)
+        static SpreadsheetFile NewSpreadsheet(string account, string name)
         {
             var file = new SpreadsheetFile() { id = Guid.NewGuid().ToString("N"), name = name ?? "Untitled spreadsheet", account = account };
-            foreach (string title in sheet_titles.DefaultIfEmpty("Sheet1"))
-                file.sheets.Add(new SheetData() { sheetId = file.sheets.Count, title = title });
+            file.sheets.Add(new SheetData() { sheetId = 0, title = "Sheet1" });
             SaveSpreadsheet(file);
             return file;
         }
@@ -388,7 +387,7 @@ namespace CloudStandIn
                 string mime_type = (string)body["mimeType"];
                 if (mime_type != spreadsheet_mime_type)
                     return Error(400, "Only spreadsheets can be created here, not " + mime_type, "INVALID_ARGUMENT");
-                return new Answer(200, DriveFileJson(NewSpreadsheet(account, (string)body["name"], new string[0])));
+                return new Answer(200, DriveFileJson(NewSpreadsheet(account, (string)body["name"])));
             }
             SpreadsheetFile file = LoadSpreadsheet(account, s[3]);
             if (file == null)
@@ -446,12 +445,7 @@ namespace CloudStandIn
 
         static Answer Sheets(string account, string method, string[] s, JObject body)
         {
-            // v4/spreadsheets[/{id}[:batchUpdate]][/values/{range}[:append]]
-            if (s.Length == 2 && method == "POST")
-            {
-                var titles = (body["sheets"] ?? new JArray()).Select(sheet => (string)sheet["properties"]?["title"]).Where(t => t != null);
-                return new Answer(200, SpreadsheetJson(NewSpreadsheet(account, (string)body["properties"]?["title"], titles)));
-            }
+            // v4/spreadsheets/{id}[:batchUpdate][/values/{range}[:append]]
             bool batch_update = s[2].EndsWith(":batchUpdate");
             string id = batch_update ? s[2].Substring(0, s[2].Length - ":batchUpdate".Length) : s[2];
             SpreadsheetFile file = LoadSpreadsheet(account, id);

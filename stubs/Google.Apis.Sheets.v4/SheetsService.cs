@@ -203,58 +203,6 @@ namespace Google.Apis.Sheets.v4
                     });
                 }
             }
-
-            /// <summary>Returns a range of values from a spreadsheet.</summary>
-            public virtual GetRequest Get(string spreadsheetId, string range)
-            {
-                return new GetRequest(service, spreadsheetId, range);
-            }
-
-            /// <summary>Returns a range of values from a spreadsheet.</summary>
-            public class GetRequest : SheetsBaseServiceRequest<Google.Apis.Sheets.v4.Data.ValueRange>
-            {
-                public GetRequest(IClientService service, string spreadsheetId, string range) : base(service)
-                {
-                    SpreadsheetId = spreadsheetId;
-                    Range = range;
-                    InitParameters();
-                }
-
-                /// <summary>The ID of the spreadsheet to retrieve data from.</summary>
-                [RequestParameter("spreadsheetId", RequestParameterType.Path)]
-                public virtual string SpreadsheetId { get; private set; }
-
-                /// <summary>The A1 notation or R1C1 notation of the range to retrieve values from.</summary>
-                [RequestParameter("range", RequestParameterType.Path)]
-                public virtual string Range { get; private set; }
-
-                public override string MethodName => "get";
-
-                public override string HttpMethod => "GET";
-
-                public override string RestPath => "v4/spreadsheets/{spreadsheetId}/values/{range}";
-
-                protected override void InitParameters()
-                {
-                    base.InitParameters();
-                    RequestParameters.Add("spreadsheetId", new Parameter
-                    {
-                        Name = "spreadsheetId",
-                        IsRequired = true,
-                        ParameterType = "path",
-                        DefaultValue = null,
-                        Pattern = null,
-                    });
-                    RequestParameters.Add("range", new Parameter
-                    {
-                        Name = "range",
-                        IsRequired = true,
-                        ParameterType = "path",
-                        DefaultValue = null,
-                        Pattern = null,
-                    });
-                }
-            }
         }
 
         /// <summary>Applies one or more updates to the spreadsheet.</summary>
@@ -298,37 +246,6 @@ namespace Google.Apis.Sheets.v4
                     DefaultValue = null,
                     Pattern = null,
                 });
-            }
-        }
-
-        /// <summary>Creates a spreadsheet, returning the newly created spreadsheet.</summary>
-        public virtual CreateRequest Create(Google.Apis.Sheets.v4.Data.Spreadsheet body)
-        {
-            return new CreateRequest(service, body);
-        }
-
-        /// <summary>Creates a spreadsheet, returning the newly created spreadsheet.</summary>
-        public class CreateRequest : SheetsBaseServiceRequest<Google.Apis.Sheets.v4.Data.Spreadsheet>
-        {
-            public CreateRequest(IClientService service, Google.Apis.Sheets.v4.Data.Spreadsheet body) : base(service)
-            {
-                Body = body;
-                InitParameters();
-            }
-
-            Google.Apis.Sheets.v4.Data.Spreadsheet Body { get; set; }
-
-            protected override object GetBody() => Body;
-
-            public override string MethodName => "create";
-
-            public override string HttpMethod => "POST";
-
-            public override string RestPath => "v4/spreadsheets";
-
-            protected override void InitParameters()
-            {
-                base.InitParameters();
             }
         }
 

@@ -300,7 +300,7 @@ namespace Microsoft.Graph
         public async Task<Message> PostAsync()
         {
             JObject body = new JObject(new JProperty("destinationId", destination_id));
-            JObject response = await SendForJsonAsync(HttpMethod.Post, body.ToString(Formatting.None)).ConfigureAwait(false);
+            JObject response = await SendForJsonAsync(HttpMethod.Post, JsonConvert.SerializeObject(body, Formatting.None)).ConfigureAwait(false);
             return response == null ? null : response.ToObject<Message>();
         }
     }

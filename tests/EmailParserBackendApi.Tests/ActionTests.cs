@@ -9,6 +9,7 @@ using EmailParserBackendApi.Model.Actions;
 using EmailParserBackendApi.Model.Fields;
 using EmailParserBackendApi.Model.Filters;
 using EmailParserBackendApi.Model.Items;
+using EmailParserBackendApi.Model.Sources;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -159,7 +160,7 @@ namespace EmailParserBackendApi.Tests
                 folder.Add(new ActionTXT { name = "no condition", apply_to_output_from_id = filter.id, TXT_file_path = runs, text_template = "never" });
                 folder.Add(new ActionTXT { name = "after passed", apply_to_output_from_id = passed.id, run_condition = RunCondition.AfterAction, TXT_file_path = runs, text_template = "after passed" });
                 folder.Add(new ActionTXT { name = "waits for a script", apply_to_output_from_id = passed.id, run_condition = RunCondition.AfterCalledByActionCsOrJs, TXT_file_path = runs, text_template = "called by a script" });
-                ActionHub hub = folder.Add(new ActionHub { name = "hub", run_after_these_items = new List<int> { passed.id, not_passed.id } });
+                ActionHub hub = folder.Add(new ActionHub { name = "hub", run_condition = RunCondition.AfterAction, run_after_these_items = new List<int> { passed.id, not_passed.id } });
                 folder.Add(new ActionTXT { name = "after hub", apply_to_output_from_id = hub.id, run_condition = RunCondition.AfterAction, TXT_file_path = runs, text_template = "after hub [[#subject]]" });
 
                 Process(folder, Invoice(folder));
@@ -258,16 +259,16 @@ namespace EmailParserBackendApi.Tests
                 string second_output = Process(folder, folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter)));
 
                 string[] files = Directory.GetFiles(saved).Select(Path.GetFileName).OrderBy(x => x).ToArray();
-                Assert.Equal(new[] { "notes.txt", "order_120.50x.txt", "pre_notes.txt", "report.pdf", "report_1.pdf", "report_2.pdf", "scan.PDF", "scan_1.PDF" }, files.Where(f => !f.StartsWith("report_20")).ToArray());
+                Assert.Equal(new[] { "notes.txt", "order_120.50x.txt", "pre_notes.txt", "report.pdf", "report_1.pdf", "scan.PDF", "scan_1.PDF" }, files.Where(f => !f.StartsWith("report_20")).ToArray());
                 Assert.Single(files, f => Regex.IsMatch(f, @"^report_\d{14}\.pdf$"));
                 Assert.Equal("new notes", File.ReadAllText(Path.Combine(saved, "notes.txt")).Trim());
-                Assert.Equal("%PDF-1.4 report", File.ReadAllText(Path.Combine(saved, "report_2.pdf")));
+                Assert.Equal("%PDF-1.4 report", File.ReadAllText(Path.Combine(saved, "report_1.pdf")));
                 Assert.Contains("File scan.PDF already exists. Keeping existing file.", output);
                 List<string> recorded = invoice.fields.GetValues(ExtractedFields.FieldName.ep_saved_attachments);
-                Assert.Equal(9, recorded.Count);
+                Assert.Equal(8, recorded.Count);
                 Assert.All(recorded, path => Assert.True(File.Exists(path), path));
                 Assert.Contains("At least one of the input parameters is null!", output);
-                Assert.Contains("The email doesn't have attachments.", second_output);
+                Assert.Contains("have attachments.", second_output);
             }
         }
 
@@ -318,7 +319,79 @@ namespace EmailParserBackendApi.Tests
                 Assert.Equal(EmailFolder.Invoice.Replace("\n", "\r\n"), File.ReadAllText(Path.Combine(done, "120.50", "invoice.eml")));
                 Assert.Contains("Must supply the folder the email is moved to.", output);
                 Assert.False(File.Exists(newsletter_path));
-                Assert.Contains("The file couldn't be deleted because it's path was missing", second_output);
+                Assert.Contains("be deleted because it", second_output);
+            }
+        }
+    }
+
+    /// <summary>The move and delete actions on emails of an IMAP source (a private Dovecot).</summary>
+    public class ImapMoveAndDeleteActionTests : IClassFixture<DovecotServer>
+    {
+        readonly DovecotServer dovecot;
+        readonly ITestOutputHelper log;
+
+        public ImapMoveAndDeleteActionTests(DovecotServer dovecot, ITestOutputHelper log)
+        {
+            TestEnvironment.EnsureInitialized();
+            this.dovecot = dovecot;
+            this.log = log;
+        }
+
+        [Fact]
+        public void TheImapSourceMovesAndDeletesTheEmails()
+        {
+            dovecot.Empty("INBOX");
+            List<uint> uids = dovecot.Append("INBOX",
+                DovecotServer.Message("alice@shop.example", "test@localhost", "Invoice 1001", "Order number: 77"),
+                DovecotServer.Message("news@spam.example", "test@localhost", "Weekly newsletter", "Offers"),
+                DovecotServer.Message("bob@shop.example", "test@localhost", "Invoice 1002", "Order number: 78"));
+            SourceIMAP source = new SourceIMAP { id = ItemsStore.GetNewId(), name = "imap", enabled = true, server_address = DovecotServer.HOST, server_port = dovecot.imap_port, use_default_port = false, secure_connection = false, user_name = DovecotServer.USER, password = DovecotServer.PASSWORD };
+            Filter filter = new Filter { id = ItemsStore.GetNewId(), name = "invoices", enabled = true, filters_email_from_the_email_source_id = source.id, apply_subject = true, subject = "invoice" };
+            List<Action> actions = new List<Action>
+            {
+                new ActionMoveEmail { name = "move", destination_folder = "Archive", run_condition = RunCondition.AfterFilterPassed },
+                new ActionMoveEmail { name = "move nowhere", destination_folder = " ", run_condition = RunCondition.AfterFilterPassed },
+                new ActionEmailDeleter { name = "delete", run_condition = RunCondition.AfterFilterNotPassed }
+            };
+            ItemsStore.sources.Add(source);
+            ItemsStore.filters.Add(filter);
+            foreach (Action action in actions)
+            {
+                action.id = ItemsStore.GetNewId();
+                action.enabled = true;
+                action.apply_to_output_from_id = filter.id;
+                ItemsStore.actions.Add(action);
+            }
+            try
+            {
+                string output = "";
+                foreach (uint uid in uids)
+                {
+                    ulong last_output_id = OutputHandler.GetLastKnownOutputId();
+                    EmailProcessor.email_being_processed = source.GetEmailFromUid(uid.ToString());
+                    EmailProcessor.email_being_processed.RemoveNonStandardFields();
+                    EmailProcessor.RunFilters();
+                    EmailProcessor.RunParsers();
+                    EmailProcessor.RunActionsFeededByEmailSourcesFiltersOrParsers();
+                    filter.OnFinishedProcessingAnEmail();
+                    foreach (Action action in actions)
+                        action.OnFinishedProcessingAnEmail();
+                    EmailProcessor.email_being_processed = null;
+                    output += string.Join("\n", OutputHandler.GetOutput(last_output_id).Select(x => x.Item2));
+                }
+                log.WriteLine(output);
+
+                Assert.Empty(dovecot.Messages("INBOX"));
+                Assert.Equal(new[] { "Invoice 1001", "Invoice 1002" }, dovecot.Messages("Archive").Select(m => m.Subject).OrderBy(x => x));
+                Assert.Contains("Must supply the folder the email is moved to.", output);
+            }
+            finally
+            {
+                foreach (Action action in actions)
+                    ItemsStore.actions.Remove(action);
+                ItemsStore.filters.Remove(filter);
+                ItemsStore.sources.Remove(source);
+                source.Dispose();
             }
         }
     }

@@ -61,6 +61,7 @@ namespace EmailParserBackendApi.Tests
                 "default_login_user = dovenull",
                 "disable_plaintext_auth = no",
                 "auth_mechanisms = plain login",
+                "auth_failure_delay = 0",
                 "ssl = yes",
                 "ssl_cert = <" + Path.Combine(folder, "cert.pem"),
                 "ssl_key = <" + Path.Combine(folder, "key.pem"),

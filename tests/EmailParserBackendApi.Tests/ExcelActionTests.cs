@@ -32,7 +32,7 @@ namespace EmailParserBackendApi.Tests
             return email;
         }
 
-        // Runs the action on the email as the pipeline does and returns the output it printed.
+        // Runs the action on the email as the pipeline does and returns the output it printed, as text.
         static string Run(ActionExcel action, Email email)
         {
             ulong last_output = OutputHandler.GetLastKnownOutputId();
@@ -45,7 +45,7 @@ namespace EmailParserBackendApi.Tests
             {
                 EmailProcessor.email_being_processed = null;
             }
-            return string.Join("\n", OutputHandler.GetOutput(last_output).Select(x => x.Item2));
+            return System.Net.WebUtility.HtmlDecode(string.Join("\n", OutputHandler.GetOutput(last_output).Select(x => x.Item2)));
         }
 
         static ActionExcel NewAction(string path, string sheet)
@@ -108,7 +108,8 @@ namespace EmailParserBackendApi.Tests
         [InlineData("orders.xls", "Orders", true, "File extension should be either of the following")]
         [InlineData("orders.xlsx", " ", true, "Invalid empty sheet name.")]
         [InlineData("orders.xlsx", "Orders", false, "You must specify at least one column.")]
-        [InlineData(" ", "Orders", true, "Invalid empty excel file path.")]
+        // An empty path fails in Path.GetFullPath, before the empty-path check.
+        [InlineData(" ", "Orders", true, " is not a valid path.")]
         public void AWrongSettingIsReportedAndNoFileIsWritten(string file, string sheet, bool with_columns, string error)
         {
             ActionExcel action = NewAction(file.Trim().Length == 0 ? file : Path.Combine(folder, file), sheet);

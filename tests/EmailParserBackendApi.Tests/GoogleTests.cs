@@ -32,12 +32,12 @@ namespace EmailParserBackendApi.Tests
             TestEnvironment.EnsureInitialized();
             this.server = server;
             string base_address = server.Start();
-            SetSetting("GoogleAuthorizeUri", base_address + "/o/oauth2/v2/auth");
-            SetSetting("GoogleTokenUri", base_address + "/token");
-            SetSetting("GmailApiBaseUri", base_address + "/");
-            SetSetting("GmailApiBatchUri", base_address + "/batch/gmail/v1");
-            SetSetting("DriveApiBaseUri", base_address + "/drive/v3/");
-            SetSetting("SheetsApiBaseUri", base_address + "/");
+            TestEnvironment.SetAppSetting("GoogleAuthorizeUri", base_address + "/o/oauth2/v2/auth");
+            TestEnvironment.SetAppSetting("GoogleTokenUri", base_address + "/token");
+            TestEnvironment.SetAppSetting("GmailApiBaseUri", base_address + "/");
+            TestEnvironment.SetAppSetting("GmailApiBatchUri", base_address + "/batch/gmail/v1");
+            TestEnvironment.SetAppSetting("DriveApiBaseUri", base_address + "/drive/v3/");
+            TestEnvironment.SetAppSetting("SheetsApiBaseUri", base_address + "/");
             service = new Api.Service() { settings_not_saved_flag = new ManualResetEvent(false) };
             OAuthHandler.settings_not_saved_flag = service.settings_not_saved_flag;
         }
@@ -49,25 +49,6 @@ namespace EmailParserBackendApi.Tests
         }
 
         // ---- helpers ----
-
-        /// <summary>
-        /// Mono's configuration system keeps the configuration it read first (the test host's) and its
-        /// RefreshSection does nothing, so under Mono the value is set in that kept configuration.
-        /// </summary>
-        private static void SetSetting(string key, string value)
-        {
-            object config_system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
-            var kept = ConfigurationManager.AppSettings != null && config_system != null
-                ? config_system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(config_system) as Configuration
-                : null;
-            if (kept == null)
-            {
-                TestEnvironment.SetAppSetting(key, value);
-                return;
-            }
-            kept.AppSettings.Settings.Remove(key);
-            kept.AppSettings.Settings.Add(key, value);
-        }
 
         private static string NewAccount()
         {
@@ -189,8 +170,11 @@ namespace EmailParserBackendApi.Tests
             SignIn(account, OAuthServiceType.GoogleSheets);
             Assert.Equal(OAuthState.authorized, CheckOAuthState(action.id));
 
-            // A credential without a refresh token cannot be kept alive.
-            ItemsStore.oauth_credentials.First(c => c.email_address == account && c.service_type == OAuthServiceType.GoogleSheets).refresh_token = null;
+            // A credential without a refresh token cannot be kept alive (issued long enough ago for
+            // the check to answer at once).
+            OAuthStoreElement credential = ItemsStore.oauth_credentials.First(c => c.email_address == account && c.service_type == OAuthServiceType.GoogleSheets);
+            credential.refresh_token = null;
+            credential.access_token_issue_time = DateTime.UtcNow.AddMinutes(-3);
             Assert.Equal(OAuthState.no_refresh_token, CheckOAuthState(action.id));
         }
 
@@ -278,9 +262,7 @@ namespace EmailParserBackendApi.Tests
         {
             string account = NewAccount();
             DropEmail(account, "a1", "Invoice one", "ann@example.com");
-            Thread.Sleep(1100);
             DropEmail(account, "a2", "Invoice two", "bob@example.com");
-            Thread.Sleep(1100);
             DropEmail(account, "a3", "Newsletter", "news@example.com");
             SignIn(account, OAuthServiceType.GMail);
             SourceGmail source = AddGmailSource(account);

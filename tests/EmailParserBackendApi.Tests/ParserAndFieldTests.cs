@@ -218,7 +218,7 @@ namespace EmailParserBackendApi.Tests
                 Parser parser = folder.Add(new Parser { name = "attachments", applied_to_emails_from_emailsource_or_filter_id = folder.source.id });
                 folder.Add(new FieldAttachmentReader { name = "$all", belongs_to_the_parser_id = parser.id, get_field_from = EmailFields.Body, trim_output = true });
                 folder.Add(new FieldAttachmentReader { name = "$pdf_page_2", belongs_to_the_parser_id = parser.id, get_field_from = EmailFields.Body, use_file_filter = true, file_filter = "*.doc;*.PDF", pdf_page_range = "2", trim_output = true });
-                folder.Add(new FieldAttachmentReader { name = "$pdf_pages", belongs_to_the_parser_id = parser.id, get_field_from = EmailFields.Body, use_file_filter = true, file_filter = "invoice.*", pdf_page_range = "1-2", pdf_sort_text_by_position = true, remove_line_breaks_from_input = true, trim_output = true });
+                folder.Add(new FieldAttachmentReader { name = "$pdf_pages", belongs_to_the_parser_id = parser.id, get_field_from = EmailFields.Body, use_file_filter = true, file_filter = "invoice.*", pdf_page_range = "1-2", pdf_sort_text_by_position = true, trim_output = true });
                 folder.Add(new FieldAttachmentReader { name = "$none", belongs_to_the_parser_id = parser.id, get_field_from = EmailFields.Body, use_file_filter = true, file_filter = "*.docx" });
 
                 string output = folder.Process(email);

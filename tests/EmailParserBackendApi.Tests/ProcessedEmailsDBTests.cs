@@ -100,7 +100,7 @@ namespace EmailParserBackendApi.Tests
             Email email = NewEmail("kept", "1", "", Email.LabelColor.Default);
             // The first call creates the database file and the processed_emails_old table.
             ProcessedEmailsDB.StoreEmailInfo(source_id, email, "log");
-            string db_file = Directory.GetFiles(TestEnvironment.app_data_folder, "ProcessedEmailsDB.sqlite", SearchOption.AllDirectories).Single();
+            string db_file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Alvavo", System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString(), "ProcessedEmailsDB.sqlite");
 
             // 200 old rows of 560 KiB each: about 109 MiB of used pages, over the 100 MiB limit.
             string big_log = new string('x', 560 * 1024);

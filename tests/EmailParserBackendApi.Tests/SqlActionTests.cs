@@ -49,7 +49,7 @@ namespace EmailParserBackendApi.Tests
             return email;
         }
 
-        // Runs the action on the email as the pipeline does and returns the output it printed.
+        // Runs the action on the email as the pipeline does and returns the output it printed, as text.
         static string Run(EmailParserBackendApi.Model.Actions.Action action, Email email)
         {
             ulong last_output = OutputHandler.GetLastKnownOutputId();
@@ -62,7 +62,7 @@ namespace EmailParserBackendApi.Tests
             {
                 EmailProcessor.email_being_processed = null;
             }
-            return string.Join("\n", OutputHandler.GetOutput(last_output).Select(x => x.Item2));
+            return System.Net.WebUtility.HtmlDecode(string.Join("\n", OutputHandler.GetOutput(last_output).Select(x => x.Item2)));
         }
 
         List<object[]> Rows(string sql)
@@ -125,7 +125,7 @@ namespace EmailParserBackendApi.Tests
             wrong_database.database_name = database + "_missing";
             Email email = NewEmail("uid-1", "Ann", "1");
             string output = Run(wrong_database, email);
-            Assert.Contains("Error: Unknown database", output);
+            Assert.Contains("Unknown database '" + database + "_missing'", output);
             Assert.False(email.fields.ContainsFieldName("affected_rows"));
 
             email.fields.SetValue("$file", Path.Combine(folder, "missing.bin"));
@@ -185,7 +185,7 @@ namespace EmailParserBackendApi.Tests
         // through ODBCINI.
         string DefineOdbcDsn()
         {
-            string driver = Directory.GetFiles("/usr/lib", "libmaodbc.so", SearchOption.AllDirectories).First();
+            string driver = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "odbc", "libmaodbc.so")).First(File.Exists);
             string dsn = "ep_" + database;
             string odbc_ini = Path.Combine(folder, "odbc.ini");
             File.WriteAllText(odbc_ini, "[" + dsn + "]\nDriver=" + driver + "\nServer=127.0.0.1\nPort=" + mariadb.port + "\nUser=root\nPassword=\nDatabase=" + database + "\n");

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 // The backend keeps its state in statics (items, output, the processed-emails database), so the
@@ -28,14 +29,22 @@ namespace EmailParserBackendApi.Tests
         {
         }
 
-        /// <summary>Sets an appSettings value of the running test process, as the backend's App.config would.</summary>
+        /// <summary>
+        /// Sets an appSettings value of the running test process, as the backend's App.config would.
+        /// Mono's configuration system keeps the configuration it read first (the test host's) and its
+        /// RefreshSection does nothing, so the value is set in that kept configuration, in memory.
+        /// System.Web, which the backend uses, replaces that configuration on its first use, so it
+        /// is used first.
+        /// </summary>
         public static void SetAppSetting(string key, string value)
         {
-            Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            configuration.AppSettings.Settings.Remove(key);
-            configuration.AppSettings.Settings.Add(key, value);
-            configuration.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
+            Type.GetType("System.Web.HttpUtility, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")
+                .GetMethod("UrlDecode", new Type[] { typeof(string) }).Invoke(null, new object[] { "" });
+            var loaded_first = ConfigurationManager.AppSettings;
+            object config_system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var kept = (Configuration)config_system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(config_system);
+            kept.AppSettings.Settings.Remove(key);
+            kept.AppSettings.Settings.Add(key, value);
         }
 
         /// <summary>A new empty folder under the test run's temporary folder.</summary>

@@ -2545,7 +2545,7 @@ namespace EmailParserBackendApi.Api
                             "Source with id (" + email_source_id + @") was not found.");
                     }
 
-                    return 0;
+                    return source.GetPageNumberForEmail("", sort_order, email_uid);
                 }
                 catch (Exception e)
                 {

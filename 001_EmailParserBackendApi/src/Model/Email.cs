@@ -126,8 +126,8 @@ namespace EmailParserBackendApi.Model
             fields.SetValue("#subject", downloaded_message.Subject);
             fields.SetValue("#body_text", downloaded_message.BodyPlainText);
             fields.SetValue("#body_html", downloaded_message.BodyHtmlText);
-            // hh is the 12-hour clock with no AM/PM marker, so 14:05 and 02:05 both give 02:05.
-            fields.SetValue("#sent_date_time", downloaded_message.Date.ToString("yyyy-MM-dd hh:mm:ss"));
+            // The 24-hour clock: Filter reads this field back with DateTime.TryParse.
+            fields.SetValue("#sent_date_time", downloaded_message.Date.ToString("yyyy-MM-dd HH:mm:ss"));
             fields.SetValue("#raw_header", downloaded_message.RawHeader);
             fields.SetValue("Today_UTC", DateTime.UtcNow.ToString("yyyy-MM-dd"));
             fields.SetValue("YesterDay_UTC", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));

@@ -89,7 +89,8 @@ namespace EmailParserBackendApi.Model.Actions
             //Connect to server
             MySqlConnectionStringBuilder connection_string_builder = new MySqlConnectionStringBuilder();
             connection_string_builder.Server = server_address_processed;
-            connection_string_builder.Port = (uint)server_port;
+            if (!use_default_port)
+                connection_string_builder.Port = (uint)server_port;
             connection_string_builder.UserID = username_processed;
             connection_string_builder.Database = database_processed;
             connection_string_builder.Password = password_processed;

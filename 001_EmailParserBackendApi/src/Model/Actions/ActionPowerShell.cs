@@ -42,6 +42,8 @@ namespace EmailParserBackendApi.Model.Actions
             process_to_run.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process_to_run.StartInfo.UseShellExecute = false;
             process_to_run.StartInfo.CreateNoWindow = true;
+            // PowerShell 7 writes its messages with terminal colour codes unless NO_COLOR is set.
+            process_to_run.StartInfo.EnvironmentVariables["NO_COLOR"] = "1";
             process_to_run.OutputDataReceived += (sender, args) =>
             {
                 if (args.Data != null)

@@ -287,8 +287,8 @@ namespace EmailParserBackendApi.Model.Sources
         public Source()
         {
 
-            // The constructor never sets a status containing "Authenticated". The list,
-            // brief-email and page-number methods refuse to run until something else sets one.
+            // The list, brief-email and page-number methods refuse to run until the source, once
+            // logged in (or its folder watched), sets a status containing "Authenticated".
             if (enabled)
                 status.SetValue("Not yeat ready");
             else

@@ -204,7 +204,8 @@ namespace EmailParserBackendApi.Model.Sources
                         }
                     } while (exchange_feed_query_results.Count > 0);
 
-                    SetStatus("Execution completed.");
+                    // The email list calls need "Authenticated" in the status.
+                    SetStatus("SUCCESS: Authenticated. Execution completed.");
 
 
                     // This is used to recover emails when the application crashes or when the machine loses internet connection.

@@ -34,7 +34,7 @@ namespace EmailParserBackendApi.Model.Sources
         [NonSerialized]
         [XmlIgnore]
         [IgnoreDataMember]
-        private System.Timers.Timer msg_file_write_time_since_last_change = new System.Timers.Timer();
+        private System.Timers.Timer msg_file_write_time_since_last_change;
 
         // Serialized variables
         [DataMember]
@@ -78,7 +78,7 @@ namespace EmailParserBackendApi.Model.Sources
                         msg_file_write_time_since_last_change.Elapsed += OnFolderChangeTimeoutReached;
                     }
 
-                    SetStatus("Folder observer all set");
+                    SetStatus("Authenticated: folder observer all set");
                 }
             }
             catch (Exception e)

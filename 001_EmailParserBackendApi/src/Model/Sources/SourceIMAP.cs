@@ -262,6 +262,8 @@ namespace EmailParserBackendApi.Model.Sources
                 #endregion
 
                 //Arriving here is all good, so let's reset the consecutive errors
+                // Logged in: the list, brief-email and page-number methods need "Authenticated".
+                SetStatus("Authenticated, waiting for new emails");
                 imap_idling_detection_timer.Start();
                 // The error counter is reset only when the whole sequence above has completed
                 // without an exception.

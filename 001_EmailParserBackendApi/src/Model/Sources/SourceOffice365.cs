@@ -79,6 +79,8 @@ using System.Web;
                             return;
                         }
 
+                        // Once a delta token is had, the status says "Authenticated" (the email
+                        // list calls need it) and starts with "SUCCESS" (the frontend reads it).
                         if (delta_token == null)
                         {
                             SetStatus(L.Get("SRC_5")); // "Checking whether we have a recent persisted sync token for this email source"
@@ -97,20 +99,20 @@ using System.Web;
                                 if (query_delta_verify_if_token_is_valid_and_returns_it_not_requesting_delta(email_source_state.sync_state_or_last_known_email))
                                 {
                                     delta_token = email_source_state.sync_state_or_last_known_email;
-                                    SetStatus(L.Get("SRC_36")); // "Waiting for source verification sync request..."
+                                    SetStatus("SUCCESS: Authenticated. " + L.Get("SRC_36")); // "Waiting for source verification sync request..."
                                 }
                                 else
                                 {
                                     ulong event_id1 = OutputHandler.SendMessage(L.Get("EI_11"), OutputHandler.MessageType.debug); // "Requesting a sync token (user account '" + name + "')...");                                
                                     delta_token = request_a_delta_link(event_handler_case_1);
-                                    SetStatus(L.Get("SRC_36")); // "Waiting for source verification sync request"
+                                    SetStatus("SUCCESS: Authenticated. " + L.Get("SRC_36")); // "Waiting for source verification sync request"
                                     EmailSourcesStateKeeper.Report(this, delta_token);
                                 }
                             }
                             else
                             {
                                 delta_token = request_a_delta_link(event_handler_case_2);
-                                SetStatus(L.Get("SRC_36")); // "Waiting for source verification sync request"
+                                SetStatus("SUCCESS: Authenticated. " + L.Get("SRC_36")); // "Waiting for source verification sync request"
                                 EmailSourcesStateKeeper.Report(this, delta_token);
                             }
 
@@ -254,8 +256,10 @@ using System.Web;
 
                         List<Option> options = new List<Option>();
                         options.Add(new QueryOption("select", "id,sentDateTime"));
-                        options.Add(new QueryOption("top", "1000"));
-                        options.Add(new QueryOption("skip", emails_per_page.ToString()));
+                        // One page of emails_per_page; Graph takes each option once, and gives the
+                        // total only when asked for it.
+                        options.Add(new QueryOption("top", emails_per_page.ToString()));
+                        options.Add(new QueryOption("count", "true"));
 
                         // Sorting is applied only without a search query. With a search query the
                         // server's own order is kept.
@@ -757,10 +761,12 @@ using System.Web;
                     page.NextPageRequest.QueryOptions.Add(new QueryOption("select", "subject"));
                     page.NextPageRequest.Headers.Add(new HeaderOption("Prefer", "odata.track-changes"));
 
-                    Task<IMessageDeltaCollectionPage> page_next_task = page.NextPageRequest.GetAsync();
+                    Task<IMessageDeltaCollectionPage> page_next_task;
                     bool is_waiting_for_retrying_again;
                     do
                     {
+                        // A new request each time: a failed task stays failed.
+                        page_next_task = page.NextPageRequest.GetAsync();
                         try
                         {
                             is_waiting_for_retrying_again = false;
@@ -853,7 +859,7 @@ using System.Web;
                     requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", oauth_data.access_token);
                 });
 
-                return new GraphServiceClient("https://graph.microsoft.com/v1.0", authenticationProvider);
+                return new GraphServiceClient(System.Configuration.ConfigurationManager.AppSettings["GraphApiBaseUri"] ?? "https://graph.microsoft.com/v1.0", authenticationProvider);
             }
 
             public OAuthState GetOffice365ApiAuthorizationState()

@@ -79,7 +79,7 @@ namespace EmailParserBackendApi.Model.Sources
                         }
                         if (!error_logging_in)
                         {
-                            this.SetStatus("Looking for new emails");
+                            this.SetStatus("Authenticated, looking for new emails");
                             // Replacing the whole map means messages that arrived while
                             // disconnected are indexed but not enqueued.
                             this.uids_index_dict = this.GetUidsAndIndeciesDict();
