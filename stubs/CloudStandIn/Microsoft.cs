@@ -137,6 +137,12 @@ namespace CloudStandIn
             return message.Date == DateTimeOffset.MinValue ? item.time : message.Date.UtcDateTime;
         }
 
+        /// <summary>The Message-ID; like Exchange, one is made up for mail without it.</summary>
+        static string InternetMessageId(MimeMessage message, Store.MailItem item)
+        {
+            return "<" + (message.MessageId ?? item.id + "@127.0.0.1") + ">";
+        }
+
         static bool Matches(MimeMessage message, string search)
         {
             search = search.Trim().Trim('"').Trim();
@@ -307,7 +313,7 @@ namespace CloudStandIn
                 new JProperty("from", from == null ? null : Recipient(from)),
                 new JProperty("toRecipients", new JArray(message.To.Mailboxes.Select(Recipient))),
                 new JProperty("ccRecipients", new JArray(message.Cc.Mailboxes.Select(Recipient))),
-                new JProperty("internetMessageId", "<" + message.MessageId + ">"),
+                new JProperty("internetMessageId", InternetMessageId(message, item)),
                 new JProperty("parentFolderId", item.folder),
                 new JProperty("bodyPreview", (message.TextBody ?? "").Length > 255 ? message.TextBody.Substring(0, 255) : message.TextBody ?? ""));
         }
@@ -671,7 +677,7 @@ namespace CloudStandIn
                 element.Add(new XElement(T + "From", new XElement(T + "Mailbox",
                     new XElement(T + "Name", from.Name ?? ""), new XElement(T + "EmailAddress", from.Address), new XElement(T + "RoutingType", "SMTP"))));
             if (shape.Has("message:InternetMessageId"))
-                element.Add(new XElement(T + "InternetMessageId", "<" + message.MessageId + ">"));
+                element.Add(new XElement(T + "InternetMessageId", InternetMessageId(message, item)));
             return element;
         }
 

@@ -273,6 +273,18 @@ namespace EmailParserBackendApi.Tests
             // The page number of an email, as each source answers it (POP3 counts from 1).
             Assert.Equal(kind == "pop3" ? 1 : 0, service.GetEmailPageNumber(source.id, Uids(source, "", EmailSortOrder.by_date_descending, 1, 1, out total)[0], EmailSortOrder.by_date_descending));
 
+            // Progress while it runs (IMAP waits on its download in half-second steps).
+            int watched = service.BeginTaskGetEmailUids("", EmailSortOrder.by_date_descending, source.id, 1, 2);
+            List<string> progress = new List<string>();
+            TaskResult<EmailUidsSubset> state;
+            while ((state = service.GetTaskResultGetEmailUids(watched)).status == Model.TaskStatus.Running)
+            {
+                progress.Add(state.progress_message);
+                Thread.Sleep(50);
+            }
+            if (kind == "imap")
+                Assert.Contains("Getting the whole list of email UIDs...", progress);
+
             // A cancelled listing ends (finished or errored) and the source lists again afterwards.
             int cancelled = service.BeginTaskGetEmailUids("", EmailSortOrder.by_date_descending, source.id, 1, 2);
             service.CancelTaskGetEmailUids(cancelled);

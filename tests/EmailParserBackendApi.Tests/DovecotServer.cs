@@ -38,6 +38,7 @@ namespace EmailParserBackendApi.Tests
             // A short path: Dovecot's unix sockets live under base_dir and their paths must stay short.
             folder = Path.Combine("/tmp", "dv" + Guid.NewGuid().ToString("N").Substring(0, 10));
             Directory.CreateDirectory(folder);
+            Run("chmod", "755 " + folder);
             string mail = Path.Combine(folder, "mail");
             Directory.CreateDirectory(mail);
             Run("chown", "nobody:nogroup " + mail);
@@ -97,7 +98,11 @@ namespace EmailParserBackendApi.Tests
                 catch (Exception e) when (e is SocketException || e is IOException || e is ImapProtocolException)
                 {
                     if (server.HasExited || DateTime.Now > give_up)
+                    {
+                        if (!server.HasExited)
+                            server.Kill();
                         throw new Exception("Dovecot did not start: " + Log());
+                    }
                     Thread.Sleep(100);
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -30,10 +29,10 @@ namespace EmailParserBackendApi.Tests
             TestEnvironment.EnsureInitialized();
             this.server = server;
             string base_address = server.Start();
-            Run.SetSetting("MicrosoftAuthorizeUri", base_address + "/common/oauth2/v2.0/authorize");
-            Run.SetSetting("MicrosoftTokenUri", base_address + "/common/oauth2/v2.0/token");
-            Run.SetSetting("MicrosoftClientId", "test-client");
-            Run.SetSetting("GraphApiBaseUri", base_address + "/v1.0");
+            TestEnvironment.SetAppSetting("MicrosoftAuthorizeUri", base_address + "/common/oauth2/v2.0/authorize");
+            TestEnvironment.SetAppSetting("MicrosoftTokenUri", base_address + "/common/oauth2/v2.0/token");
+            TestEnvironment.SetAppSetting("MicrosoftClientId", "test-client");
+            TestEnvironment.SetAppSetting("GraphApiBaseUri", base_address + "/v1.0");
             service = new Api.Service() { settings_not_saved_flag = new ManualResetEvent(false) };
             OAuthHandler.settings_not_saved_flag = service.settings_not_saved_flag;
         }
@@ -212,30 +211,6 @@ namespace EmailParserBackendApi.Tests
     internal static class Run
     {
         private static readonly MethodInfo check_for_new_emails = typeof(Source).GetMethod("CheckForNewEmailsAndUpdateStatusIfRequired", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        /// <summary>
-        /// An appSettings value. Under Mono the configuration read first is kept (RefreshSection does
-        /// nothing), and System.Web, which the backend uses, replaces it on first use with one read
-        /// again from the file. So: System.Web's first, then the value in the file and in the kept one.
-        /// </summary>
-        public static void SetSetting(string key, string value)
-        {
-            Type.GetType("System.Web.HttpUtility, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")
-                .GetMethod("UrlDecode", new Type[] { typeof(string) }).Invoke(null, new object[] { "" });
-            Configuration file = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            file.AppSettings.Settings.Remove(key);
-            file.AppSettings.Settings.Add(key, value);
-            file.Save(ConfigurationSaveMode.Modified);
-            object config_system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
-            var kept = ConfigurationManager.AppSettings != null && config_system != null
-                ? config_system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(config_system) as Configuration
-                : null;
-            if (kept != null)
-            {
-                kept.AppSettings.Settings.Remove(key);
-                kept.AppSettings.Settings.Add(key, value);
-            }
-        }
 
         public static string NewAccount()
         {

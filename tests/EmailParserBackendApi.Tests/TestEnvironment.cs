@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
@@ -31,20 +32,17 @@ namespace EmailParserBackendApi.Tests
 
         /// <summary>
         /// Sets an appSettings value of the running test process, as the backend's App.config would.
-        /// Mono's configuration system keeps the configuration it read first (the test host's) and its
-        /// RefreshSection does nothing, so the value is set in that kept configuration, in memory.
-        /// System.Web, which the backend uses, replaces that configuration on its first use, so it
-        /// is used first.
+        /// Mono reads the configuration once (RefreshSection does nothing), and System.Web, which the
+        /// backend uses, replaces it on first use: so System.Web is used first, and the value is then
+        /// set in the one collection ConfigurationManager.AppSettings keeps.
         /// </summary>
         public static void SetAppSetting(string key, string value)
         {
             Type.GetType("System.Web.HttpUtility, System.Web, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")
-                .GetMethod("UrlDecode", new Type[] { typeof(string) }).Invoke(null, new object[] { "" });
-            var loaded_first = ConfigurationManager.AppSettings;
-            object config_system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            var kept = (Configuration)config_system.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(config_system);
-            kept.AppSettings.Settings.Remove(key);
-            kept.AppSettings.Settings.Add(key, value);
+                .GetMethod("UrlEncode", new Type[] { typeof(string) }).Invoke(null, new object[] { "a b" });
+            NameValueCollection settings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
+            settings.Set(key, value);
         }
 
         /// <summary>A new empty folder under the test run's temporary folder.</summary>
