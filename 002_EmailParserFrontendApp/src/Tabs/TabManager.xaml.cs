@@ -2,10 +2,12 @@ using EmailParserFrontendApp.ApiClient.Model;
 using EmailParserFrontendApp.ApiClient.Model.Actions;
 using EmailParserFrontendApp.ApiClient.Model.Fields;
 using EmailParserFrontendApp.ApiClient.Model.Filters;
+using EmailParserFrontendApp.ApiClient.Model.Parsers;
 using EmailParserFrontendApp.ApiClient.Model.Sources;
 using EmailParserFrontendApp.InternalServices;
 using EmailParserFrontendApp.Tabs.Actions;
 using EmailParserFrontendApp.Tabs.Fields;
+using EmailParserFrontendApp.Tabs.Parsers.ParserOverviewDialog;
 using EmailParserFrontendApp.Tabs.Sources;
 using EmailParserFrontendApp.Tabs.Sources.Filters;
 using System;
@@ -17,8 +19,9 @@ using System.Windows.Controls;
 namespace EmailParserFrontendApp.Tabs
 {
     /// <summary>
-    /// The output tab (always first) and one editor tab per item being edited. The editor is the
-    /// one the item's type has; items of other types open nothing.
+    /// The output tab (always first), one editor tab per item being edited and one tab per source
+    /// whose emails are shown. The editor is the one the item's type has; items of other types open
+    /// nothing.
     /// </summary>
     public partial class TabManager : UserControl
     {
@@ -53,28 +56,43 @@ namespace EmailParserFrontendApp.Tabs
             }
         }
 
+        /// <summary>
+        /// Shows the source's emails (PanelEmailViewer) in a tab of their own.
+        /// </summary>
         public void ShowTabEditSource(Source source)
         {
-            ShowTabEditItem(source);
+            ShowTab(source, new PanelEmailViewer(), "Emails: ");
         }
 
+        /// <summary>
+        /// Opens the item's editor; a parser shows its overview window.
+        /// </summary>
         public void ShowTabEditItem(Item item)
         {
-            var open_tab = EditorTabs.FirstOrDefault(t => ((t.Content as FrameworkElement).DataContext as Item)?.id == item.id);
+            if (item is Parser)
+            {
+                new DialogParserOverview(item as Parser) { Owner = Window.GetWindow(this) }.Show();
+                return;
+            }
+            ShowTab(item, CreateEditor(item), "");
+        }
+
+        private void ShowTab(Item item, FrameworkElement editor, string header_prefix)
+        {
+            var open_tab = EditorTabs.FirstOrDefault(t => ((t.Content as FrameworkElement).DataContext as Item)?.id == item.id && (t.Content is PanelEmailViewer) == (editor is PanelEmailViewer));
             if (open_tab != null)
             {
                 tab_control.SelectedItem = open_tab;
                 return;
             }
 
-            var editor = CreateEditor(item);
             if (editor == null)
             {
                 return;
             }
             editor.DataContext = item;
 
-            var header_text = new TextBlock() { Text = ItemsStore.GetItemName(item), VerticalAlignment = VerticalAlignment.Center };
+            var header_text = new TextBlock() { Text = header_prefix + ItemsStore.GetItemName(item), Tag = header_prefix, VerticalAlignment = VerticalAlignment.Center };
             var button_close = new Button() { Content = "x", ToolTip = "Close", Margin = new Thickness(6, 0, 0, 0), Padding = new Thickness(4, 0, 4, 0) };
             var header = new StackPanel() { Orientation = Orientation.Horizontal };
             header.Children.Add(header_text);
@@ -118,6 +136,7 @@ namespace EmailParserFrontendApp.Tabs
                 var editor = tab.Content is ScrollViewer viewer ? viewer.Content : tab.Content;
                 if (editor is EpItemPanel panel) panel.Closing();
                 if (editor is EpItemSubPanel sub_panel) sub_panel.Closing();
+                if (editor is PanelEmailViewer viewer_panel) viewer_panel.Closing();
             }
             catch (Exception ex)
             {
@@ -146,7 +165,8 @@ namespace EmailParserFrontendApp.Tabs
                 {
                     editor.DataContext = current;
                 }
-                ((tab.Header as StackPanel).Children[0] as TextBlock).Text = ItemsStore.GetItemName(current);
+                var header_text = (tab.Header as StackPanel).Children[0] as TextBlock;
+                header_text.Text = header_text.Tag + ItemsStore.GetItemName(current);
             }
         }
     }
