@@ -64,6 +64,7 @@ namespace EmailParserBackendApi.Tests
                 // The .msg keeps the bodies and the attachments; another file comes as an attachment.
                 Email from_msg = source.GetEmailFromUid(Path.Combine(saved, "Report 3.msg"));
                 Assert.Equal("mia@example.com", from_msg.fields.GetValue("SenderEmailAddress"));
+                Assert.Equal(saved, from_msg.fields.GetValue("#parent_directory"));
                 Assert.Contains("Hello 3", from_msg.fields.GetValue(EmailFields.Body));
                 Assert.Equal(new[] { "report.pdf", "data.csv" }, from_msg.fields.GetValues("#attached_file"));
                 Assert.Equal(MailboxSetup.pdf, from_msg.mailbee_email.Attachments[0].GetData());

@@ -24,6 +24,9 @@ namespace EmailParserBackendApi.Tests
             app_data_folder = Path.Combine(Path.GetTempPath(), "ep_tests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(app_data_folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", app_data_folder);
+            // Sources the tests start keep timers and waits on pool threads; Mono adds pool threads
+            // slowly, so an HTTP call's continuation could wait past its timeout.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
         }
 
         public static void EnsureInitialized()

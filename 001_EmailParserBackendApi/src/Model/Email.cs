@@ -35,7 +35,7 @@ namespace EmailParserBackendApi.Model
         {
             "Today_UTC", "YesterDay_UTC", "Today_Local", "YesterDay_Local", "EmailDateTime_UTC", "EmailDateTime_Local", "EmailDateTimeUnixEpoch_123",
             "#subject", "SenderEmailAddress", "ReceiverEmailAddress", "SenderName", "ReceiverName",
-            "#from", "#to", "#cc", "#bcc", "#body_text", "#body_html", "#sent_date_time", "#raw_header", "#attached_file", UID_FIELD
+            "#from", "#to", "#cc", "#bcc", "#body_text", "#body_html", "#sent_date_time", "#raw_header", "#attached_file", UID_FIELD, "#parent_directory"
         };
 
         /// <summary>
@@ -129,6 +129,9 @@ namespace EmailParserBackendApi.Model
             // The 24-hour clock: Filter reads this field back with DateTime.TryParse.
             fields.SetValue("#sent_date_time", downloaded_message.Date.ToString("yyyy-MM-dd HH:mm:ss"));
             fields.SetValue("#raw_header", downloaded_message.RawHeader);
+            // A folder source's uid is the path of the email's file.
+            if (es is SourceFileSystemFolder)
+                fields.SetValue("#parent_directory", System.IO.Path.GetDirectoryName(uid));
             fields.SetValue("Today_UTC", DateTime.UtcNow.ToString("yyyy-MM-dd"));
             fields.SetValue("YesterDay_UTC", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
             fields.SetValue("Today_Local", DateTime.Now.ToString("yyyy-MM-dd"));

@@ -420,7 +420,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
                 combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email Recipients Bcc}", actual_field_name = "#bcc", category = text_to_display });
                 combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Email To Address}", actual_field_name = "ReceiverEmailAddress", category = text_to_display });
                 combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Start Absolute File Path}", actual_field_name = "#uid", category = text_to_display });
-                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Parent Directory Absolute File Path}", actual_field_name = "text -> {Parent Directory Absolute File Path}", category = text_to_display });
+                combobox_items.Add(new ComboboxGetFieldsFromItem() { displayed_name = "text -> {Parent Directory Absolute File Path}", actual_field_name = "#parent_directory", category = text_to_display });
 
                 foreach (var f in list_of_fields_in_this_parser)
                 {
