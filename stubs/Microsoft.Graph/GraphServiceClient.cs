@@ -1,4 +1,4 @@
-// Stand-in for the Microsoft Graph .NET SDK v4 (Microsoft.Graph / Microsoft.Graph.Core; the 4.x Core is not
+// Stand-in for the Microsoft Graph .NET SDK v4 (Microsoft.Graph; the Microsoft.Graph.Core 2.x it needs is not
 // served by any registry): the client, authentication provider, options and exception the backend uses,
 // sending real Graph REST requests over HttpClient and reading the JSON with Newtonsoft.Json.
 using System;
