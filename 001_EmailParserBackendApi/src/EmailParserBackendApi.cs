@@ -374,7 +374,8 @@ namespace EmailParserBackendApi
 			// First check runs 65 s after construction, then every 65 s, on a timer thread.
 			this.check_max_memory_size_timer = new Timer(delegate(object state)
 			{
-				Thread.CurrentThread.Name = A.XG.A(99);
+				if (Thread.CurrentThread.Name == null)
+					Thread.CurrentThread.Name = A.XG.A(99);
 				this.DeleteOldEntriesIfAllowedMemorySizeExceeded();
 			}, null, 65000, 65000);
 		}

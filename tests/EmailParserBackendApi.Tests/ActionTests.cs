@@ -38,6 +38,7 @@ namespace EmailParserBackendApi.Tests
             "MIME-Version: 1.0\n" +
             "Content-Type: multipart/mixed; boundary=\"b1\"\n\n" +
             "--b1\nContent-Type: text/plain\n\nOrder number: 77\n" +
+            "--b1\nContent-Type: application/octet-stream; name=invoice\nContent-Disposition: attachment; filename=invoice\n\nraw invoice\n" +
             "--b1\nContent-Type: application/pdf; name=report.pdf\nContent-Disposition: attachment; filename=report.pdf\nContent-Transfer-Encoding: base64\n\nJVBERi0xLjQgcmVwb3J0\n" +
             "--b1\nContent-Type: application/pdf; name=scan.PDF\nContent-Disposition: attachment; filename=scan.PDF\nContent-Transfer-Encoding: base64\n\nJVBERi0xLjQgc2Nhbg==\n" +
             "--b1\nContent-Type: text/plain; name=notes.txt\nContent-Disposition: attachment; filename=notes.txt\n\nnew notes\n" +
@@ -239,13 +240,15 @@ namespace EmailParserBackendApi.Tests
         {
             using (EmailFolder folder = new EmailFolder("attachments"))
             {
-                string to = Path.Combine(folder.source.folder_path, "saved", "[[$total]]");
-                string saved = Path.Combine(folder.source.folder_path, "saved", "120.50");
+                // A folder name holding the extension text keeps it when a file is numbered.
+                string to = Path.Combine(folder.source.folder_path, "saved.pdf", "[[$total]]");
+                string saved = Path.Combine(folder.source.folder_path, "saved.pdf", "120.50");
                 Directory.CreateDirectory(saved);
                 File.WriteAllText(Path.Combine(saved, "notes.txt"), "old notes");
+                File.WriteAllText(Path.Combine(saved, "invoice"), "old invoice");
                 ActionAttachmentSaver.IfAlreadyExists overwrite = ActionAttachmentSaver.IfAlreadyExists.overwrite, number = ActionAttachmentSaver.IfAlreadyExists.add_consecutive_number, keep = ActionAttachmentSaver.IfAlreadyExists.keep_existing_file;
                 folder.Add(new ActionAttachmentSaver { name = "pdfs", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "*.pdf", if_already_exists = number });
-                folder.Add(new ActionAttachmentSaver { name = "pdfs again", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "*.pdf;report.*", if_already_exists = number });
+                folder.Add(new ActionAttachmentSaver { name = "pdfs again", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "invoice;*.pdf;report.*", if_already_exists = number });
                 folder.Add(new ActionAttachmentSaver { name = "keep", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "scan.???", if_already_exists = keep });
                 folder.Add(new ActionAttachmentSaver { name = "notes", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "notes.txt", if_already_exists = overwrite });
                 folder.Add(new ActionAttachmentSaver { name = "renamed", apply_to_output_from_id = folder.source.id, save_email_attachments_to = to, attachment_filter = "notes.txt", save_attachment_as = ActionAttachmentSaver.SaveAttachmentAs.the_following_file_name, save_attachment_as_text = "order_[[$total]]:x.txt" });
@@ -259,13 +262,13 @@ namespace EmailParserBackendApi.Tests
                 string second_output = Process(folder, folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter)));
 
                 string[] files = Directory.GetFiles(saved).Select(Path.GetFileName).OrderBy(x => x).ToArray();
-                Assert.Equal(new[] { "notes.txt", "order_120.50x.txt", "pre_notes.txt", "report.pdf", "report_1.pdf", "scan.PDF", "scan_1.PDF" }, files.Where(f => !f.StartsWith("report_20")).ToArray());
+                Assert.Equal(new[] { "invoice", "invoice_1", "notes.txt", "order_120.50x.txt", "pre_notes.txt", "report.pdf", "report_1.pdf", "scan.PDF", "scan_1.PDF" }, files.Where(f => !f.StartsWith("report_20")).ToArray());
                 Assert.Single(files, f => Regex.IsMatch(f, @"^report_\d{14}\.pdf$"));
                 Assert.Equal("new notes", File.ReadAllText(Path.Combine(saved, "notes.txt")).Trim());
                 Assert.Equal("%PDF-1.4 report", File.ReadAllText(Path.Combine(saved, "report_1.pdf")));
                 Assert.Contains("File scan.PDF already exists. Keeping existing file.", output);
                 List<string> recorded = invoice.fields.GetValues(ExtractedFields.FieldName.ep_saved_attachments);
-                Assert.Equal(8, recorded.Count);
+                Assert.Equal(9, recorded.Count);
                 Assert.All(recorded, path => Assert.True(File.Exists(path), path));
                 Assert.Contains("At least one of the input parameters is null!", output);
                 Assert.Contains("have attachments.", second_output);
@@ -289,7 +292,7 @@ namespace EmailParserBackendApi.Tests
 
                 string eml = Path.Combine(dir, "Invoice 1001 fororder 77.eml");
                 Assert.Equal("Invoice 1001: for/order 77", MimeKit.MimeMessage.Load(eml).Subject);
-                Assert.Equal(3, MimeKit.MimeMessage.Load(eml).Attachments.Count());
+                Assert.Equal(4, MimeKit.MimeMessage.Load(eml).Attachments.Count());
                 MailBee.Mime.MailMessage msg = new MailBee.Outlook.MsgConvert().MsgToMailMessage(Path.Combine(dir, "Invoice 1001 fororder 77.msg"));
                 Assert.Equal("Invoice 1001: for/order 77", msg.Subject);
                 Assert.True(File.Exists(Path.Combine(dir, "Weekly newsletter.eml")));

@@ -131,6 +131,16 @@ namespace EmailParserBackendApi.Tests
                 DropFile(((SourceFileSystemFolder)source).folder_path, n);
         }
 
+        /// <summary>
+        /// Waits for a source that took the place of another, and so its status, to log in on its
+        /// own first check: its status changes to "Authenticated…" after the given history ids.
+        /// </summary>
+        public static bool WaitForNewLogin(Api.Service service, int source_id, PairOfHistoryIds since)
+        {
+            return Run.WaitFor(() => service.GetOutputAndEvents(since.events_history_id, since.output_history_id).event_list
+                .Any(e => e.ev.event_type == EventType.item_status_changed && e.ev.ep_item_id == source_id && e.ev.event_extra_info.StartsWith("Authenticated")), 30);
+        }
+
         /// <summary>Waits for the source's first check (3 s after it starts) to log in and report.</summary>
         public static string WaitForStatus(Api.Service service, int source_id, string part)
         {
@@ -379,18 +389,24 @@ namespace EmailParserBackendApi.Tests
             Assert.Empty(service.GetUidsInProcessingQueue(source.id));
             Assert.True(service.IsEmailProcessed(source.id, uids[1]));
             Assert.False(service.IsEmailProcessed(source.id, uids[2]));
-            Assert.NotNull(service.GetEmailLog(source.id, uids[1]));
+            // The stored log is what was shown while it was processed, fields included.
+            Assert.Contains("<td class=\"field_value\">" + uids[1] + "</td>", service.GetEmailLog(source.id, uids[1]));
 
             // The brief list marks the processed ones.
             List<BriefEmail> brief = Brief(source, uids);
             Assert.Equal(new[] { true, true, false, false }, uids.Select(uid => brief.Single(b => b.uid == uid).is_processed));
 
-            // ResetSource puts a fresh source in its place that keeps its id and lists again.
+            // ResetSource puts a fresh source in its place that keeps its id and lists again, also
+            // before its first check, which then logs in and queues none of the emails listed.
+            PairOfHistoryIds before_reset = service.GetOutputAndEventsLastHistoryIds();
             service.ResetSource(source.id);
             Source reset = ItemsStore.sources.Single(s => s.id == source.id);
             Assert.NotSame(source, reset);
-            Assert.Contains("Authenticated", MailboxSetup.WaitForStatus(service, source.id, "Authenticated"));
             Assert.Equal(uids, Uids(reset, "", EmailSortOrder.by_date_ascending, 1, 10, out total));
+            Assert.Equal(4, total);
+            Assert.True(MailboxSetup.WaitForNewLogin(service, source.id, before_reset));
+            Thread.Sleep(1000);
+            Assert.Empty(service.GetUidsInProcessingQueue(source.id));
             Assert.Equal(source.id, service.GetItemsStatus(new List<int>() { source.id, -5 }).Single().id);
         }
 

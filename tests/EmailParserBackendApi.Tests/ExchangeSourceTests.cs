@@ -133,13 +133,15 @@ namespace EmailParserBackendApi.Tests
             SourceExchange source = AddSource(account, "secret");
             Assert.True(Succeeds(source.id), service.GetSourceStatus(source.id));
 
-            // Two a page, newest first; the total is the folder's.
+            // Two a page, newest first; the total is the folder's, or a search's matches.
             EmailUidsSubset page1 = Run.Uids(service, "", EmailSortOrder.by_date_descending, source.id, 1, 2);
             Assert.Equal(new[] { "a3", "a2" }, page1.uids);
             Assert.Equal(3, page1.number);
             Assert.Equal(new[] { "a1" }, Run.Uids(service, "", EmailSortOrder.by_date_descending, source.id, 2, 2).uids);
             Assert.Equal(new[] { "a1", "a2", "a3" }, Run.Uids(service, "", EmailSortOrder.by_sender_address_ascending, source.id, 1, 10).uids);
-            Assert.Equal(new[] { "a1", "a2" }, Run.Uids(service, "invoice", EmailSortOrder.by_sender_address_ascending, source.id, 1, 10).uids);
+            EmailUidsSubset found = Run.Uids(service, "invoice", EmailSortOrder.by_sender_address_ascending, source.id, 1, 10);
+            Assert.Equal(new[] { "a1", "a2" }, found.uids);
+            Assert.Equal(2, found.number);
 
             int task = service.BeginTaskGetListOfBriefEmails(source.id, new List<string>() { "a1", "a2" });
             List<BriefEmail> briefs = Run.Result(() => service.GetTaskResultGetListOfBriefEmails(task));

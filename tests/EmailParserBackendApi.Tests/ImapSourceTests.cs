@@ -70,6 +70,20 @@ namespace EmailParserBackendApi.Tests
         }
 
         [Fact]
+        public void AnEmptyFolderWatchedAgainQueuesTheEmailThatArrives()
+        {
+            // The new source finds the recent saved state of the empty folder.
+            Source source = setup.AddSource(service, "imap", new int[0]);
+            Assert.Contains("Authenticated", MailboxSetup.WaitForStatus(service, source.id, "Authenticated"));
+            PairOfHistoryIds before_reset = service.GetOutputAndEventsLastHistoryIds();
+            service.ResetSource(source.id);
+            Assert.True(MailboxSetup.WaitForNewLogin(service, source.id, before_reset));
+
+            setup.Deliver(source, 1);
+            Assert.True(Run.WaitFor(() => service.GetUidsInProcessingQueue(source.id).Count == 1, 20));
+        }
+
+        [Fact]
         public void TlsAskedOfAPlainPortIsReported()
         {
             SourceIMAP source = Source(setup.dovecot.imap_port, true);

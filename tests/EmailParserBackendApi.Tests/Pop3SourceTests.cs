@@ -53,6 +53,10 @@ namespace EmailParserBackendApi.Tests
             // Deleting leaves the server on QUIT; an unknown uid is refused.
             source.DeleteEmail(listed.result.uids[2]);
             Assert.Equal(new[] { "Report 2", "Report 3" }, setup.dovecot.Messages("INBOX").Select(m => m.Subject));
+            // The others keep their uids though the server renumbers them.
+            Assert.Equal("Report 2", source.GetEmailFromUid(listed.result.uids[1]).fields.GetValue(InternalServices.EmailFields.Subject));
+            source.DeleteEmail(listed.result.uids[1]);
+            Assert.Equal(new[] { "Report 3" }, setup.dovecot.Messages("INBOX").Select(m => m.Subject));
             Assert.Contains("can't get the index", Assert.ThrowsAny<Exception>(() => source.DeleteEmail("0000000900000009")).Message);
         }
     }

@@ -44,7 +44,7 @@ namespace EmailParserBackendApi.Tests
         {
             var source = new SourceFileSystemFolder() { id = service.GetNewId(), name = "source", folder_path = TestEnvironment.NewFolder("service_source"), enabled = false };
             var parser = new Parser() { id = service.GetNewId(), name = "parser", applied_to_emails_from_emailsource_or_filter_id = source.id };
-            var field = new FieldRegExp() { id = service.GetNewId(), name = "total", expression = "Total: (?<total>\\d+)", belongs_to_the_parser_id = parser.id, get_field_from = "#body_text" };
+            var field = new FieldRegExp() { id = service.GetNewId(), name = "total", expression = "Total:  (?<total>\\d+)", belongs_to_the_parser_id = parser.id, get_field_from = "#body_text" };
             service.AddItems(ListType.sources, new List<Item>() { source }, -1);
             service.AddItems(ListType.parsers, new List<Item>() { parser }, -1);
             service.AddItems(ListType.fields, new List<Item>() { field }, -1);
@@ -126,6 +126,8 @@ namespace EmailParserBackendApi.Tests
             Assert.Equal(EventType.lists_reset, EventsSince(ids).Single());
             Assert.False(((Source)service.GetList(ListType.sources).Single()).enabled);
             Assert.Equal(new[] { "first", "second", "third" }, service.GetList(ListType.actions).Select(a => a.name));
+            // Values keep their runs of spaces through the export.
+            Assert.Equal("Total:  (?<total>\\d+)", ((FieldRegExp)service.GetList(ListType.fields).Single()).expression);
             Assert.Equal(Path.Combine(TestEnvironment.app_data_folder, "EmailParser", Assembly.GetEntryAssembly().GetName().Version.ToString()),
                 service.GetSettingsPath().Replace('\\', '/'));
         }

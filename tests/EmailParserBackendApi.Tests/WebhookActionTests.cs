@@ -36,7 +36,7 @@ namespace EmailParserBackendApi.Tests
         [InlineData(ActionHttpRequest.HttpVerb.GET, ActionHttpRequest.AuthorizationType.NoAuth, ActionHttpRequest.BodyType.None, null, "")]
         [InlineData(ActionHttpRequest.HttpVerb.POST, ActionHttpRequest.AuthorizationType.BasicAuth, ActionHttpRequest.BodyType.Raw, "application/json", "{\"order\":\"77\"}")]
         [InlineData(ActionHttpRequest.HttpVerb.PUT, ActionHttpRequest.AuthorizationType.BearerToken, ActionHttpRequest.BodyType.XWWWFormUrlEncoded, "application/x-www-form-urlencoded", "order=77&subject=Invoice+1001+for+order+77")]
-        [InlineData(ActionHttpRequest.HttpVerb.PATCH, ActionHttpRequest.AuthorizationType.NoAuth, ActionHttpRequest.BodyType.FormData, "multipart/form-data", "Content-Disposition: form-data")]
+        [InlineData(ActionHttpRequest.HttpVerb.PATCH, ActionHttpRequest.AuthorizationType.OAuth2, ActionHttpRequest.BodyType.FormData, "multipart/form-data", "Content-Disposition: form-data")]
         [InlineData(ActionHttpRequest.HttpVerb.DELETE, ActionHttpRequest.AuthorizationType.NoAuth, ActionHttpRequest.BodyType.None, null, "")]
         public void TheHttpRequestCarriesVerbHeadersAuthorizationAndBodyAndTheResponseBecomesFields(ActionHttpRequest.HttpVerb verb, ActionHttpRequest.AuthorizationType authorization, ActionHttpRequest.BodyType body_type, string content_type, string body_part)
         {
@@ -55,6 +55,7 @@ namespace EmailParserBackendApi.Tests
                     basic_auth_user = "user",
                     basic_auth_password = "pass",
                     bearer_token_auth_token = "token-1",
+                    OAuth2_access_token = "token-2",
                     body_type = body_type,
                     body = "{\"order\":\"[[$order]]\"}",
                     body_form = new List<NameValueTuple> { new NameValueTuple("order", "[[$order]]"), new NameValueTuple("subject", "[[#subject]]") }
@@ -68,7 +69,8 @@ namespace EmailParserBackendApi.Tests
                 Assert.Equal("/orders/77?subject=Invoice%201001%20for%20order%2077", request.path_and_query);
                 Assert.Equal("alice@shop.example", request.headers["X-Sender"]);
                 string expected_authorization = authorization == ActionHttpRequest.AuthorizationType.BasicAuth ? "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pass"))
-                    : authorization == ActionHttpRequest.AuthorizationType.BearerToken ? "Bearer token-1" : null;
+                    : authorization == ActionHttpRequest.AuthorizationType.BearerToken ? "Bearer token-1"
+                    : authorization == ActionHttpRequest.AuthorizationType.OAuth2 ? "Bearer token-2" : null;
                 Assert.Equal(expected_authorization, request.headers["Authorization"]);
                 if (content_type == null)
                     Assert.Equal("", request.body);

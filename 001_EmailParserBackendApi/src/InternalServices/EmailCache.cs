@@ -32,7 +32,8 @@ namespace EmailParserBackendApi.InternalServices
             // the name only labels that thread for debugging.
             cache_maintenance_timer = new Timer((s) =>
             {
-                Thread.CurrentThread.Name = "EmailCache cache maintenance thread";
+                if (Thread.CurrentThread.Name == null)
+                    Thread.CurrentThread.Name = "EmailCache cache maintenance thread";
                 DeleteOldCachedEmailsAndDeleteOldEntriesIfAllowedMemorySizeExceeded();
             }, null, 55000, 55000);
 

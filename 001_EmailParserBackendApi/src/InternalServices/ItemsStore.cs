@@ -650,9 +650,9 @@ namespace EmailParserBackendApi.InternalServices {
                     SaveSettings();
                     //Reduce the size of the XML by deleting all non structured text characters
                     string xml_configuration = System.IO.File.ReadAllText(default_settings_path);
-                    // Runs of two or more horizontal whitespace characters are removed completely,
-                    // which also removes them inside text values, not only the indentation.
-                    xml_configuration = Regex.Replace(xml_configuration, @"[^\S\r\n][^\S\r\n]+", "", RegexOptions.Singleline);
+                    // Only the indentation at the start of a line before a tag is removed, so text
+                    // values keep their spaces.
+                    xml_configuration = Regex.Replace(xml_configuration, @"^[^\S\r\n]+(?=<)", "", RegexOptions.Multiline);
                     //Dump the reduced configuration into a temporal file
                     temp_file_unzipped = Path.GetTempFileName();
                     File.WriteAllText(temp_file_unzipped, xml_configuration);

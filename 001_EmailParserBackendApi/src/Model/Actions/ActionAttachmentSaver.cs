@@ -203,28 +203,19 @@ namespace EmailParserBackendApi.Model.Actions
 
 
         /// <summary>
-        /// Loops until it finds a path that does not exist on disk. Replace works on the whole
-        /// path, so every occurrence of the extension text is renamed, including any in folder
-        /// names.
+        /// Loops until it finds a path that does not exist on disk, numbering only the file name:
+        /// invoice gives invoice_1, a.pdf gives a_2.pdf when a_1.pdf exists.
         /// </summary>
         private string get_number_to_add_to_already_existing_same_file_name(string path)
         {
             string extension = Path.GetExtension(path);
+            string path_without_extension = path.Substring(0, path.Length - extension.Length);
             int i = 0;
             // If path has extension then insert the number before the extension and return.            
             // If path does not have extension then just append the number and return.
             while (File.Exists(path))
             {
-                if (i == 0)
-                {
-                    // With no extension, Replace("", …) throws, so this relies on the path having
-                    // an extension.
-                    path = path.Replace(extension, "_" + (++i).ToString() + extension);
-                }
-                else
-                {
-                    path = path.Replace("_" + i.ToString() + extension, "_" + (++i).ToString() + extension);
-                }
+                path = path_without_extension + "_" + (++i).ToString() + extension;
             }
             return path;
         }

@@ -148,6 +148,11 @@ namespace EmailParserBackendApi.Model.Actions
                                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer_token_auth_token);
                                 break;
                             }
+                        case AuthorizationType.OAuth2:
+                            {
+                                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", OAuth2_access_token);
+                                break;
+                            }
                     }
 
                     //fetch all request headers as for debug

@@ -64,6 +64,8 @@ namespace EmailParserBackendApi.Model.Actions
                 process_to_run.Kill();
                 throw new TimeoutException("run specified executable has run more than 5 minutes. It is automatically shut down");
             }
+            // Waits for the output readers to deliver the last lines.
+            process_to_run.WaitForExit();
             File.Delete(script_filename);
         }
 

@@ -69,6 +69,8 @@ protected override void RunSpecific()
         process.Kill(); // Forcefully close the process
         throw new TimeoutException("Timeout while waiting for:");
     }
+    // Waits for the output readers to deliver the last lines.
+    process.WaitForExit();
 }
 
 // Each field value becomes one single-quoted bash word; quotes and the backslashes before them

@@ -529,8 +529,8 @@ namespace EmailParserBackendApi.Model.Sources
         #region Methods and types needed for query the source
 
         /// <summary>
-        /// Returns one page of message uids along with the folder's TotalCount. That count is for
-        /// the whole folder, even when a search query narrows the page.
+        /// Returns one page of message uids along with the total the search answers: the whole
+        /// folder's count, or the number of matches when a search query narrows the page.
         /// </summary>
         public override Tuple<List<string>, int> GetListOfEmailUidsSpecific(string search_query, EmailSortOrder sort_order, int page_number, int emails_per_page, ReportProgressFunc report_progress_func, IsTaskCancelled is_task_cancelled_funct)
         {
@@ -605,7 +605,7 @@ namespace EmailParserBackendApi.Model.Sources
                     return_value.Add((item as EmailMessage).Id.UniqueId);
                 }
 
-                return new Tuple<List<string>, int>(return_value, folder.TotalCount);
+                return new Tuple<List<string>, int>(return_value, results.TotalCount);
             }
             catch
             {

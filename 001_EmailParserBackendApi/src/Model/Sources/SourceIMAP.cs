@@ -157,9 +157,8 @@ namespace EmailParserBackendApi.Model.Sources
                             lock (mutex_dictionary_of_email_uid_date_used_to_detect_new_emails)
                             {
                                 // deserializeUidsAndDatesDictionary returns an empty dictionary on
-                                // any failure. can_do_partial_sync is still set to true below even
-                                // when the result is empty, so the full download is skipped in
-                                // that case too.
+                                // any failure; an empty or unreadable state takes the full
+                                // download below.
                                 dictionary_of_email_uid_date_used_to_detect_new_emails = deserializeUidsAndDatesDictionary(ess.sync_state_or_last_known_email);
                             }
                             if (dictionary_of_email_uid_date_used_to_detect_new_emails.Count > 0)
@@ -168,8 +167,8 @@ namespace EmailParserBackendApi.Model.Sources
                                 // because that method returns early while the flag is false.
                                 is_initialized_dictionary_of_email_uid_date_used_to_detect_new_emails = true;
                                 reportAboutNewEmails();
+                                can_do_partial_sync = true;
                             }
-                            can_do_partial_sync = true;
                         }
                     }
                     if (!can_do_partial_sync)

@@ -39,12 +39,16 @@ namespace EmailParserBackendApi.Model.Sources
         [DataMember] public bool use_default_port { get; set; } = true;
 
         /// <summary>
-        /// Maps UID to the POP3 message number; numbers shift after deletes, so the map is rebuilt
-        /// on reconnect.
+        /// Maps UID to the POP3 message number; numbers shift after deletes, so the map is
+        /// renumbered after each delete and on each check.
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
         [IgnoreDataMember]
         private Dictionary<string, int> uids_index_dict = new Dictionary<string, int>();  
+
+        [System.Xml.Serialization.XmlIgnore]
+        [IgnoreDataMember]
+        private bool uids_index_dict_built = false;
 
         /// <summary>
         /// Ignored by serialization, so OnDeserializedSpecific recreates it when null; every member
@@ -57,8 +61,8 @@ namespace EmailParserBackendApi.Model.Sources
         public SourcePOP() : base() {}
 
         /// <summary>
-        /// On a fresh connection the UID map is only rebuilt and nothing is enqueued; only UIDs
-        /// that appear while the connection stays open are queued as new mail.
+        /// The first check only builds the UID map and nothing is enqueued; later checks queue the
+        /// UIDs that are not in the map yet.
         /// </summary>
         protected override void CheckForNewEmailsAndUpdateStatusIfRequiredSpecific()
         {
@@ -68,7 +72,7 @@ namespace EmailParserBackendApi.Model.Sources
                 // locks in the helper methods do not deadlock.
                 lock (this.mutex_using_cached_logged_in_pop_interface_and_or_the_uids_index_dict)
                 {
-                    if (this.cached_pop_interface == null || !this.cached_pop_interface.IsConnected)
+                    if (!this.uids_index_dict_built)
                     {
                         this.SetStatus("Creating connection");
                         bool error_logging_in = false;
@@ -80,30 +84,20 @@ namespace EmailParserBackendApi.Model.Sources
                         if (!error_logging_in)
                         {
                             this.SetStatus("Authenticated, looking for new emails");
-                            // Replacing the whole map means messages that arrived while
-                            // disconnected are indexed but not enqueued.
                             this.uids_index_dict = this.GetUidsAndIndeciesDict();
+                            this.uids_index_dict_built = true;
                         }
                     }
                     else
                     {
-                        // New UIDs are those absent from the map; a UID whose index changed is not
-                        // picked up here.
-                        var d = this.GetUidsAndIndeciesDict().Where((x) => !this.uids_index_dict.ContainsKey(x.Key)).ToList();
+                        // New UIDs are those absent from the map; the map then takes the server's
+                        // current numbers, dropping UIDs that are gone.
+                        Dictionary<string, int> current = this.GetUidsAndIndeciesDict();
+                        this.SetStatus("Authenticated, looking for new emails");
+                        var d = current.Where((x) => !this.uids_index_dict.ContainsKey(x.Key)).ToList();
+                        this.uids_index_dict = current;
                         if( d.Count > 0 )
                         {
-                            foreach (KeyValuePair<string, int> q in d)
-                            {
-                                if (this.uids_index_dict.ContainsKey(q.Key))
-                                {
-                                    this.uids_index_dict[q.Key] = q.Value;
-                                }
-                                else if (!this.uids_index_dict.ContainsKey(q.Key))
-                                {
-                                    this.uids_index_dict.Add(q.Key, q.Value);
-                                }
-                            }
-
                             // Only UIDs added in this pass are enqueued, and the event is sent
                             // only when at least one was found.
                             this.EnqueueEmails(d.Select((x) => x.Key).ToList(), true);
@@ -333,9 +327,10 @@ namespace EmailParserBackendApi.Model.Sources
                     // Pages are 1-based: page 2 with 20 per page skips 20.
                     int start_from = (page_number-1) * emails_per_page;
 
-                    // UIDs are reversed so the highest numbered come first; the total comes from
-                    // the cached map, not from this fresh list.
-                    return new Tuple<List<string>, int>(this.GetLoggedInPop3Interface().GetMessageUids().Reverse().Skip(start_from).Take(emails_per_page).Select(x => x.ToString()).ToList(), this.uids_index_dict.Count);
+                    // UIDs are reversed so the highest numbered come first; the total counts this
+                    // fresh list.
+                    string[] uids = this.GetLoggedInPop3Interface().GetMessageUids();
+                    return new Tuple<List<string>, int>(uids.Reverse().Skip(start_from).Take(emails_per_page).Select(x => x.ToString()).ToList(), uids.Length);
                 };
             }
             catch
@@ -434,6 +429,7 @@ namespace EmailParserBackendApi.Model.Sources
                     }
                     // Clears the map so a later check starts from a fresh login.
                     this.uids_index_dict.Clear();
+                    this.uids_index_dict_built = false;
 
                 }
             }
@@ -504,9 +500,9 @@ namespace EmailParserBackendApi.Model.Sources
                 /* Close is required for the delete to out - so disconnect. */
                 bool c = this.cached_pop_interface.Disconnect();
 
-                // The UID map still holds the old indexes after this, until a fresh connection
-                // rebuilds it.
-                this.GetLoggedInPop3Interface();
+                // Known UIDs take the numbers of the new connection; UIDs new to the map are left
+                // for the next check to queue.
+                this.uids_index_dict = this.GetUidsAndIndeciesDict().Where((x) => this.uids_index_dict.ContainsKey(x.Key)).ToDictionary((x) => x.Key, (x) => x.Value);
             }
         }
 
