@@ -681,8 +681,9 @@ namespace EmailParserFrontendApp
         }
 
         /// <summary>
-        /// F5: the selected sources (all enabled ones when none is selected) read and process their
-        /// emails again.
+        /// F5: the selected sources (all enabled ones when none is selected) are restarted: each is
+        /// replaced by a fresh source with the same settings and id, which logs in again and goes on
+        /// watching for new emails; emails already seen are not processed again.
         /// </summary>
         private void RunCommand_Executed(object sender, ExecutedRoutedEventArgs e)
         {

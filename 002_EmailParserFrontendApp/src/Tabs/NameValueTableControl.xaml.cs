@@ -15,7 +15,8 @@ namespace EmailParserFrontendApp.Tabs
     public partial class NameValueTableControl : UserControl
     {
         /// <summary>
-        /// The timer starts disabled and is only started by text edits in the grid.
+        /// The timer starts disabled and is started by text edits in the grid and by the Up, Down
+        /// and Delete buttons.
         /// </summary>
         public NameValueTableControl()
         {
@@ -198,6 +199,7 @@ namespace EmailParserFrontendApp.Tabs
                     ItemsSource.Insert(index: selected_index - 1, item: item_to_move);
                     // Reselect the moved row so repeated clicks keep moving the same item.
                     datagrid_fields.SelectedIndex = selected_index - 1;
+                    timer_update_list_in_backend.Start();
                 }
             }
             catch
@@ -226,6 +228,7 @@ namespace EmailParserFrontendApp.Tabs
                     ItemsSource.Insert(index: selected_index + 1, item: item_to_move);
                     // Keep the moved row selected for further Down clicks.
                     datagrid_fields.SelectedIndex = selected_index + 1;
+                    timer_update_list_in_backend.Start();
                 }
             }
             catch
@@ -256,6 +259,7 @@ namespace EmailParserFrontendApp.Tabs
                 {
                     var v = ItemsSource.Remove(item: selected_item);
                 }
+                timer_update_list_in_backend.Start();
             }
             catch
             {

@@ -48,9 +48,9 @@ namespace EmailParserFrontendApp.Tabs.Sources
       dlg.Owner = Window.GetWindow(this);
       var res = dlg.ShowDialog();
 
-      // A non-empty selection is copied to the text block and the item whatever ShowDialog
-      // returned.
-      if (dlg.currently_selected_folder.Length > 0)
+      // A non-empty selection is copied to the text block and the item only when the dialog
+      // closed with true.
+      if (res == true && dlg.currently_selected_folder.Length > 0)
       {
         textblock_inbox_folder.Text = dlg.currently_selected_folder;
         (DataContext as SourceExchange).inbox_folder = dlg.currently_selected_folder;
