@@ -215,6 +215,20 @@ namespace EmailParserBackendApi.Tests
             return message;
         }
 
+        /// <summary>The client ends of the server's established connections on its IMAP port (from /proc/net/tcp).</summary>
+        public List<string> ImapConnections()
+        {
+            string local = ":" + imap_port.ToString("X4");
+            List<string> clients = new List<string>();
+            foreach (string line in File.ReadAllLines("/proc/net/tcp"))
+            {
+                string[] columns = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (columns.Length > 3 && columns[1].EndsWith(local) && columns[3] == "01")
+                    clients.Add(columns[2]);
+            }
+            return clients;
+        }
+
         public static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

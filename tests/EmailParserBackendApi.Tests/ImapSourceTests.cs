@@ -84,6 +84,18 @@ namespace EmailParserBackendApi.Tests
         }
 
         [Fact]
+        public void ADeletedSourceLeavesNoConnectionOpen()
+        {
+            List<string> before = setup.dovecot.ImapConnections();
+            Source source = setup.AddSource(service, "imap", new[] { 1 });
+            Assert.Contains("Authenticated", MailboxSetup.WaitForStatus(service, source.id, "Authenticated"));
+            Assert.NotEmpty(setup.dovecot.ImapConnections().Except(before));
+
+            service.DeleteItems(new List<int>() { source.id });
+            Assert.True(Run.WaitFor(() => !setup.dovecot.ImapConnections().Except(before).Any(), 10));
+        }
+
+        [Fact]
         public void TlsAskedOfAPlainPortIsReported()
         {
             SourceIMAP source = Source(setup.dovecot.imap_port, true);

@@ -678,6 +678,22 @@ namespace EmailParserBackendApi.Model.Sources
             catch { }
             try
             {
+                lock (mutex_using_cached_logged_on_imap_interface_2)
+                {
+                    if (cached_imap_interface_2 != null)
+                    {
+                        if (cached_imap_interface_2.IsConnected)
+                        {
+                            bool discon = cached_imap_interface_2.Disconnect();
+                            cached_imap_interface_2.Dispose();
+                            cached_imap_interface_2 = null;
+                        }
+                    }
+                }
+            }
+            catch { }
+            try
+            {
                 if (imap_interface_for_idling != null)
                 {
                     // Idling is stopped before disconnecting, so the pending IDLE command is ended
