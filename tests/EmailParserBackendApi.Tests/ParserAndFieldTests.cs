@@ -153,6 +153,10 @@ namespace EmailParserBackendApi.Tests
             field.html_capture_method = HTMLCaptureMethod.XPath;
             field.xpath = "//td[";
             Assert.Equal(FieldParsingResults.ResultType.Error, field.Parse(html, null).result_type);
+
+            // AngleSharp has registered the code-page encodings: code page 0, which HttpListener looks up
+            // on its first request (the sign-in's redirect, for one), still resolves.
+            Assert.NotNull(Encoding.GetEncoding(0, new EncoderExceptionFallback(), new DecoderExceptionFallback()));
         }
 
         [Fact]
