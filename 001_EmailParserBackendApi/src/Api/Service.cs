@@ -3276,9 +3276,8 @@ namespace EmailParserBackendApi.Api
                     // Each save gets a new temp path, and DownloadEPSettingsFile serves only the
                     // newest one. A client must finish downloading before calling save again.
                     temp_path_to_saved_config_to_send_to_client = Path.GetTempFileName();
-                    // Errors from the save itself are only logged, never raised. The client
-                    // therefore sees success even when the save failed, and the file it then
-                    // downloads is the empty one Path.GetTempFileName created.
+                    // Errors from the save itself are logged and then raised, so the client
+                    // sees the failure instead of downloading an empty file.
                     try
                     {
                         OutputHandler.SendMessage(
@@ -3291,6 +3290,7 @@ namespace EmailParserBackendApi.Api
                     {
                         OutputHandler.SendMessage(e.Message, OutputHandler.MessageType.debug);
                         OutputHandler.SendMessage(e.StackTrace, OutputHandler.MessageType.debug);
+                        throw;
                     }
                 }
                 catch (Exception e)
