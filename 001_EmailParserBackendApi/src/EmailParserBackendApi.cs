@@ -433,7 +433,7 @@ namespace EmailParserBackendApi
 					{
 						// num is negative only when history_id is below the oldest held id, so
 						// nothing has been read yet and all items are new.
-						result = this.list;
+						result = new List<Tuple<ulong, T>>(this.list);
 					}
 				}
 				catch
