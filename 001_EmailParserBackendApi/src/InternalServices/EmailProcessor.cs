@@ -67,13 +67,19 @@ namespace EmailParserBackendApi.InternalServices
 
             catch (Exception exception_)
             {
-                // Aggregate has no seed, so this relies on at least one output message existing
-                // after the captured id; otherwise it throws and the exception leaves the method.
-                string qq = OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2).Aggregate((a, b) => a + Environment.NewLine + b); // This is a content of the message.
+                lock (_exclusiveLock)
+                {
+                    _processing_email = false;
+                    _time_emailparser_has_finished_its_activity = DateTime.Now;
+                }
+
+                // An empty output after the captured id gives an empty string.
+                string qq = string.Join(Environment.NewLine, OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2)); // This is a content of the message.
 
                 ProcessedEmailsDB.StoreEmailInfo(email_source.id, email_being_processed, qq);
 
                 HandleEmailParserItemException(exception_);
+                email_being_processed = null;
                 return;
 
             }
