@@ -108,9 +108,8 @@ namespace EmailParserBackendApi.InternalServices
                     log?.Flush();
                 }
                 catch { }
-                // Unlike the flush above, Close is not guarded, so calling CloseLog when the log
-                // never opened throws here.
-                log.Close();                
+                // Like the flush above, Close is skipped when the log never opened.
+                log?.Close();                
                 foreach(var value in log_snapshots.Select(x => { return x.Item2; }))
                 {
                     try
