@@ -44,8 +44,13 @@ namespace Amazon.IdentityManagement
 
         public ListRolesResponse ListRoles(ListRolesRequest request)
         {
+            var parameters = new Dictionary<string, string>();
+            if (!string.IsNullOrEmpty(request.Marker))
+                parameters["Marker"] = request.Marker;
             ListRolesResponse response = new ListRolesResponse();
-            XElement result = Send("ListRoles", new Dictionary<string, string>(), response);
+            XElement result = Send("ListRoles", parameters, response);
+            response.IsTruncated = Text(result, "IsTruncated") == "true";
+            response.Marker = Text(result, "Marker");
             XElement roles = Child(result, "Roles");
             if (roles != null)
                 foreach (XElement member in roles.Elements().Where(e => e.Name.LocalName == "member"))

@@ -28,6 +28,22 @@ namespace Amazon.Lambda
         public PackageType(string value) : base(value) { }
     }
 
+    /// <summary>A function's state; Pending right after it is created, until it can be invoked.</summary>
+    public class State : ConstantClass
+    {
+        public static readonly State Pending = new State("Pending");
+
+        public State(string value) : base(value) { }
+    }
+
+    /// <summary>How the last update of a function's code or configuration went.</summary>
+    public class LastUpdateStatus : ConstantClass
+    {
+        public static readonly LastUpdateStatus InProgress = new LastUpdateStatus("InProgress");
+
+        public LastUpdateStatus(string value) : base(value) { }
+    }
+
     public class InvocationType : ConstantClass
     {
         public static readonly InvocationType RequestResponse = new InvocationType("RequestResponse");
@@ -76,7 +92,7 @@ namespace Amazon.Lambda
             if (request.LogType != null)
                 headers["X-Amz-Log-Type"] = request.LogType.Value;
             byte[] body = Encoding.UTF8.GetBytes(request.Payload ?? "");
-            SignedHttpResponse r = Send("POST", ApiPath + "/" + SignedHttpClient.UriEncode(request.FunctionName) + "/invocations", headers, body);
+            SignedHttpResponse r = Send("POST", ApiPath + "/" + SignedHttpClient.UriEncode(request.FunctionName) + "/invocations", null, headers, body);
 
             InvokeResponse response = new InvokeResponse();
             Fill(response, r);
@@ -90,12 +106,15 @@ namespace Amazon.Lambda
             return response;
         }
 
-        public ListFunctionsResponse ListFunctions()
+        public ListFunctionsResponse ListFunctions(ListFunctionsRequest request)
         {
-            SignedHttpResponse r = Send("GET", ApiPath + "/", null, null);
+            string query = string.IsNullOrEmpty(request.Marker) ? null : "Marker=" + SignedHttpClient.UriEncode(request.Marker);
+            SignedHttpResponse r = Send("GET", ApiPath + "/", query, null, null);
             ListFunctionsResponse response = new ListFunctionsResponse();
             Fill(response, r);
-            JArray functions = JObject.Parse(Encoding.UTF8.GetString(r.Body))["Functions"] as JArray;
+            JObject page = JObject.Parse(Encoding.UTF8.GetString(r.Body));
+            response.NextMarker = (string)page["NextMarker"];
+            JArray functions = page["Functions"] as JArray;
             if (functions != null)
             {
                 foreach (JObject f in functions)
@@ -109,6 +128,19 @@ namespace Amazon.Lambda
                     });
                 }
             }
+            return response;
+        }
+
+        public GetFunctionConfigurationResponse GetFunctionConfiguration(GetFunctionConfigurationRequest request)
+        {
+            SignedHttpResponse r = Send("GET", ApiPath + "/" + SignedHttpClient.UriEncode(request.FunctionName) + "/configuration", null, null, null);
+            GetFunctionConfigurationResponse response = new GetFunctionConfigurationResponse();
+            Fill(response, r);
+            JObject f = JObject.Parse(Encoding.UTF8.GetString(r.Body));
+            if (f["State"] != null)
+                response.State = new State((string)f["State"]);
+            if (f["LastUpdateStatus"] != null)
+                response.LastUpdateStatus = new LastUpdateStatus((string)f["LastUpdateStatus"]);
             return response;
         }
 
@@ -159,13 +191,13 @@ namespace Amazon.Lambda
 
         SignedHttpResponse SendJson(string method, string path, JObject body)
         {
-            return Send(method, path, null, Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(body)));
+            return Send(method, path, null, null, Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(body)));
         }
 
         /// <summary>Sends a request; an error answer becomes an AmazonLambdaException.</summary>
-        SignedHttpResponse Send(string method, string path, IDictionary<string, string> headers, byte[] body)
+        SignedHttpResponse Send(string method, string path, string query, IDictionary<string, string> headers, byte[] body)
         {
-            SignedHttpResponse r = client.Send(method, path, null, headers, body, body == null ? null : "application/json");
+            SignedHttpResponse r = client.Send(method, path, query, headers, body, body == null ? null : "application/json");
             if (r.IsSuccess)
                 return r;
 

@@ -202,6 +202,8 @@ namespace CloudStandIn
             string operation = m.Groups[2].Value;
             if (method == "GET" && operation == "")
                 Http.WriteJson(context, 200, new { Configuration = config });
+            else if (method == "GET" && operation == "/configuration")
+                Http.WriteJson(context, 200, config);
             else if (method == "PUT" && operation == "/code")
             {
                 JObject request = ParseJson(context, body);

@@ -17,11 +17,16 @@ namespace Amazon.IdentityManagement.Model
 
     public class ListRolesRequest : AmazonIdentityManagementServiceRequest
     {
+        /// <summary>Where the previous page ended (its Marker); null for the first page.</summary>
+        public string Marker { get; set; }
     }
 
     public class ListRolesResponse : AmazonWebServiceResponse
     {
         public List<Role> Roles { get; set; } = new List<Role>();
+        /// <summary>True when more roles follow; Marker then asks for the next page.</summary>
+        public bool IsTruncated { get; set; }
+        public string Marker { get; set; }
     }
 
     public class CreateRoleRequest : AmazonIdentityManagementServiceRequest

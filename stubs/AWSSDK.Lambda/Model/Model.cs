@@ -39,9 +39,28 @@ namespace Amazon.Lambda.Model
         public string CodeSha256 { get; set; }
     }
 
+    public class ListFunctionsRequest : AmazonLambdaRequest
+    {
+        /// <summary>Where the previous page ended (its NextMarker); null for the first page.</summary>
+        public string Marker { get; set; }
+    }
+
     public class ListFunctionsResponse : AmazonWebServiceResponse
     {
         public List<FunctionConfiguration> Functions { get; set; } = new List<FunctionConfiguration>();
+        /// <summary>Set when more functions follow on another page.</summary>
+        public string NextMarker { get; set; }
+    }
+
+    public class GetFunctionConfigurationRequest : AmazonLambdaRequest
+    {
+        public string FunctionName { get; set; }
+    }
+
+    public class GetFunctionConfigurationResponse : AmazonWebServiceResponse
+    {
+        public State State { get; set; }
+        public LastUpdateStatus LastUpdateStatus { get; set; }
     }
 
     public class FunctionCode

@@ -317,6 +317,12 @@ namespace EmailParserBackendApi.Model.Actions
             using (AmazonLambdaClient awsLamdaClient = new AmazonLambdaClient(awsCredentials, awsRegionEndpoint))
             {
                 awsLamdaClient.CreateFunction(createFunctionRequest);
+
+                // A new function cannot be invoked until it leaves the pending state
+                GetFunctionConfigurationRequest getFunctionConfigurationRequest = new GetFunctionConfigurationRequest();
+                getFunctionConfigurationRequest.FunctionName = createFunctionRequest.FunctionName;
+                while (awsLamdaClient.GetFunctionConfiguration(getFunctionConfigurationRequest).State == State.Pending)
+                    Thread.Sleep(1000);
             }
 
             // The zip stream is disposed only after CreateFunction returns, because the request
@@ -325,8 +331,8 @@ namespace EmailParserBackendApi.Model.Actions
         }
 
         /// <summary>
-        /// Returns the role named EmailParserBackendApiLambdaRole from the ListRoles response, or
-        /// null when that response does not contain it.
+        /// Returns the role named EmailParserBackendApiLambdaRole from the ListRoles pages, or
+        /// null when none of them contains it.
         /// </summary>
         Role GetDefaultRoleForLambda()
         {
@@ -341,8 +347,13 @@ namespace EmailParserBackendApi.Model.Actions
             using (AmazonIdentityManagementServiceClient awsIamManagementClient = new AmazonIdentityManagementServiceClient(awsCredentials, awsRegionEndpoint))
             {
                 ListRolesRequest listRolesRequest = new ListRolesRequest();
-                var response = awsIamManagementClient.ListRoles(listRolesRequest);
-                var foundRole = response.Roles.FirstOrDefault(r => r.RoleName.Equals("EmailParserBackendApiLambdaRole"));
+                Role foundRole = null;
+                do
+                {
+                    var response = awsIamManagementClient.ListRoles(listRolesRequest);
+                    foundRole = response.Roles.FirstOrDefault(r => r.RoleName.Equals("EmailParserBackendApiLambdaRole"));
+                    listRolesRequest.Marker = response.IsTruncated == true ? response.Marker : null;
+                } while (foundRole == null && !string.IsNullOrEmpty(listRolesRequest.Marker));
                 return foundRole;
             }
         }
@@ -381,8 +392,13 @@ namespace EmailParserBackendApi.Model.Actions
             using (AmazonIdentityManagementServiceClient awsIamManagementClient = new AmazonIdentityManagementServiceClient(awsCredentials, awsRegionEndpoint))
             {
                 ListRolesRequest listRolesRequest = new ListRolesRequest();
-                var response = awsIamManagementClient.ListRoles(listRolesRequest);
-                var foundRole = response.Roles.FirstOrDefault(r => r.RoleName.Equals("EmailParserBackendApiLambdaRole"));
+                Role foundRole = null;
+                do
+                {
+                    var response = awsIamManagementClient.ListRoles(listRolesRequest);
+                    foundRole = response.Roles.FirstOrDefault(r => r.RoleName.Equals("EmailParserBackendApiLambdaRole"));
+                    listRolesRequest.Marker = response.IsTruncated == true ? response.Marker : null;
+                } while (foundRole == null && !string.IsNullOrEmpty(listRolesRequest.Marker));
 
                 if (foundRole == null)
                 {
@@ -473,6 +489,12 @@ namespace EmailParserBackendApi.Model.Actions
                     updateFunctionCodeRequest.ZipFile = zipMemoryBuffer;
                     awsLamdaClient.UpdateFunctionCode(updateFunctionCodeRequest);
 
+                    // The configuration cannot change while the code update is still in progress
+                    GetFunctionConfigurationRequest getFunctionConfigurationRequest = new GetFunctionConfigurationRequest();
+                    getFunctionConfigurationRequest.FunctionName = lambdaFunctionName;
+                    while (awsLamdaClient.GetFunctionConfiguration(getFunctionConfigurationRequest).LastUpdateStatus == LastUpdateStatus.InProgress)
+                        Thread.Sleep(1000);
+
                     // Now update the description so it carries the new script hash
                     UpdateFunctionConfigurationRequest updateFunctionConfigurationRequest = new UpdateFunctionConfigurationRequest();
                     updateFunctionConfigurationRequest.FunctionName = lambdaFunctionName;
@@ -527,8 +549,15 @@ namespace EmailParserBackendApi.Model.Actions
 
             // Create client to get a list of functions
             AmazonLambdaClient awsLambdaClient = new AmazonLambdaClient(awsCredentials, awsRegionEndpoint);
-            // Only the functions in this single ListFunctions response are considered.
-            List<FunctionConfiguration> listFunctionConfiguration = awsLambdaClient.ListFunctions().Functions;
+            // Every page of the ListFunctions results is considered.
+            List<FunctionConfiguration> listFunctionConfiguration = new List<FunctionConfiguration>();
+            ListFunctionsRequest listFunctionsRequest = new ListFunctionsRequest();
+            do
+            {
+                ListFunctionsResponse listFunctionsResponse = awsLambdaClient.ListFunctions(listFunctionsRequest);
+                listFunctionConfiguration.AddRange(listFunctionsResponse.Functions);
+                listFunctionsRequest.Marker = listFunctionsResponse.NextMarker;
+            } while (!string.IsNullOrEmpty(listFunctionsRequest.Marker));
             List<LambdaFunctionInfo> functionInfo = new List<LambdaFunctionInfo>();
             foreach (FunctionConfiguration functionConfiguration in listFunctionConfiguration)
             {
