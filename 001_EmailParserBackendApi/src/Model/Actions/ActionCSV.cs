@@ -118,6 +118,8 @@ namespace EmailParserBackendApi.Model.Actions
                     try
                     {
                         string value = line[i];
+                        if (value != null && (value.IndexOf(separator) >= 0 || value.IndexOfAny(new char[] { '"', '\r', '\n' }) >= 0))
+                            value = "\"" + value.Replace("\"", "\"\"") + "\"";
                         if (i != number_of_columns - 1)
                             resulting_csv.Append(value).Append(separator);
                         else
