@@ -7,13 +7,14 @@ using MailKit.Security;
 namespace MailBee.Security
 {
     /// <summary>
-    /// When TLS starts. OnConnect: TLS right after the socket opens (ports 993/995).
-    /// Manual: no TLS unless asked for.
+    /// When TLS starts. OnConnect: TLS right after the socket opens (ports 993/995/465).
+    /// Manual: no TLS unless asked for. UseStartTls: STARTTLS right after the greeting.
     /// </summary>
     public enum SslStartupMode
     {
         OnConnect,
-        Manual
+        Manual,
+        UseStartTls
     }
 
     [Flags]
@@ -29,7 +30,7 @@ namespace MailBee.Security
     {
         public static SecureSocketOptions ToSocketOptions(SslStartupMode mode)
         {
-            return mode == SslStartupMode.OnConnect ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None;
+            return mode == SslStartupMode.OnConnect ? SecureSocketOptions.SslOnConnect : mode == SslStartupMode.UseStartTls ? SecureSocketOptions.StartTls : SecureSocketOptions.None;
         }
 
         public static SslProtocols ToSslProtocols(SecurityProtocol protocol)

@@ -20,6 +20,7 @@ namespace MailBee.SmtpMail
         public SmtpServer()
         {
             Port = 25;
+            SslMode = SslStartupMode.Manual;
             SslProtocol = SecurityProtocol.Auto;
             AuthMethods = AuthenticationMethods.None;
         }
@@ -33,6 +34,8 @@ namespace MailBee.SmtpMail
         public string Password { get; set; }
 
         public AuthenticationMethods AuthMethods { get; set; }
+
+        public SslStartupMode SslMode { get; set; }
 
         public SecurityProtocol SslProtocol { get; set; }
     }
@@ -156,7 +159,7 @@ namespace MailBee.SmtpMail
         {
             SmtpServer server = Server;
             client.SslProtocols = SecurityMapping.ToSslProtocols(server.SslProtocol);
-            client.Connect(server.Name, server.Port, SecureSocketOptions.Auto);
+            client.Connect(server.Name, server.Port, SecurityMapping.ToSocketOptions(server.SslMode));
             return true;
         }
 

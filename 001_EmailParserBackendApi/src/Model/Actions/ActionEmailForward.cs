@@ -155,7 +155,7 @@ namespace EmailParserBackendApi.Model.Actions
                     smtpServer = smtp.SmtpServers.Add(SMTP_server_replaced);
                 }
 
-                smtp.SmtpServers[0].Port = SMTP_server_port;
+                smtp.SmtpServers[0].Port = (SMTP_use_default_port && SMTP_security == SMTPSecurityProtocolForward.SSL) ? 465 : SMTP_server_port;
 
 
 
@@ -164,12 +164,15 @@ namespace EmailParserBackendApi.Model.Actions
                 switch (SMTP_security)
                 {
                     case SMTPSecurityProtocolForward.None:
+                        smtp.SmtpServers[0].SslMode = SslStartupMode.Manual;
                         smtp.SmtpServers[0].SslProtocol = SecurityProtocol.Auto;
                         break;
                     case SMTPSecurityProtocolForward.SSL:
+                        smtp.SmtpServers[0].SslMode = SslStartupMode.OnConnect;
                         smtp.SmtpServers[0].SslProtocol = SecurityProtocol.Auto;
                         break;
                     case SMTPSecurityProtocolForward.TLS:
+                        smtp.SmtpServers[0].SslMode = SslStartupMode.UseStartTls;
                         smtp.SmtpServers[0].SslProtocol = SecurityProtocol.Tls12 | SecurityProtocol.Tls11 |
                                       SecurityProtocol.Tls1;
                         break;
