@@ -112,7 +112,7 @@ namespace EmailParserBackendApi.Model.Actions
             string iftttWebHookURL = ifttt_base_uri + "trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + this.ifttt_webhook_key;
             string iftttWebHookURLForLog = ifttt_base_uri + "trigger/" + HttpUtility.UrlEncode(this.ifttt_event_name) + "/with/key/" + "********";
 
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             using (var http_client = new HttpClient())
             {
                 http_client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
