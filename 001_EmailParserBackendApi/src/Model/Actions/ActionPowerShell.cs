@@ -32,11 +32,13 @@ namespace EmailParserBackendApi.Model.Actions
         protected override void RunSpecific()
         {
             string script_content_processed = this.ReplacePlaceHoldersWithFieldValues(this.script_content, EmailProcessor.email_being_processed.fields);
-            string script_filename = Path.GetTempFileName() + ".ps1";
+            string temp_filename = Path.GetTempFileName();
+            File.Delete(temp_filename);
+            string script_filename = temp_filename + ".ps1";
             File.WriteAllText(script_filename, script_content_processed);
             System.Diagnostics.Process process_to_run = new Process();
             process_to_run.StartInfo.FileName = "powershell.exe";
-            process_to_run.StartInfo.Arguments = script_filename;
+            process_to_run.StartInfo.Arguments = "-File \"" + script_filename + "\"";
             process_to_run.StartInfo.RedirectStandardOutput = true;
             process_to_run.StartInfo.RedirectStandardError = true;
             process_to_run.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
