@@ -55,10 +55,11 @@ protected override void RunSpecific()
     System.IO.StreamReader error_stream = process.StandardError;
     do
     {
+        System.Threading.Tasks.Task<string> error_task = error_stream.ReadToEndAsync();
         ulong message_id_1 = InternalServices.OutputHandler.SendMessage
                                 (output_stream.ReadToEnd());
         ulong message_id_2 = InternalServices.OutputHandler.SendMessage
-                                (error_stream.ReadToEnd());
+                                (error_task.Result);
         process.WaitForExit(200);
     } while (process.HasExited == false);
 }
