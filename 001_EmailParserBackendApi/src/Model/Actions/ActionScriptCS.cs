@@ -72,6 +72,7 @@ protected override void RunSpecific()
     }
 
     // Event fires when Assembly.Load() fails. 
+    AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(MyNeededResolveEventHandler);
     AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(MyNeededResolveEventHandler);
 
     foreach (Type potentialType in compiled_script.GetExportedTypes())
@@ -232,6 +233,7 @@ public override void OnFinishedProcessingAnEmailSpecific()
 }
 protected override void DisposeSpecific()
 {
+    AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(MyNeededResolveEventHandler);
 }
 }
 }
