@@ -27,11 +27,17 @@ namespace EmailParserBackendApi.Model
 
         /// <summary>
         /// Excluded from serialization, so after DataContract deserialization the constructors do
-        /// not run and this stays null until something assigns it.
+        /// not run and this is recreated in OnDeserializedRestoreMutex.
         /// </summary>
         [XmlIgnore]
         [IgnoreDataMember]
         object internal_dict_mutex;
+
+        [OnDeserialized]
+        private void OnDeserializedRestoreMutex(StreamingContext context)
+        {
+            internal_dict_mutex = new object();
+        }
 
         public FieldValueList()
         {
