@@ -107,13 +107,14 @@ namespace EmailParserBackendApi.Model.Fields
 			{
 				if (m.Success == true)
 				{
-					if (compiled_reg_exp.GetGroupNames().ToList().Exists(group_name => group_name.Equals(name, StringComparison.InvariantCultureIgnoreCase)))
+					string group_key = compiled_reg_exp.GetGroupNames().FirstOrDefault(group_name => group_name.Equals(name, StringComparison.InvariantCultureIgnoreCase));
+					if (group_key != null)
 					{						
-						if (m.Groups[name] != null)
+						if (m.Groups[group_key].Success)
 						{
 							int x = 0;
 							
-							foreach (Capture c in m.Groups[name].Captures)
+							foreach (Capture c in m.Groups[group_key].Captures)
 							{
 								FieldParsingResults.TupleOfCapturedTextAndTextRanges tuple = new FieldParsingResults.TupleOfCapturedTextAndTextRanges();
 								tuple.captured_text = c.Value;
