@@ -91,6 +91,10 @@ namespace EmailParserBackendApi.Model.Fields
 				results.result_type = FieldParsingResults.ResultType.Error;
 				results.error_message = ex.Message;
 			}
+			finally
+			{
+				AppDomain.CurrentDomain.AssemblyResolve -= ResolveAssembly;
+			}
 
 			return results;
 		}
