@@ -195,6 +195,7 @@ namespace EmailParserBackendApi.Model.Fields
 					// the first pair not found, or after 10000 pairs.
 					int x = 0;
 					int repeat_count = 0;
+					int last_end = -1;
 					bool do_exit;
 					
 					do
@@ -274,11 +275,22 @@ namespace EmailParserBackendApi.Model.Fields
 								res.captured_text = text;
 							}
 							
-							// With a zero-width end delimiter such as end_of_text, x does not
-							// advance. The same pair then repeats until the 10000 cap.
-							x = end_delimiter_range.offset_end_position;
-							
-							results.field_values.Add(res);
+							// With a zero-width end delimiter such as end_of_text, x may not
+							// advance. A pair ending where the previous one ended is skipped and
+							// the search offset moves one character on.
+							if (end_delimiter_range.offset_end_position != last_end)
+							{
+								last_end = end_delimiter_range.offset_end_position;
+								x = end_delimiter_range.offset_end_position;
+								
+								results.field_values.Add(res);
+							}
+							else
+							{
+								x++;
+								if (x > source_text.Length)
+									do_exit = true;
+							}
 						}
 					} 
 					while (do_exit == false && repeat_count < 10000);
@@ -342,10 +354,10 @@ namespace EmailParserBackendApi.Model.Fields
 					char[] end_of_line_chars = new char[2]{'\r', '\n'};
 					try
 					{
-						// The search starts at offset + 1, so a line break exactly at offset is
-						// skipped. An offset at the end of the text makes IndexOfAny throw, which
-						// is caught here as not found.
-						range.offset_start_position = source_text.IndexOfAny(end_of_line_chars, offset + 1);
+						// The search starts at offset, so a line break exactly at offset ends an
+						// empty value. An offset past the end of the text makes IndexOfAny throw,
+						// which is caught here as not found.
+						range.offset_start_position = source_text.IndexOfAny(end_of_line_chars, offset);
 					}
 					catch
 					{
