@@ -778,14 +778,14 @@ namespace EmailParserBackendApi.Model.Sources
                 if (label_or_folder_name == null || label_or_folder_name.Length == 0 || label_or_folder_name.Equals(Source.INBOX_NAME))
                 {
                     OutputHandler.SendMessage("[debug] calling Folder.Bind(ex_service, WellKnownFolderName.Root)", OutputHandler.MessageType.debug);
-                    new_folder = Folder.Bind(ex_service, WellKnownFolderName.Inbox);
+                    new_folder = Folder.Bind(ex_service, access_a_shared_mailbox ? new FolderId(WellKnownFolderName.Inbox, shared_mailbox_email_address) : new FolderId(WellKnownFolderName.Inbox));
                     OutputHandler.SendMessage("[debug] called Folder.Bind(ex_service, WellKnownFolderName.Inbox), and now calling .Load", OutputHandler.MessageType.debug);
                     new_folder.Load();
                 }
                 else
                 {
                     OutputHandler.SendMessage("[debug] calling Folder.Bind(ex_service, WellKnownFolderName.Root);", OutputHandler.MessageType.debug);
-                    var folder_root = Folder.Bind(ex_service, WellKnownFolderName.MsgFolderRoot); // We cannot use "Inbox" subfolders, security protocols don't allow it. But we can move the emails out of the Inbox into other folders
+                    var folder_root = Folder.Bind(ex_service, access_a_shared_mailbox ? new FolderId(WellKnownFolderName.MsgFolderRoot, shared_mailbox_email_address) : new FolderId(WellKnownFolderName.MsgFolderRoot)); // We cannot use "Inbox" subfolders, security protocols don't allow it. But we can move the emails out of the Inbox into other folders
                     OutputHandler.SendMessage("[debug] called Folder.Bind(ex_service, WellKnownFolderName.Inbox), now folder_root.Load();", OutputHandler.MessageType.debug);
                     folder_root.Load();
 
@@ -821,7 +821,7 @@ namespace EmailParserBackendApi.Model.Sources
                     OutputHandler.SendMessage("[debug] Calling  folder.Save(WellKnownFolderName.Root);", OutputHandler.MessageType.debug);
                     // A new folder is always created directly under the message folder root, never
                     // inside the Inbox.
-                    new_folder.Save(WellKnownFolderName.MsgFolderRoot);
+                    new_folder.Save(access_a_shared_mailbox ? new FolderId(WellKnownFolderName.MsgFolderRoot, shared_mailbox_email_address) : new FolderId(WellKnownFolderName.MsgFolderRoot));
                 }
                 // Move a message to the given folder.
                 OutputHandler.SendMessage("[debug] Calling ex_service.MoveItems(new List<ItemId>() { uid }, folder.Id); ", OutputHandler.MessageType.debug);
