@@ -33,6 +33,7 @@ namespace EmailParserBackendApi
 		TaskMethod task_method;
 		Dictionary<int, TaskData> tasks_by_id = new Dictionary<int, TaskData>();
 		object mutex_task_manager = new object();
+		int last_task_id = 1;
 
 		const int max_running_tasks = 10;
 		const int max_finished_tasks = 10;
@@ -229,17 +230,17 @@ namespace EmailParserBackendApi
 		}
 
 		/// <summary>
-		/// Searches upward for the lowest free id, so ids of discarded tasks get reused; a caller
-		/// holding an old id can then read a different task's result.
+		/// Counts upward from the last id handed out, so ids of discarded tasks are not reused.
 		/// </summary>
 		private int GetNewTaskId()
 		{
 			//NOTE: Task IDs cannot be zero
-			int new_id = 1;
+			int new_id = last_task_id;
 			do
 				new_id++;
 			while (tasks_by_id.ContainsKey(new_id));
 
+			last_task_id = new_id;
 			return new_id;
 		}
 
