@@ -43,6 +43,8 @@ namespace EmailParserFrontendApp.ApiClient.Model {
                     }
                 }
                 fields = tmp.fields;
+                label_color = tmp.label_color;
+                label_text = tmp.label_text;
             }
             catch {
             }
