@@ -29,7 +29,7 @@ namespace EmailParserFrontendApp.InternalServices
 
         public static void SubscribeToEventsForAllItems(BackendEventReceivedHandler event_handler)
         {
-            var exists = list_of_handlers.Exists(e => e.Item1 == -1 && e.Item3 == event_handler);
+            var exists = list_of_handlers.Exists(e => e.Item1 == -1 && e.Item2 == null && e.Item3 == event_handler);
             if (!exists)
                 list_of_handlers.Add(new Tuple<int, EventType?, BackendEventReceivedHandler>(-1, null, event_handler)); //-1 = dispated for all
         }
@@ -55,7 +55,7 @@ namespace EmailParserFrontendApp.InternalServices
 
             var specific_handlers = list_of_handlers.Where(item   => item.Item1 == new_event.ep_item_id && 
                                                                      item.Item2 == null)
-                                                    .Select(e => e.Item3);
+                                                    .Select(e => e.Item3).ToList();
 
             foreach (var handler in specific_handlers)
             {
@@ -67,7 +67,7 @@ namespace EmailParserFrontendApp.InternalServices
 
             var for_all_handlers = list_of_handlers.Where(item => item.Item1 == -1 && //dispatch for all items
                                                                   item.Item2 == null) //and type
-                                                    .Select(e => e.Item3);
+                                                    .Select(e => e.Item3).ToList();
 
             foreach (var handler in for_all_handlers)
             {
@@ -77,7 +77,7 @@ namespace EmailParserFrontendApp.InternalServices
 
             // Only type subscriptions match, because Item2 is null for all the others.
             var generic_handlers = list_of_handlers.Where( item => item.Item2 == new_event.event_type )
-                                                   .Select(e => e.Item3);
+                                                   .Select(e => e.Item3).ToList();
             
             foreach (var handler in generic_handlers)
             {
