@@ -246,6 +246,9 @@ namespace EmailParserFrontendApp.Tabs.Actions
                         // clear local collection
                         retrieved_list_of_items.Clear();
 
+                        // bind first, so the selection below finds the items
+                        listview_available_google_sheets.ItemsSource = retrieved_list_of_items;
+
                         // copy from API proxy to filter out images - we are actually doing filtering on the API, but might as well to it twice
                         foreach (var item in google_drive_items_task_result.result)
                         {
@@ -338,10 +341,6 @@ namespace EmailParserFrontendApp.Tabs.Actions
                 {
                     ChangeUIState(UIState.error, ex.Message);
                 }
-                finally
-                {
-                    ChangeUIState(UIState.loaded);
-                }
             });
         }
 
@@ -404,10 +403,6 @@ namespace EmailParserFrontendApp.Tabs.Actions
                     catch (Exception ex)
                     {
                         ChangeUIState(UIState.error, ex.Message);
-                    }
-                    finally
-                    {
-                        ChangeUIState(UIState.loaded);
                     }
                 });
             }
@@ -565,6 +560,16 @@ namespace EmailParserFrontendApp.Tabs.Actions
 
             // get currently selected item box
             var container = listview_available_google_sheets.ItemContainerGenerator.ContainerFromIndex(listview_available_google_sheets.SelectedIndex) as ListBoxItem;
+            if (container == null)
+            {
+                listview_available_google_sheets.ScrollIntoView(listview_available_google_sheets.SelectedItem);
+                listview_available_google_sheets.UpdateLayout();
+                container = listview_available_google_sheets.ItemContainerGenerator.ContainerFromIndex(listview_available_google_sheets.SelectedIndex) as ListBoxItem;
+            }
+            if (container == null)
+            {
+                return;
+            }
 
             // get listboxitem insides
             var textbox = GetChildOfType<TextBox>(container);
@@ -631,8 +636,15 @@ namespace EmailParserFrontendApp.Tabs.Actions
                     {
                         // new_name is read on the UI thread before Task.Run, because the TextBox
                         // must not be touched from the pool thread.
-                        ApiClient.Proxy.client.RenameSpreadSheet(current_google_sheet_action, currently_selected_google_drive_file_id, new_name);
-                        ReloadAvailableSpreadsheets();
+                        try
+                        {
+                            ApiClient.Proxy.client.RenameSpreadSheet(current_google_sheet_action, currently_selected_google_drive_file_id, new_name);
+                            ReloadAvailableSpreadsheets();
+                        }
+                        catch (Exception ex)
+                        {
+                            ChangeUIState(UIState.error, ex.Message);
+                        }
                     });
                 }
                 // revert textbox to the original name
