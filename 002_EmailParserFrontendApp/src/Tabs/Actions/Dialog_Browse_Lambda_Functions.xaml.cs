@@ -120,6 +120,8 @@ namespace EmailParserFrontendApp.Tabs.Actions
           }
           else
           {
+            // Bound before filling so the selection below finds the items in the list.
+            listview_available_lambda_functions.ItemsSource = retrieved_list_of_items;
             // Cleared first so a refresh replaces the list instead of appending to it.
             retrieved_list_of_items.Clear();
             foreach (var item in list)
