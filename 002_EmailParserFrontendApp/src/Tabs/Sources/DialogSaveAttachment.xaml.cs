@@ -51,12 +51,13 @@ namespace EmailParserFrontendApp.Tabs.Sources {
 		}
 
 		private void Download_file_background_worker_DoWork(object sender, DoWorkEventArgs args) {
+			FileStream save_file = null;
 			try {
 				var background_worker_parameters = args.Argument as BackgroundWorkerParameters;
 
 				int chunk_size = 512 * 1024;
 
-				FileStream save_file = new FileStream(background_worker_parameters.file_to_be_saved_path, FileMode.Create, FileAccess.Write);
+				save_file = new FileStream(background_worker_parameters.file_to_be_saved_path, FileMode.Create, FileAccess.Write);
 
 				Dispatcher.Invoke(() => {
 					label_progress.Text = "Saving attachment to file (" + GetHumanReadableFileSize(background_worker_parameters.attachment_size) + ")";
@@ -87,6 +88,8 @@ namespace EmailParserFrontendApp.Tabs.Sources {
 
 				Dispatcher.Invoke(() => this.Close());
 			} catch (Exception ex) {
+				if (save_file != null)
+					save_file.Close();
 				// On failure the window stays open. Cancel is swapped for Close so the message can
 				// be read.
 				Dispatcher.Invoke(() => {
