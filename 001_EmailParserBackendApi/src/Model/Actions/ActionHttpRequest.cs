@@ -122,7 +122,7 @@ namespace EmailParserBackendApi.Model.Actions
             string request_headers_string = "";
 
             //start (or continue) session.
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             using (HttpClient client = new HttpClient())
             {
                 using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(verb.ToString()), new Uri(url_replaced)))
