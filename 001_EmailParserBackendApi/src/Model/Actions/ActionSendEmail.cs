@@ -178,21 +178,24 @@ namespace EmailParserBackendApi.Model.Actions
                     oSmtp.SmtpServers.Add(SMTP_server_altered);
                 }
 
-                oSmtp.SmtpServers[0].Port = SMTP_server_port;
+                oSmtp.SmtpServers[0].Port = (SMTP_use_default_port && SMTP_security == SMTPSecurityProtocolSendEmail.SSL) ? 465 : SMTP_server_port;
                 switch (SMTP_security)
                 {
                     case SMTPSecurityProtocolSendEmail.None:
                         {
+                            oSmtp.SmtpServers[0].SslMode = MailBee.Security.SslStartupMode.Manual;
                             oSmtp.SmtpServers[0].SslProtocol = MailBee.Security.SecurityProtocol.Auto;
                             break;
                         }
                     case SMTPSecurityProtocolSendEmail.SSL:
                         {
+                            oSmtp.SmtpServers[0].SslMode = MailBee.Security.SslStartupMode.OnConnect;
                             oSmtp.SmtpServers[0].SslProtocol = MailBee.Security.SecurityProtocol.Auto;
                             break;
                         }
                     case SMTPSecurityProtocolSendEmail.TLS:
                         {
+                            oSmtp.SmtpServers[0].SslMode = MailBee.Security.SslStartupMode.UseStartTls;
                             oSmtp.SmtpServers[0].SslProtocol = MailBee.Security.SecurityProtocol.Tls1 | MailBee.Security.SecurityProtocol.Tls11 | MailBee.Security.SecurityProtocol.Tls12;
                             break;
                         }
