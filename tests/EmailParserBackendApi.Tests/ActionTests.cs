@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using EmailParserBackendApi.InternalServices;
 using EmailParserBackendApi.Model;
 using EmailParserBackendApi.Model.Actions;
@@ -68,16 +69,21 @@ namespace EmailParserBackendApi.Tests
                 File.WriteAllText(Path.Combine(dir, "log.csv"), "order;item\n");
                 folder.Add(new ActionTXT { name = "txt", apply_to_output_from_id = folder.source.id, TXT_file_path = Path.Combine(dir, "[[SenderEmailAddress]].txt"), text_template = "[[#subject]] é [[$items]]", text_file_encoding_index = 0, insert_line_break = false });
                 folder.Add(new ActionCSV { name = "csv", apply_to_output_from_id = folder.source.id, csv_file_path = Path.Combine(dir, "log.csv"), columns = new List<string> { "$total", "$items" }, separator = ';' });
+                folder.Add(new ActionCSV { name = "csv quoted", apply_to_output_from_id = folder.source.id, csv_file_path = Path.Combine(dir, "quoted.csv"), columns = new List<string> { "$note", "$total" }, separator = ';' });
                 folder.Add(new ActionTXT { name = "txt without path", apply_to_output_from_id = folder.source.id, TXT_file_path = "[[$missing]]" });
                 folder.Add(new ActionCSV { name = "csv without file name", apply_to_output_from_id = folder.source.id, csv_file_path = dir, columns = new List<string> { "$total" } });
 
-                string output = Process(folder, Invoice(folder));
+                Email invoice = Invoice(folder);
+                invoice.fields.SetValue("$note", "Paris; \"north\"");
+                string output = Process(folder, invoice);
                 Process(folder, folder.Load(folder.Write("invoice2.eml", EmailFolder.Invoice.Replace("Invoice 1001", "Invoice 1002"))));
 
                 // ASCII text, no line break, the last value of a multi-value field; the second email appends.
                 Assert.Equal("Invoice 1001 for order 77 ? inkInvoice 1002 for order 77 ? ", File.ReadAllText(Path.Combine(dir, "alice@shop.example.txt")));
                 // One row per value, shorter columns padded; rows appended after the existing header.
                 Assert.Equal(new[] { "order;item", "120.50;pen", ";ink" }, File.ReadAllLines(Path.Combine(dir, "log.csv")));
+                // A value holding the separator or quotes is quoted.
+                Assert.Equal(new[] { "\"Paris; \"\"north\"\"\";120.50" }, File.ReadAllLines(Path.Combine(dir, "quoted.csv")));
                 Assert.Contains("No File Path was specified for a text file to write", output);
                 Assert.Contains("The file path to write does not contain a valid path with a file name.", output);
             }
@@ -182,19 +188,24 @@ namespace EmailParserBackendApi.Tests
             {
                 string dir = folder.source.folder_path;
                 folder.Add(new ActionRunExternalProgram { name = "program", apply_to_output_from_id = folder.source.id, program_path = "/bin/echo", parameters = "program saw [[$total]]" });
+                folder.Add(new ActionRunExternalProgram { name = "noisy program", apply_to_output_from_id = folder.source.id, program_path = "/bin/sh", parameters = "-c \"seq 1 20000 >&2; echo noisy program finished\"" });
                 folder.Add(new ActionRunExternalProgram { name = "missing program", apply_to_output_from_id = folder.source.id, program_path = Path.Combine(dir, "no_such_program"), parameters = "" });
                 folder.Add(new ActionRunShellCommand { name = "shell", apply_to_output_from_id = folder.source.id, shell_command = "printf '%s\\n' [[$note]] >> " + Path.Combine(dir, "shell.txt") });
                 folder.Add(new ActionPowerShell { name = "powershell", apply_to_output_from_id = folder.source.id, script_content = "Add-Content -Path '" + Path.Combine(dir, "ps.txt") + "' -Value '[[#subject]]'\nWrite-Output \"powershell saw $(1 + 1) [[$total]]\"\nGet-Item '" + Path.Combine(dir, "no_such_file") + "'" });
 
                 Email invoice = Invoice(folder);
                 invoice.fields.SetValue("$note", "plain note");
-                string output = Process(folder, invoice);
+                // A program that fills its error pipe before it ends does not stop the processing.
+                string output = null;
+                Assert.True(Task.Run(() => output = Process(folder, invoice)).Wait(120000));
                 Email newsletter = folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter));
                 // Quotes, $( ) and backquotes in a value reach the shell as plain text.
                 newsletter.fields.SetValue("$note", "it's \"$(touch " + Path.Combine(dir, "injected") + ")\" `id`");
                 Process(folder, newsletter);
 
                 Assert.Contains("program saw 120.50", output);
+                Assert.Contains("noisy program finished", output);
+                Assert.Contains("20000", output);
                 Assert.Contains("no_such_program", output.Substring(output.IndexOf("missing program")));
                 Assert.Contains("Error: ", output.Substring(output.IndexOf("missing program")));
                 Assert.Equal(new[] { "plain note", "it's \"$(touch " + Path.Combine(dir, "injected") + ")\" `id`" }, File.ReadAllLines(Path.Combine(dir, "shell.txt")));

@@ -75,6 +75,7 @@ namespace EmailParserBackendApi.Tests
         [InlineData(DelimiterType.text, "Zip ", DelimiterType.end_of_text, "", false, "75001\r\nEnd")]
         [InlineData(DelimiterType.text, "Name: ", DelimiterType.text, " ", false, "John")]
         [InlineData(DelimiterType.specific_position, "", DelimiterType.end_of_line, "", false, "Paris; France")]
+        [InlineData(DelimiterType.text, "Zip 75001", DelimiterType.end_of_line, "", false, null)]
         [InlineData(DelimiterType.text, "Country: ", DelimiterType.end_of_line, "", false, null)]
         public void StartsAfterContinuesUntilCapturesBetweenEachKindOfDelimiter(DelimiterType start_type, string start, DelimiterType end_type, string end, bool include_delimiters, string expected)
         {
@@ -96,6 +97,15 @@ namespace EmailParserBackendApi.Tests
         }
 
         [Fact]
+        public void StartsAfterContinuesUntilWithMultipleValuesTakesAZeroWidthPairOnce()
+        {
+            FieldStartsWithContinuesUntil field = new FieldStartsWithContinuesUntil { name = "value", has_multiple_values = true, start_delimiter = "", end_delimiter_type = DelimiterType.end_of_text };
+            FieldParsingResults result = field.Parse(Text, null);
+            Assert.Equal(FieldParsingResults.ResultType.SingleMatch, result.result_type);
+            Assert.Equal(Text, result.field_values.Single().captured_text);
+        }
+
+        [Fact]
         public void RegularExpressionFieldsTakeTheGroupNamedAfterTheFieldAndReportBadPatterns()
         {
             string text = "Item: pen 1.20\r\nitem: ink 3.40\r\nTotal 4.60";
@@ -108,6 +118,10 @@ namespace EmailParserBackendApi.Tests
 
             field.ignore_case = false;
             Assert.Equal(new[] { "3.40" }, field.Parse(text, null).field_values.Select(v => v.captured_text));
+
+            // The group is found whatever the case of its name.
+            field.expression = "Total (?<Price>[0-9.]+)";
+            Assert.Equal(new[] { "4.60" }, field.Parse(text, null).field_values.Select(v => v.captured_text));
 
             field.expression = "Total [0-9.]+";
             field.has_multiple_values = false;
