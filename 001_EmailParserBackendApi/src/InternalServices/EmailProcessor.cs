@@ -86,27 +86,27 @@ namespace EmailParserBackendApi.InternalServices
 
             try
             {
-                ulong id_of_the_processing_email_event = OutputHandler.SendEvent(new Event() { event_type = EventType.email_processing, ep_item_id = email_source.id, event_extra_info = email_uid });
+                OutputHandler.SendEvent(new Event() { event_type = EventType.email_processing, ep_item_id = email_source.id, event_extra_info = email_uid });
 
                 Tuple<string, string> h = GetTitleAndFrom(email_being_processed);
                 string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue(Email.UID_FIELD));
-                ulong aida = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Email title: " + System.Net.WebUtility.HtmlEncode(h.Item1) + $"<br>From: " + System.Net.WebUtility.HtmlEncode(h.Item2) + "</div>", OutputHandler.MessageType.processing_email_header, email_to_show: email_being_processed);
-                ulong aidaa = OutputHandler.SendMessage($"Started running ... (elements will fade and appear as they run)", OutputHandler.MessageType.general);
+                OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Email title: " + System.Net.WebUtility.HtmlEncode(h.Item1) + $"<br>From: " + System.Net.WebUtility.HtmlEncode(h.Item2) + "</div>", OutputHandler.MessageType.processing_email_header, email_to_show: email_being_processed);
+                OutputHandler.SendMessage($"Started running ... (elements will fade and appear as they run)", OutputHandler.MessageType.general);
 
-                ulong aidb = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: email_being_processed.fields, email_to_show: email_being_processed);
+                OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: email_being_processed.fields, email_to_show: email_being_processed);
 
                 // These early returns still go through the finally block, so the email is stored,
                 // the cache is refreshed and the finished events are sent.
                 if (License.GetLicenseStatus() == LicenseStatus.evaluation_expired)
                 {
-                    ulong s2d = OutputHandler.SendMessage(GetEvaluationExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
+                    OutputHandler.SendMessage(GetEvaluationExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
                    
                     return;
 
                 }
                 else if (License.GetLicenseStatus() == LicenseStatus.license_expired)
                 {
-                    ulong s2d = OutputHandler.SendMessage(GetLicenseExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
+                    OutputHandler.SendMessage(GetLicenseExpiredMessage(), OutputHandler.MessageType.general, email_to_show: null);
                    
                     return;
 
@@ -135,8 +135,8 @@ namespace EmailParserBackendApi.InternalServices
 
                 if (every_item_is_off && every_filter_is_off)
                 {
-                    ulong qqg6f = OutputHandler.SendMessage("There were no enabled items to work on.", OutputHandler.MessageType.general, email_to_show: null);
-                    ulong qqg6g = OutputHandler.SendMessage("", OutputHandler.MessageType.error);
+                    OutputHandler.SendMessage("There were no enabled items to work on.", OutputHandler.MessageType.general, email_to_show: null);
+                    OutputHandler.SendMessage("", OutputHandler.MessageType.error);
                     OutputHandler.SendMessage("", OutputHandler.MessageType.error);
                 }
 
@@ -169,7 +169,7 @@ namespace EmailParserBackendApi.InternalServices
 
             catch (ThreadAbortException qq)
             {
-                ulong qqa = OutputHandler.SendMessage("Received thread abort signal.", OutputHandler.MessageType.start_and_finished);
+                OutputHandler.SendMessage("Received thread abort signal.", OutputHandler.MessageType.start_and_finished);
             }
             catch (Exception exception_)
             {
@@ -209,13 +209,13 @@ namespace EmailParserBackendApi.InternalServices
                     // Notifies every item in the store, not only the items of this email's source.
                     HandleFinishing();
 
-                    ulong id_of_email_processed_event = OutputHandler.SendEvent(new Event() { event_type = EventType.email_processed, ep_item_id = email_source.id, event_extra_info = email_uid });
+                    OutputHandler.SendEvent(new Event() { event_type = EventType.email_processed, ep_item_id = email_source.id, event_extra_info = email_uid });
 
-                    ulong id_of_no_running_items_event = OutputHandler.SendEvent(new Event() { event_type = EventType.no_running_items });
+                    OutputHandler.SendEvent(new Event() { event_type = EventType.no_running_items });
                     
 
                     string href = "detailed_email?email_source_id=" + email_being_processed.associated_email_source_id + "&p_id=" + Uri.EscapeDataString(email_being_processed.fields.GetValue(Email.UID_FIELD));
-                    ulong aidz = OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Finished.</div>", OutputHandler.MessageType.general_fading_background, email_to_show: null);
+                    OutputHandler.SendMessage($"<div class=\"clickable_banner\" href=\"{href}\">Finished.</div>", OutputHandler.MessageType.general_fading_background, email_to_show: null);
 
                     // Cleared last. The lines above still read email_being_processed, and the
                     // static field must not point to a finished email while another may start.
@@ -228,7 +228,7 @@ namespace EmailParserBackendApi.InternalServices
                 {
                     // Failures in this tail are only reported, so the output may not have been
                     // stored.
-                    ulong aidz = OutputHandler.SendMessage("_Error in email processing tail logic. Output content might NOT be stored. Details:" + exception_.Message, OutputHandler.MessageType.debug);
+                    OutputHandler.SendMessage("_Error in email processing tail logic. Output content might NOT be stored. Details:" + exception_.Message, OutputHandler.MessageType.debug);
                 }
             }
 
@@ -282,15 +282,15 @@ namespace EmailParserBackendApi.InternalServices
             // outer one's.
             if (e.InnerException != null)
             {
-                ulong id_errorDetectedMsg = OutputHandler.SendMessage("_Catched following exception: " + e.InnerException.Message + " . Please go to EmailParser GitHub repository issues page and post there your problem, screenshot of this error messages and how you might have reproduced problem if you would like problem fix to be done.", OutputHandler.MessageType.error);
-                ulong id_errorDetailI = OutputHandler.SendMessage(e.InnerException.Message, OutputHandler.MessageType.debug);
-                ulong id_errorDetailII = OutputHandler.SendMessage(e.InnerException.StackTrace, OutputHandler.MessageType.debug);
+                OutputHandler.SendMessage("_Catched following exception: " + e.InnerException.Message + " . Please go to EmailParser GitHub repository issues page and post there your problem, screenshot of this error messages and how you might have reproduced problem if you would like problem fix to be done.", OutputHandler.MessageType.error);
+                OutputHandler.SendMessage(e.InnerException.Message, OutputHandler.MessageType.debug);
+                OutputHandler.SendMessage(e.InnerException.StackTrace, OutputHandler.MessageType.debug);
             }
             else
             {
-                ulong id_errorDetectedMsg = OutputHandler.SendMessage("_Catched following exception: " + e.Message + " . Please go to EmailParser GitHub repository issues page and post there your problem, screenshot of this error messages and how you might have reproduced problem if you would like problem fix to be done.", OutputHandler.MessageType.error);
-                ulong id_errorMsg = OutputHandler.SendMessage(e.Message, OutputHandler.MessageType.debug);
-                ulong id_errorStackTrace = OutputHandler.SendMessage(e.StackTrace, OutputHandler.MessageType.debug);
+                OutputHandler.SendMessage("_Catched following exception: " + e.Message + " . Please go to EmailParser GitHub repository issues page and post there your problem, screenshot of this error messages and how you might have reproduced problem if you would like problem fix to be done.", OutputHandler.MessageType.error);
+                OutputHandler.SendMessage(e.Message, OutputHandler.MessageType.debug);
+                OutputHandler.SendMessage(e.StackTrace, OutputHandler.MessageType.debug);
             }
         }
 
@@ -449,9 +449,9 @@ namespace EmailParserBackendApi.InternalServices
                     }
 
 
-                    ulong empty_line_item_id = OutputHandler.SendMessage("", OutputHandler.MessageType.general);
-                    ulong title_item_id = OutputHandler.SendMessage("Name:", OutputHandler.MessageType.title, null, null, null, parser.id, parser.GetItemName());
-                    ulong event_s_1 = OutputHandler.SendEvent(new Event() { ep_item_id = parser.id, event_type = EventType.item_is_running });
+                    OutputHandler.SendMessage("", OutputHandler.MessageType.general);
+                    OutputHandler.SendMessage("Name:", OutputHandler.MessageType.title, null, null, null, parser.id, parser.GetItemName());
+                    OutputHandler.SendEvent(new Event() { ep_item_id = parser.id, event_type = EventType.item_is_running });
                     parser.Run();
 
                 }
@@ -526,11 +526,11 @@ namespace EmailParserBackendApi.InternalServices
                         }
 
 
-                        ulong event_1 = OutputHandler.SendEvent(new Event() { ep_item_id = actionhub.id, event_type = EventType.item_is_running });
+                        OutputHandler.SendEvent(new Event() { ep_item_id = actionhub.id, event_type = EventType.item_is_running });
 
 
-                        ulong empty_line_item_id = OutputHandler.SendMessage("", OutputHandler.MessageType.general);
-                        ulong title_item_id = OutputHandler.SendMessage("Name:", OutputHandler.MessageType.title, null, null, null, actionhub.id, actionhub.GetItemName());
+                        OutputHandler.SendMessage("", OutputHandler.MessageType.general);
+                        OutputHandler.SendMessage("Name:", OutputHandler.MessageType.title, null, null, null, actionhub.id, actionhub.GetItemName());
 
                         actionhub.Run();
                     }

@@ -564,7 +564,7 @@ namespace EmailParserBackendApi.InternalServices {
                             message += "\n" + e.InnerException.InnerException.Message;
                         }
                     }
-                    ulong idmessage = OutputHandler.SendMessage("An error occurred while writing to " + default_settings_path
+                    OutputHandler.SendMessage("An error occurred while writing to " + default_settings_path
                          + "\n" + message
                          , OutputHandler.MessageType.error);
                 }
@@ -628,7 +628,7 @@ namespace EmailParserBackendApi.InternalServices {
                         message += "\n" + e.InnerException.InnerException.Message;
                     }
                 }
-                ulong idmessage = OutputHandler.SendMessage("An error occurred while recovering data from a previous version of this program, "
+                OutputHandler.SendMessage("An error occurred while recovering data from a previous version of this program, "
                     + "this version can recover configurations from versions all the way to version 4.5.3. The message is: " + message,
                     OutputHandler.MessageType.error);
             }

@@ -590,7 +590,7 @@ namespace EmailParserBackendApi.InternalServices
                 {
                     if (CalculateTotalOldRowsCount() > min_old_rows_to_trim)
                     {
-                        var records = OutputHandler.SendMessage("Trimming DB, removing oldest processed emails.", OutputHandler.MessageType.debug, null, null, null, -1, "", false);
+                        OutputHandler.SendMessage("Trimming DB, removing oldest processed emails.", OutputHandler.MessageType.debug, null, null, null, -1, "", false);
                         // Trim DB down to 75% of its maximum size
                         while (CalculateCurrentDBFileSize() > max_db_file_size_bytes * 0.75 && CalculateTotalOldRowsCount() > min_old_rows_to_trim)
                         {
@@ -677,7 +677,7 @@ namespace EmailParserBackendApi.InternalServices
             {
                 DateTime start = DateTime.Now;
                 command.ExecuteNonQuery();
-                var records = OutputHandler.SendMessage("Finished trimming DB( " + (DateTime.Now - start).TotalMilliseconds.ToString() + " ms )", OutputHandler.MessageType.debug, null, null, null, -1, "", false);
+                OutputHandler.SendMessage("Finished trimming DB( " + (DateTime.Now - start).TotalMilliseconds.ToString() + " ms )", OutputHandler.MessageType.debug, null, null, null, -1, "", false);
             }
         }
     }

@@ -125,14 +125,14 @@ namespace EmailParserBackendApi.Model.Actions
                 // levels deep.
                 if (!(e is AggregateException))
                 {
-                    ulong msg_id = InternalServices.OutputHandler.SendMessage("Error: " + e.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
+                    InternalServices.OutputHandler.SendMessage("Error: " + e.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
                 }
                 if (e.InnerException != null)
                 {
-                    ulong msg_id = InternalServices.OutputHandler.SendMessage("Error: " + e.InnerException.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
+                    InternalServices.OutputHandler.SendMessage("Error: " + e.InnerException.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
                     if (e.InnerException.InnerException != null)
                     {
-                        ulong msg_id1 = InternalServices.OutputHandler.SendMessage("Error: " + e.InnerException.InnerException.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
+                        InternalServices.OutputHandler.SendMessage("Error: " + e.InnerException.InnerException.Message + "\r\n", InternalServices.OutputHandler.MessageType.error);
                     }
                 }
             }
@@ -171,9 +171,9 @@ namespace EmailParserBackendApi.Model.Actions
                         // A bifurcator with no result yet (null) runs neither branch.
                         if (((ActionBifurcator)this).last_result != null && ((ActionBifurcator)this).last_result == true)
                         {
-                            var msg_id = InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
-                            ulong msg_id1 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
-                            ulong msg_id2 = InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
+                            InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
+                            InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
+                            InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
                             calling_action.Run();
                             continue;
                         }
@@ -182,23 +182,23 @@ namespace EmailParserBackendApi.Model.Actions
                     {
                         if (((ActionBifurcator)this).last_result != null && ((ActionBifurcator)this).last_result == false)
                         {
-                            var msg_id = InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
-                            ulong msg_id1 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
-                            ulong msg_id2 = InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
+                            InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
+                            InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
+                            InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
                             calling_action.Run();
                             continue;
                         }
                     }
                     if (calling_action.run_condition == RunCondition.AfterAction)
                     {
-                        var msg_id = InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
-                        ulong msg_id1 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
-                        ulong msg_id2 = InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
+                        InternalServices.OutputHandler.SendEvent(new Event { ep_item_id = calling_action.id, event_type = EventType.item_is_running });
+                        InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
+                        InternalServices.OutputHandler.SendMessage("Interactions of: ", InternalServices.OutputHandler.MessageType.title, null, null, null, calling_action.id, calling_action.GetItemName());
                         calling_action.Run();
                     }
                 }
             }
-            ulong msg_id3 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
+            InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
         }
 
         // Replaces each "[[name]]" with the last value of that field. A name that is unknown, or

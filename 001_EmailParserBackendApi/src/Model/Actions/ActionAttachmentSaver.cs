@@ -79,7 +79,7 @@ namespace EmailParserBackendApi.Model.Actions
 
             if (InternalServices.EmailProcessor.email_being_processed.mailbee_email.Attachments.Count == 0)
             {
-                ulong msg_id = InternalServices.OutputHandler.SendMessage("The email doesn't have attachments.", InternalServices.OutputHandler.MessageType.general);
+                InternalServices.OutputHandler.SendMessage("The email doesn't have attachments.", InternalServices.OutputHandler.MessageType.general);
             }
             else
             {
@@ -110,7 +110,7 @@ namespace EmailParserBackendApi.Model.Actions
                 // printed.
                 if (attachments_to_save.Count == 0)
                 {
-                    ulong msg_id = InternalServices.OutputHandler.SendMessage("The filter didn't match with any files: " + attachment_filter, InternalServices.OutputHandler.MessageType.general);
+                    InternalServices.OutputHandler.SendMessage("The filter didn't match with any files: " + attachment_filter, InternalServices.OutputHandler.MessageType.general);
                 }
 
                 FieldValueList extracted_save_as = new FieldValueList();
@@ -135,7 +135,7 @@ namespace EmailParserBackendApi.Model.Actions
                                 save_as = Path.GetFileName(file_to_be_saved);
                                 break;
                             case IfAlreadyExists.keep_existing_file:
-                                ulong msg_id = InternalServices.OutputHandler.SendMessage("File " + save_as + " already exists. Keeping existing file.", InternalServices.OutputHandler.MessageType.general);
+                                InternalServices.OutputHandler.SendMessage("File " + save_as + " already exists. Keeping existing file.", InternalServices.OutputHandler.MessageType.general);
                                 // Skips the save and the field entry, so this attachment is not
                                 // listed as saved.
                                 continue;
@@ -146,11 +146,11 @@ namespace EmailParserBackendApi.Model.Actions
                     //log message
                     if (save_as.Equals(attachment.Filename))
                     {
-                        ulong msg_id = InternalServices.OutputHandler.SendMessage("Saving attachment as " + attachment.Filename, InternalServices.OutputHandler.MessageType.general);
+                        InternalServices.OutputHandler.SendMessage("Saving attachment as " + attachment.Filename, InternalServices.OutputHandler.MessageType.general);
                     }
                     else
                     {
-                        ulong msg_id = InternalServices.OutputHandler.SendMessage("Saving attachment " + attachment.Filename + " as " + save_as, InternalServices.OutputHandler.MessageType.general);
+                        InternalServices.OutputHandler.SendMessage("Saving attachment " + attachment.Filename + " as " + save_as, InternalServices.OutputHandler.MessageType.general);
                     }
 
                     // The field records SavedAs, the path the library reports, rather than the
@@ -162,9 +162,9 @@ namespace EmailParserBackendApi.Model.Actions
                 // The summary table appears only when at least one file was actually written.
                 if (extracted_save_as.GetFieldNames().Count > 0)
                 {
-                    ulong msg_id = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
-                    ulong msg_id1 = InternalServices.OutputHandler.SendMessage("Saved these attachments:", InternalServices.OutputHandler.MessageType.general);
-                    ulong msg_id2 = InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.table_extracted_fields, extracted_save_as, null, InternalServices.EmailProcessor.email_being_processed);
+                    InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.general);
+                    InternalServices.OutputHandler.SendMessage("Saved these attachments:", InternalServices.OutputHandler.MessageType.general);
+                    InternalServices.OutputHandler.SendMessage("", InternalServices.OutputHandler.MessageType.table_extracted_fields, extracted_save_as, null, InternalServices.EmailProcessor.email_being_processed);
                 }
             }
         }

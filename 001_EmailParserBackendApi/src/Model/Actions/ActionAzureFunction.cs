@@ -24,7 +24,7 @@ namespace EmailParserBackendApi.Model.Actions
         protected override void RunSpecific()
         {
             // The returned message id is not used.
-            ulong m = OutputHandler.SendMessage("Running Action.", OutputHandler.MessageType.general);
+            OutputHandler.SendMessage("Running Action.", OutputHandler.MessageType.general);
         }
 
         public override List<string> ActionGetAddedFields()

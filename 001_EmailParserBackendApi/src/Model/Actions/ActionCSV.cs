@@ -76,7 +76,7 @@ namespace EmailParserBackendApi.Model.Actions
                 throw new Exception("There should be at least one column configured in the action.");
 
 
-            ulong MSGID22 = OutputHandler.SendMessage("Storing the fields in the CSV file <a href=\"" + System.Net.WebUtility.UrlEncode(fullPathToFileReplaced) + "\">" + System.Net.WebUtility.HtmlEncode(fullPathToFileReplaced) + "</a><br>And the fields being stored are the following:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
+            OutputHandler.SendMessage("Storing the fields in the CSV file <a href=\"" + System.Net.WebUtility.UrlEncode(fullPathToFileReplaced) + "\">" + System.Net.WebUtility.HtmlEncode(fullPathToFileReplaced) + "</a><br>And the fields being stored are the following:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
 
             OpenCSVFile(fullPathToFileReplaced);
 
@@ -139,7 +139,7 @@ namespace EmailParserBackendApi.Model.Actions
                 OutputHandler.SendMessage("Parsed fields that have been extracted (in a proper table):", OutputHandler.MessageType.general, field_value_list: null, value_table: null, email_to_show: null, related_item_id: -1, related_item_name: "");
 
 
-                ulong MSGID4 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: null, value_table: arr2, email_to_show: null, related_item_id: -1, related_item_name: "");
+                OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: null, value_table: arr2, email_to_show: null, related_item_id: -1, related_item_name: "");
 
             }
             catch
@@ -157,7 +157,7 @@ namespace EmailParserBackendApi.Model.Actions
                 {
                     if (e.InnerException.Message.Contains("Stream was not readable"))
                     {
-                        ulong MSGID3 = OutputHandler.SendMessage("The file appears to have the wrong format or the file is empty. Please check that the path is correct and points to a CSV file that can be loaded by Excel.", OutputHandler.MessageType.error, field_value_list: null, value_table: null, email_to_show: null, related_item_id: -1, related_item_name: "");
+                        OutputHandler.SendMessage("The file appears to have the wrong format or the file is empty. Please check that the path is correct and points to a CSV file that can be loaded by Excel.", OutputHandler.MessageType.error, field_value_list: null, value_table: null, email_to_show: null, related_item_id: -1, related_item_name: "");
                         return;
                     }
                 }

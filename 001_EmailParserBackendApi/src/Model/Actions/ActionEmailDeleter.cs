@@ -24,7 +24,7 @@ namespace EmailParserBackendApi.Model.Actions
 
         protected override void RunSpecific()
         {
-            ulong MSGID11 = OutputHandler.SendMessage("Deleting email from mail server, with subject " + EmailProcessor.email_being_processed.fields.GetValue(FieldNames.EMAIL_SUBJECT));
+            OutputHandler.SendMessage("Deleting email from mail server, with subject " + EmailProcessor.email_being_processed.fields.GetValue(FieldNames.EMAIL_SUBJECT));
             Item associated_email_source = EmailParserBackendApi.InternalServices.ItemsStore.GetItemFromId(EmailProcessor.email_being_processed.associated_email_source_id);
             if (associated_email_source == null || (associated_email_source is EmailParserBackendApi.Model.Sources.Source) == false)
                 throw new Exception("It looks like the configuration has a problem and this action is being executed without having an email source associated.");

@@ -212,7 +212,7 @@ namespace EmailParserBackendApi.Model.Actions
 
 
 
-                ulong MSGID = OutputHandler.SendMessage("Now, connecting to SMTP service and attempting to send the email.");
+                OutputHandler.SendMessage("Now, connecting to SMTP service and attempting to send the email.");
 
 
                 bool connect_result = smtp.Connect();
@@ -223,14 +223,14 @@ namespace EmailParserBackendApi.Model.Actions
                 bool login_result = smtp.Login();
 
 
-                ulong MSGID3 = OutputHandler.SendMessage("And now, sending the email...");
+                OutputHandler.SendMessage("And now, sending the email...");
                 smtp.Message.Charset = "UTF-8";
                 smtp.RequestEncoding = Encoding.UTF8;
 
                 bool send_result = smtp.Send(); // throws Exception
 
 
-                ulong MSGID4 = OutputHandler.SendMessage("<b>Forwarding operation completed.</b>");
+                OutputHandler.SendMessage("<b>Forwarding operation completed.</b>");
 
 
                 foreach (Attachment attachment in EmailProcessor.email_being_processed.mailbee_email.Attachments)

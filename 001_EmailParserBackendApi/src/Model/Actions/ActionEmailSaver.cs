@@ -58,7 +58,7 @@ namespace EmailParserBackendApi.Model.Actions
                 string path5 = path3 + ".msg";
                 string path4 = Path.GetTempFileName();
 
-                ulong MSGID2 = OutputHandler.SendMessage("Saving email to file: " + path5);
+                OutputHandler.SendMessage("Saving email to file: " + path5);
 
                 bool r = EmailProcessor.email_being_processed.mailbee_email.SaveMessage(path4);
 
@@ -84,7 +84,7 @@ namespace EmailParserBackendApi.Model.Actions
             {
                 string path5 = path3 + ".eml";
 
-                ulong MSGID2 = OutputHandler.SendMessage("Saving email to file: " + path5);
+                OutputHandler.SendMessage("Saving email to file: " + path5);
 
                 bool r = EmailProcessor.email_being_processed.mailbee_email.SaveMessage(path5);
 
@@ -97,10 +97,10 @@ namespace EmailParserBackendApi.Model.Actions
 
 
 
-            ulong MSGID4 = OutputHandler.SendMessage("");
+            OutputHandler.SendMessage("");
 
-            ulong MSGID11 = OutputHandler.SendMessage("<b>Email Saved:</b> ", OutputHandler.MessageType.general);
-            ulong MSGID3 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: new_fields, email_to_show: EmailProcessor.email_being_processed);
+            OutputHandler.SendMessage("<b>Email Saved:</b> ", OutputHandler.MessageType.general);
+            OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, field_value_list: new_fields, email_to_show: EmailProcessor.email_being_processed);
 
 
 

@@ -77,7 +77,7 @@ namespace EmailParserBackendApi.Model.Actions
             }
 
             //echo 
-            ulong debug = OutputHandler.SendMessage("Processing <a href='" + WebUtility.UrlEncode(excel_file_path_computed) + "'>" + WebUtility.HtmlEncode(excel_file_path_computed) + "</a>", OutputHandler.MessageType.general, null, null, null, -1, "", true);
+            OutputHandler.SendMessage("Processing <a href='" + WebUtility.UrlEncode(excel_file_path_computed) + "'>" + WebUtility.HtmlEncode(excel_file_path_computed) + "</a>", OutputHandler.MessageType.general, null, null, null, -1, "", true);
 
             //create a memory stream from the original file, so that other processes do not affect this file
             using (MemoryStream memoryStream = new MemoryStream())
@@ -133,8 +133,8 @@ namespace EmailParserBackendApi.Model.Actions
                         //Send a table to the front end with the values added
                         try
                         {
-                            ulong debug2 = OutputHandler.SendMessage("Here is the data that was added:", OutputHandler.MessageType.general);
-                            ulong debug1 = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, null, TransposeRowsAndColumns(columns_names_and_values));
+                            OutputHandler.SendMessage("Here is the data that was added:", OutputHandler.MessageType.general);
+                            OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, null, TransposeRowsAndColumns(columns_names_and_values));
                         }
                         catch
                         {
@@ -160,7 +160,7 @@ namespace EmailParserBackendApi.Model.Actions
                             {
                                 if (exc.InnerException.Message.Contains("The process cannot access the file"))
                                 {
-                                    ulong debug3 = OutputHandler.SendMessage("Error: You have a lock in your excel file, please close any application using your excel file before running the ACE again.", OutputHandler.MessageType.error);
+                                    OutputHandler.SendMessage("Error: You have a lock in your excel file, please close any application using your excel file before running the ACE again.", OutputHandler.MessageType.error);
                                     return;
                                 }
                             }

@@ -235,8 +235,8 @@ namespace EmailParserBackendApi.Model.Actions
             fields.AddValue("http_response_body", response_string);
 
             //Log body
-            ulong debug2 = OutputHandler.SendMessage("", OutputHandler.MessageType.general);
-            ulong debug1 = OutputHandler.SendMessage("Here is the data that was received:", OutputHandler.MessageType.general);
+            OutputHandler.SendMessage("", OutputHandler.MessageType.general);
+            OutputHandler.SendMessage("Here is the data that was received:", OutputHandler.MessageType.general);
             ulong debug = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields, null, EmailProcessor.email_being_processed);//set email_being_processed so that "secure flag" can be read            
         }
 

@@ -118,14 +118,14 @@ namespace EmailParserBackendApi.Model.Actions
                 http_client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 foreach (var post in posts_to_send)
                 {
-                    ulong dbg1_idx_ = OutputHandler.SendMessage("Using IFTTT webhook: " + iftttWebHookURLForLog, OutputHandler.MessageType.general, null, null, null, -1);
-                    ulong dbg2_idx_ = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, this.CreateFieldValueListFromDictionaryList(post), null, EmailProcessor.email_being_processed, -1);
-                    ulong dbg3_idx_ = OutputHandler.SendMessage("HTTP POST:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
+                    OutputHandler.SendMessage("Using IFTTT webhook: " + iftttWebHookURLForLog, OutputHandler.MessageType.general, null, null, null, -1);
+                    OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, this.CreateFieldValueListFromDictionaryList(post), null, EmailProcessor.email_being_processed, -1);
+                    OutputHandler.SendMessage("HTTP POST:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
                     using (var request = new HttpRequestMessage(HttpMethod.Post, new Uri(iftttWebHookURL)))
                     {
                         string serialized_object = JsonConvert.SerializeObject(post);
 
-                        ulong dbg4_idx = OutputHandler.SendMessage(serialized_object, OutputHandler.MessageType.debug, null, null, null, -1);
+                        OutputHandler.SendMessage(serialized_object, OutputHandler.MessageType.debug, null, null, null, -1);
 
                         request.Content = new StringContent(serialized_object, Encoding.UTF8, "application/json");
 

@@ -80,7 +80,7 @@ namespace EmailParserBackendApi.Model.Actions
                 }
                 else if (!sheet_titles.Contains(target_sheet))
                 {
-                    ulong dbg_idx1_ = OutputHandler.SendMessage("Adding the sheet " + target_sheet + " to the spreadsheet.", OutputHandler.MessageType.general);
+                    OutputHandler.SendMessage("Adding the sheet " + target_sheet + " to the spreadsheet.", OutputHandler.MessageType.general);
                     var add_sheet = new BatchUpdateSpreadsheetRequest
                     {
                         Requests = new List<Request> { new Request { AddSheet = new AddSheetRequest { Properties = new SheetProperties { Title = target_sheet } } } }
@@ -88,8 +88,8 @@ namespace EmailParserBackendApi.Model.Actions
                     sheets_service.Spreadsheets.BatchUpdate(add_sheet, google_drive_file_id).Execute();
                 }
 
-                ulong dbg_idx2_ = OutputHandler.SendMessage("Appending a row to the sheet " + target_sheet + " of the Google spreadsheet " + google_drive_file_name + ":", OutputHandler.MessageType.general);
-                ulong dbg_idx3_ = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, null, new string[][] { row.Cast<string>().ToArray() });
+                OutputHandler.SendMessage("Appending a row to the sheet " + target_sheet + " of the Google spreadsheet " + google_drive_file_name + ":", OutputHandler.MessageType.general);
+                OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, null, new string[][] { row.Cast<string>().ToArray() });
 
                 var append_request = sheets_service.Spreadsheets.Values.Append(
                     new ValueRange { Values = new List<IList<object>> { row } },
@@ -100,7 +100,7 @@ namespace EmailParserBackendApi.Model.Actions
                 append_request.InsertDataOption = SpreadsheetsResource.ValuesResource.AppendRequest.InsertDataOptionEnum.INSERTROWS;
                 var append_response = append_request.Execute();
 
-                ulong dbg_idx4_ = OutputHandler.SendMessage("Row appended" + (append_response.Updates != null && append_response.Updates.UpdatedRange != null ? " at " + append_response.Updates.UpdatedRange : "") + ".", OutputHandler.MessageType.general);
+                OutputHandler.SendMessage("Row appended" + (append_response.Updates != null && append_response.Updates.UpdatedRange != null ? " at " + append_response.Updates.UpdatedRange : "") + ".", OutputHandler.MessageType.general);
             }
         }
 

@@ -40,13 +40,13 @@ protected override void RunSpecific()
     for (int iterator = 1; iterator <= maximum_number_of_values; iterator++)
     {
         FieldValueList field_values_for_the_current_iteration = ExtractTheValuesForTheIterator(fields_to_be_iterated, iterator);
-        ulong message_id = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
             ("", OutputHandler.MessageType.general);
-        ulong _1 = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
             ("", OutputHandler.MessageType.general);
-        ulong _2 = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
             ("Iterating: " + iterator.ToString() + " whereby max is " + maximum_number_of_values.ToString(), OutputHandler.MessageType.general);
-        ulong _3 = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
             ("", OutputHandler.MessageType.table_extracted_fields, field_values_for_the_current_iteration, null,
             InternalServices.EmailProcessor.email_being_processed);
 
@@ -61,7 +61,7 @@ protected override void RunSpecific()
 
             if (e.InnerException != null)
             {
-                ulong message_id_error = InternalServices.OutputHandler.SendMessage
+                InternalServices.OutputHandler.SendMessage
                 ("Run of an iteration failed with exception: " + e.InnerException.Message, OutputHandler.MessageType.error);
             } else
             {

@@ -45,7 +45,7 @@ protected override void RunSpecific()
     process_start_info.WindowStyle = ProcessWindowStyle.Hidden;
     process_start_info.UseShellExecute = false;
 
-    ulong message_id = InternalServices.OutputHandler.SendMessage(
+    InternalServices.OutputHandler.SendMessage(
                          "Starting the external program provided and reading the standard output + error into the log:\r\nPath: " + filename + "\r\nParams" + arguments,
                          OutputHandler.MessageType.general);
 
@@ -56,9 +56,9 @@ protected override void RunSpecific()
     do
     {
         System.Threading.Tasks.Task<string> error_task = error_stream.ReadToEndAsync();
-        ulong message_id_1 = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
                                 (output_stream.ReadToEnd());
-        ulong message_id_2 = InternalServices.OutputHandler.SendMessage
+        InternalServices.OutputHandler.SendMessage
                                 (error_task.Result);
         process.WaitForExit(200);
     } while (process.HasExited == false);

@@ -58,7 +58,7 @@ protected override void RunSpecific()
         if (e.Data != null) { InternalServices.OutputHandler.SendMessage(e.Data); }
     };
 
-    ulong message_id = InternalServices.OutputHandler.SendMessage(
+    InternalServices.OutputHandler.SendMessage(
                          "Starting the external program provided and reading the standard output + error into the log:\r\nPath: " + arguments);
 
     bool processStarted = process.Start();

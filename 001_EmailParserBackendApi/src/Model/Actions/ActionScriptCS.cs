@@ -102,11 +102,11 @@ protected override void RunSpecific()
                         FieldValueList injected_fields = new FieldValueList(NewlyInjectedFields(fields_for_script, original_fields));
                         if (injected_fields.GetFieldNames().Count > 0)
                         {
-                            ulong message_id = InternalServices.OutputHandler.SendMessage
+                            InternalServices.OutputHandler.SendMessage
                                 ("", OutputHandler.MessageType.general);
-                            ulong message_id_1 = InternalServices.OutputHandler.SendMessage
+                            InternalServices.OutputHandler.SendMessage
                                 ("Step 2: Newly Injected Fields by this ScriptCS: ", OutputHandler.MessageType.general);
-                            ulong message_id_2 = InternalServices.OutputHandler.SendMessage
+                            InternalServices.OutputHandler.SendMessage
                                 ("", OutputHandler.MessageType.table_extracted_fields, injected_fields, null, InternalServices.EmailProcessor.email_being_processed);
                         }
                     }

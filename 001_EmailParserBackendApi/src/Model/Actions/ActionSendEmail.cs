@@ -222,7 +222,7 @@ namespace EmailParserBackendApi.Model.Actions
                             string[] file_names = System.IO.Directory.GetFiles(attach_files_at_altered);
                             foreach (var fn in file_names)
                             {
-                                ulong dbg1_idx_ = OutputHandler.SendMessage("Attaching file: " + fn, OutputHandler.MessageType.general, null, null, null, -1);
+                                OutputHandler.SendMessage("Attaching file: " + fn, OutputHandler.MessageType.general, null, null, null, -1);
 
                                 oSmtp.AddAttachment(fn);
                             }
@@ -230,7 +230,7 @@ namespace EmailParserBackendApi.Model.Actions
                         else
                         {
                             // Its a file, attach the file
-                            ulong dbg1_idx_ = OutputHandler.SendMessage("Attaching file: " + attach_files_at_altered, OutputHandler.MessageType.general, null, null, null, -1);
+                            OutputHandler.SendMessage("Attaching file: " + attach_files_at_altered, OutputHandler.MessageType.general, null, null, null, -1);
 
                             bool success = oSmtp.AddAttachment(attach_files_at_altered);
                         }
@@ -241,24 +241,24 @@ namespace EmailParserBackendApi.Model.Actions
                     }
                 }
 
-                ulong dbg_idx2_ = OutputHandler.SendMessage("Trying to connect.", OutputHandler.MessageType.general, null, null, null, -1);
+                OutputHandler.SendMessage("Trying to connect.", OutputHandler.MessageType.general, null, null, null, -1);
 
                 bool connected = oSmtp.Connect();
 
                 bool said_hello = oSmtp.Hello();
 
-                ulong dbg_idx3_ = OutputHandler.SendMessage("Connected, now trying to auth.", OutputHandler.MessageType.general, null, null, null, -1);
+                OutputHandler.SendMessage("Connected, now trying to auth.", OutputHandler.MessageType.general, null, null, null, -1);
 
                 bool logged_in = oSmtp.Login();
 
-                ulong dbg_idx4_ = OutputHandler.SendMessage("Logged in, now trying to send.", OutputHandler.MessageType.general, null, null, null, -1);
+                OutputHandler.SendMessage("Logged in, now trying to send.", OutputHandler.MessageType.general, null, null, null, -1);
 
                 oSmtp.Message.Charset = "UTF-8";
                 oSmtp.RequestEncoding = Encoding.UTF8;
 
                 if (oSmtp.Send())
                 {
-                    ulong dbg_idx10_ = OutputHandler.SendMessage("Sent mail.", OutputHandler.MessageType.general, null, null, null, -1);
+                    OutputHandler.SendMessage("Sent mail.", OutputHandler.MessageType.general, null, null, null, -1);
                 }
                 else
                 {
@@ -300,7 +300,7 @@ namespace EmailParserBackendApi.Model.Actions
                     text_to_send = System.Text.Encoding.Default.GetString(cut_data) + "... <i>(intentionally cut off as longer than 256 bytes)</i>";
                 }
 
-                ulong dbg_idx = OutputHandler.SendMessage("<-" + text_to_send, OutputHandler.MessageType.debug, null, null, null, -1);
+                OutputHandler.SendMessage("<-" + text_to_send, OutputHandler.MessageType.debug, null, null, null, -1);
             }
             catch
             {
@@ -314,7 +314,7 @@ namespace EmailParserBackendApi.Model.Actions
             {
                 string text_received = System.Text.Encoding.Default.GetString(e.Data);
 
-                ulong dbg_idx = OutputHandler.SendMessage("<-" + text_received, OutputHandler.MessageType.debug, null, null, null, -1);
+                OutputHandler.SendMessage("<-" + text_received, OutputHandler.MessageType.debug, null, null, null, -1);
             }
             catch
             {

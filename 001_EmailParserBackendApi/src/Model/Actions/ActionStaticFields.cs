@@ -34,7 +34,7 @@ namespace EmailParserBackendApi.Model.Actions
         {
             if (this.fields.Count == 0)
             {
-                ulong dbg_idx = OutputHandler.SendMessage("Consider adding some fields to this action. Currently it has no fields specified.", OutputHandler.MessageType.error, null, null, null, -1);
+                OutputHandler.SendMessage("Consider adding some fields to this action. Currently it has no fields specified.", OutputHandler.MessageType.error, null, null, null, -1);
             }
 
             FieldValueList fields_added_in_this_action = new FieldValueList();
@@ -66,8 +66,8 @@ namespace EmailParserBackendApi.Model.Actions
                 }
             }
 
-            ulong dbg1_idx_ = OutputHandler.SendMessage("Added fields:", OutputHandler.MessageType.general, null, null, null, -1);
-            ulong dbg2_idx_ = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields_added_in_this_action, null, EmailProcessor.email_being_processed, -1);
+            OutputHandler.SendMessage("Added fields:", OutputHandler.MessageType.general, null, null, null, -1);
+            OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, fields_added_in_this_action, null, EmailProcessor.email_being_processed, -1);
         }
 
         public override List<string> ActionGetAddedFields()

@@ -78,7 +78,7 @@ namespace EmailParserBackendApi.Model.Actions
                 throw new Exception("No File Path was specified for a text file to write, in an action within a rule.");
             }
 
-            ulong dbg1_idx_ = OutputHandler.SendMessage("Preparing the File Path for the .txt file to write. Starting with the raw value from the Rule file which is a template: " + System.Net.WebUtility.UrlEncode(TXT_file_path_altered) + " but rendered nicer at: " + System.Net.WebUtility.HtmlEncode(TXT_file_path_altered), OutputHandler.MessageType.general, null, null, null, -1, "", true);
+            OutputHandler.SendMessage("Preparing the File Path for the .txt file to write. Starting with the raw value from the Rule file which is a template: " + System.Net.WebUtility.UrlEncode(TXT_file_path_altered) + " but rendered nicer at: " + System.Net.WebUtility.HtmlEncode(TXT_file_path_altered), OutputHandler.MessageType.general, null, null, null, -1, "", true);
 
             if (System.IO.File.Exists(TXT_file_path_altered))
             {
@@ -92,14 +92,14 @@ namespace EmailParserBackendApi.Model.Actions
                 stream_writer = new System.IO.StreamWriter(file_stream, text_file_encoding);
             }
 
-            ulong dbg_idx2_ = OutputHandler.SendMessage("Writing the text.", OutputHandler.MessageType.general, null, null, null, -1);
+            OutputHandler.SendMessage("Writing the text.", OutputHandler.MessageType.general, null, null, null, -1);
 
             string tmp_text_to_write = this.ReplacePlaceHoldersWithFieldValues(this.text_template, EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None);
             if (this.insert_line_break) tmp_text_to_write += '\n';
 
             stream_writer.Write(tmp_text_to_write);
 
-            ulong dbg_idx3_ = OutputHandler.SendMessage("Completed writing of the text.", OutputHandler.MessageType.general, null, null, null, -1);
+            OutputHandler.SendMessage("Completed writing of the text.", OutputHandler.MessageType.general, null, null, null, -1);
 
             // Clean up
             stream_writer.Close();

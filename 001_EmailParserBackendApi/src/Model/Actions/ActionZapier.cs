@@ -97,16 +97,16 @@ namespace EmailParserBackendApi.Model.Actions
                 http_client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 foreach (var post in posts_to_send)
                 {
-                    ulong dbg1_idx_ = OutputHandler.SendMessage("Using Zapier webhook: " + this.zapier_webhook_url, OutputHandler.MessageType.general, null, null, null, -1);
+                    OutputHandler.SendMessage("Using Zapier webhook: " + this.zapier_webhook_url, OutputHandler.MessageType.general, null, null, null, -1);
 
-                    ulong dbg2_idx_ = OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, this.CreateFieldValueListFromDictionaryList(post), null, EmailProcessor.email_being_processed, -1);
+                    OutputHandler.SendMessage("", OutputHandler.MessageType.table_extracted_fields, this.CreateFieldValueListFromDictionaryList(post), null, EmailProcessor.email_being_processed, -1);
 
-                    ulong dbg4_idx_ = OutputHandler.SendMessage("HTTP POST:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
+                    OutputHandler.SendMessage("HTTP POST:", OutputHandler.MessageType.general, null, null, null, -1, "", true);
                     using (var request = new HttpRequestMessage(HttpMethod.Post, new Uri(this.zapier_webhook_url)))
                     {
                         string serialized_object = JsonConvert.SerializeObject(post);
 
-                        ulong dbg5_idx = OutputHandler.SendMessage(serialized_object, OutputHandler.MessageType.debug, null, null, null, -1);
+                        OutputHandler.SendMessage(serialized_object, OutputHandler.MessageType.debug, null, null, null, -1);
 
                         request.Content = new StringContent(serialized_object, Encoding.UTF8, "application/json");
                          

@@ -96,7 +96,7 @@ namespace EmailParserBackendApi.Model.Fields
                 }
                 if (include || !use_file_filter)
                 {
-                    ulong dummy = OutputHandler.SendMessage("Scanning attachment: \"" + att.Filename + "\"", OutputHandler.MessageType.general);
+                    OutputHandler.SendMessage("Scanning attachment: \"" + att.Filename + "\"", OutputHandler.MessageType.general);
                     string temp_file_1 = Path.GetTempFileName();
                     string temp_file_2 = temp_file_1 + Path.GetExtension(att.Filename);
                     File.Delete(temp_file_1);
@@ -114,7 +114,7 @@ namespace EmailParserBackendApi.Model.Fields
                 }
                 else
                 {
-                    ulong dummy = OutputHandler.SendMessage("Skipping attachment: \"" + att.Filename + "\" due to FILE FILTER parameter: " + file_filter, OutputHandler.MessageType.general);
+                    OutputHandler.SendMessage("Skipping attachment: \"" + att.Filename + "\" due to FILE FILTER parameter: " + file_filter, OutputHandler.MessageType.general);
                 }
             }
             return results;
@@ -140,7 +140,7 @@ namespace EmailParserBackendApi.Model.Fields
                     }
                     catch (Exception X)
                     {
-                        ulong dummy = OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
+                        OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
                         return retval;
                     }
                 }
@@ -176,7 +176,7 @@ namespace EmailParserBackendApi.Model.Fields
                     }
                     catch (Exception X)
                     {
-                        ulong dummy = OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
+                        OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
                         return retval;
                     }
                     finally
@@ -197,7 +197,7 @@ namespace EmailParserBackendApi.Model.Fields
             }
             catch (Exception X)
             {
-                ulong dummy = OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
+                OutputHandler.SendMessage(X.Message, OutputHandler.MessageType.error);
                 return retval;
             }
 

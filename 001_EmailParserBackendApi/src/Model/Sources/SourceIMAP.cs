@@ -1004,7 +1004,7 @@ namespace EmailParserBackendApi.Model.Sources
                         // EnqueueEmails runs after the dictionary update. An exception from here
                         // on is caught below, and the UIDs are already marked as known.
                         EnqueueEmails(list_of_new_uids, true);
-                        var foo = OutputHandler.SendEvent(new Event()
+                        OutputHandler.SendEvent(new Event()
                         {
                             ep_item_id = this.id,
                             event_type = EventType.inbox_email_list_changed

@@ -103,7 +103,7 @@ using System.Web;
                                 }
                                 else
                                 {
-                                    ulong event_id1 = OutputHandler.SendMessage(L.Get("EI_11"), OutputHandler.MessageType.debug); // "Requesting a sync token (user account '" + name + "')...");                                
+                                    OutputHandler.SendMessage(L.Get("EI_11"), OutputHandler.MessageType.debug); // "Requesting a sync token (user account '" + name + "')...");                                
                                     delta_token = request_a_delta_link(event_handler_case_1);
                                     SetStatus("SUCCESS: Authenticated. " + L.Get("SRC_36")); // "Waiting for source verification sync request"
                                     EmailSourcesStateKeeper.Report(this, delta_token);
@@ -134,7 +134,7 @@ using System.Web;
                                 // Distinct keeps an id that shows up more than once in the delta
                                 // result from being queued twice.
                                 EnqueueEmails(new_email_ids.Distinct().ToList(), true);
-                                ulong event_id1 = OutputHandler.SendEvent(new Event() { event_type = EventType.inbox_email_list_changed, ep_item_id = id });
+                                OutputHandler.SendEvent(new Event() { event_type = EventType.inbox_email_list_changed, ep_item_id = id });
                             }
                         }
                     }
