@@ -74,9 +74,9 @@ namespace EmailParserBackendApi.InternalServices
                 }
 
                 // An empty output after the captured id gives an empty string.
-                string qq = string.Join(Environment.NewLine, OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2)); // This is a content of the message.
+                string output_content = string.Join(Environment.NewLine, OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2)); // This is a content of the message.
 
-                ProcessedEmailsDB.StoreEmailInfo(email_source.id, email_being_processed, qq);
+                ProcessedEmailsDB.StoreEmailInfo(email_source.id, email_being_processed, output_content);
 
                 HandleEmailParserItemException(exception_);
                 email_being_processed = null;
@@ -167,7 +167,7 @@ namespace EmailParserBackendApi.InternalServices
 
             }
 
-            catch (ThreadAbortException qq)
+            catch (ThreadAbortException)
             {
                 OutputHandler.SendMessage("Received thread abort signal.", OutputHandler.MessageType.start_and_finished);
             }
@@ -193,12 +193,12 @@ namespace EmailParserBackendApi.InternalServices
                         _time_emailparser_has_finished_its_activity = DateTime.Now;
                     }
 
-                    string qq = OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2).Aggregate((a, b) => a + Environment.NewLine + b); // This is a content of the message.
+                    string output_content = OutputHandler.GetOutput(id_of_last_known_output_message).Select(x => x.Item2).Aggregate((a, b) => a + Environment.NewLine + b); // This is a content of the message.
 
                     // The stored ReceivedDate is overwritten here with the end time. The value set
                     // before processing marks the start time.
                     email_being_processed.fields.SetValue("ReceivedDate", DateTime.Now.ToString(Formats.EmailProcessor.EmailProcessor_start_end_processing_time_log_format));
-                    ProcessedEmailsDB.StoreEmailInfo(email_source.id, email_being_processed, qq);
+                    ProcessedEmailsDB.StoreEmailInfo(email_source.id, email_being_processed, output_content);
 
                     // If email was cached, we should re-store email in the cache - in case something changed.
                     if (EmailCache.IsCached(email_source.id, email_uid))

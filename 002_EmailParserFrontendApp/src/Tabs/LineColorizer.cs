@@ -59,37 +59,37 @@ namespace EmailParserFrontendApp.Tabs
             }
 
             {
-                int sopisok = -1;
-                int eopisok = -1;
+                int start_offset_in_line = -1;
+                int end_offset_in_line = -1;
                 // This clamps the range to the line. For a line at 10..25, offset 5 and length 30
                 // give 10..25, the whole line. Offset 30 and length 5 give start 30 and end 25,
                 // which is skipped below.
                 if (offset_green >= line.Offset)
                 {
-                    sopisok = offset_green;
+                    start_offset_in_line = offset_green;
                 }
                 else
                 {
-                    sopisok = line.Offset;
+                    start_offset_in_line = line.Offset;
                 }
 
                 if ((offset_green + length_green) <= line.EndOffset)
                 {
-                    eopisok = (offset_green + length_green);
+                    end_offset_in_line = (offset_green + length_green);
                 }
                 else
                 {
-                    eopisok = line.EndOffset;
+                    end_offset_in_line = line.EndOffset;
                 }
 
                 // If end is not greater than start, the range misses this line or is empty.
-                if ((sopisok >= 0) && (eopisok >= 0) && ((eopisok > sopisok)))
+                if ((start_offset_in_line >= 0) && (end_offset_in_line >= 0) && ((end_offset_in_line > start_offset_in_line)))
                 {
-                    if ((sopisok >= line.Offset) && (sopisok <= line.EndOffset) && (eopisok >= line.Offset) && (eopisok <= line.EndOffset))
+                    if ((start_offset_in_line >= line.Offset) && (start_offset_in_line <= line.EndOffset) && (end_offset_in_line >= line.Offset) && (end_offset_in_line <= line.EndOffset))
                     {
                         base.ChangeLinePart(
-                            sopisok, // start offset
-                            eopisok, // end offset
+                            start_offset_in_line, // start offset
+                            end_offset_in_line, // end offset
                             ApplyGreenBackground
                         );
                     }
@@ -102,35 +102,35 @@ namespace EmailParserFrontendApp.Tabs
             }
 
             {
-                int sopisok = -1;
-                int eopisok = -1;
+                int start_offset_in_line = -1;
+                int end_offset_in_line = -1;
                 if (offset_blue >= line.Offset)
                 {
-                    sopisok = offset_blue;
+                    start_offset_in_line = offset_blue;
                 }
                 else
                 {
-                    sopisok = line.Offset;
+                    start_offset_in_line = line.Offset;
                 }
 
                 if ((offset_blue + length_blue) <= line.EndOffset)
                 {
-                    eopisok = (offset_blue + length_blue);
+                    end_offset_in_line = (offset_blue + length_blue);
                 }
                 else
                 {
-                    eopisok = line.EndOffset;
+                    end_offset_in_line = line.EndOffset;
                 }
 
-                if ((sopisok >= 0) && (eopisok >= 0) && ((eopisok > sopisok)))
+                if ((start_offset_in_line >= 0) && (end_offset_in_line >= 0) && ((end_offset_in_line > start_offset_in_line)))
                 {
-                    if ((sopisok >= line.Offset) && (sopisok <= line.EndOffset) && (eopisok >= line.Offset) && (eopisok <= line.EndOffset))
+                    if ((start_offset_in_line >= line.Offset) && (start_offset_in_line <= line.EndOffset) && (end_offset_in_line >= line.Offset) && (end_offset_in_line <= line.EndOffset))
                     {
                         // Ranges are applied green, blue, red, so where they overlap the later
                         // background wins and red shows on top.
                         base.ChangeLinePart(
-                            sopisok, // start offset
-                            eopisok, // end offset
+                            start_offset_in_line, // start offset
+                            end_offset_in_line, // end offset
                             ApplyLightBlueBackground
                         );
                     }
@@ -143,33 +143,33 @@ namespace EmailParserFrontendApp.Tabs
             }
 
             {
-                int sopisok = -1;
-                int eopisok = -1;
+                int start_offset_in_line = -1;
+                int end_offset_in_line = -1;
                 if (offset_red >= line.Offset)
                 {
-                    sopisok = offset_red;
+                    start_offset_in_line = offset_red;
                 }
                 else
                 {
-                    sopisok = line.Offset;
+                    start_offset_in_line = line.Offset;
                 }
 
                 if ((offset_red + length_red) <= line.EndOffset)
                 {
-                    eopisok = (offset_red + length_red);
+                    end_offset_in_line = (offset_red + length_red);
                 }
                 else
                 {
-                    eopisok = line.EndOffset;
+                    end_offset_in_line = line.EndOffset;
                 }
 
-                if ((sopisok >= 0) && (eopisok >= 0) && ((eopisok > sopisok)))
+                if ((start_offset_in_line >= 0) && (end_offset_in_line >= 0) && ((end_offset_in_line > start_offset_in_line)))
                 {
-                    if ((sopisok >= line.Offset) && (sopisok <= line.EndOffset) && (eopisok >= line.Offset) && (eopisok <= line.EndOffset))
+                    if ((start_offset_in_line >= line.Offset) && (start_offset_in_line <= line.EndOffset) && (end_offset_in_line >= line.Offset) && (end_offset_in_line <= line.EndOffset))
                     {
                         base.ChangeLinePart(
-                            sopisok, // start offset
-                            eopisok, // end offset
+                            start_offset_in_line, // start offset
+                            end_offset_in_line, // end offset
                             ApplyRedBackground
                         );
                     }

@@ -82,19 +82,20 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
             {
                 if (DataContext == null) return;
 
-                // xxx holds changes to filter collections. yyy holds renames of a filter or moves
-                // to another source, which change the combination checkbox labels and membership.
-                // zzz holds any filter property change, which can alter the general summary.
-                var xxx = accumulated_list_change_events.Where(e => e.source is ObservableCollection<Filter> && e.args is NotifyCollectionChangedEventArgs);
-                var yyy = accumulated_list_change_events.Where(e => e.source is Filter && e.args is PropertyChangedEventArgs && (((PropertyChangedEventArgs)e.args).PropertyName.Equals("name") || ((PropertyChangedEventArgs)e.args).PropertyName.Equals("filters_email_from_the_email_source_id")));
-                var zzz = accumulated_list_change_events.Where(e => e.source is Filter && e.args is PropertyChangedEventArgs);
+                // filter_list_changes holds changes to filter collections. filter_renames_and_moves
+                // holds renames of a filter or moves to another source, which change the combination
+                // checkbox labels and membership. filter_property_changes holds any filter property
+                // change, which can alter the general summary.
+                var filter_list_changes = accumulated_list_change_events.Where(e => e.source is ObservableCollection<Filter> && e.args is NotifyCollectionChangedEventArgs);
+                var filter_renames_and_moves = accumulated_list_change_events.Where(e => e.source is Filter && e.args is PropertyChangedEventArgs && (((PropertyChangedEventArgs)e.args).PropertyName.Equals("name") || ((PropertyChangedEventArgs)e.args).PropertyName.Equals("filters_email_from_the_email_source_id")));
+                var filter_property_changes = accumulated_list_change_events.Where(e => e.source is Filter && e.args is PropertyChangedEventArgs);
 
 
-                if (xxx.Count() > 0 || yyy.Count() > 0)
+                if (filter_list_changes.Count() > 0 || filter_renames_and_moves.Count() > 0)
                 {
                     UpdateFiltersCombinationListAndSummaryText();
                 }
-                if (zzz.Count() > 0)
+                if (filter_property_changes.Count() > 0)
                 {
                     UpdateGeneralFilterSummaryText();
                 }
@@ -581,7 +582,7 @@ namespace EmailParserFrontendApp.Tabs.Sources.Filters
 
         private void hyperlink_sdk_Click(object sender, RoutedEventArgs e)
         {
-            var xxx = Process.Start("https://www.nuget.org/packages/emailparserlibrary");
+            Process.Start("https://www.nuget.org/packages/emailparserlibrary");
         }
 
 
