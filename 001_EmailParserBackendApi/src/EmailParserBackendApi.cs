@@ -17,18 +17,17 @@ namespace EmailParserBackendApi
 		public ConcurrentBoolean(bool initial_value)
 		{
 			this.b_lock = new object();
-			object obj = this.b_lock;
-			lock (obj)
+			lock (this.b_lock)
 			{
 				this.b = initial_value;
 			}
 		}
 
-		public void SetValue(bool b2)
+		public void SetValue(bool value)
 		{
 			lock (this.b_lock)
 			{
-				this.b = b2;
+				this.b = value;
 			}
 		}
 
@@ -42,12 +41,12 @@ namespace EmailParserBackendApi
 			return result;
 		}
 
-		public bool IsEqualTo(bool b2)
+		public bool IsEqualTo(bool value)
 		{
 			bool result;
 			lock (this.b_lock)
 			{
-				result = (b2 == this.b);
+				result = (value == this.b);
 			}
 			return result;
 		}
@@ -65,19 +64,17 @@ namespace EmailParserBackendApi
 		public ConcurrentInteger(int initial_value)
 		{
 			this.i_lock = new object();
-			object obj = this.i_lock;
-			lock (obj)
+			lock (this.i_lock)
 			{
 				this.i = initial_value;
 			}
 		}
 
-		public void SetValue(int i2)
+		public void SetValue(int value)
 		{
-			object obj = this.i_lock;
-			lock (obj)
+			lock (this.i_lock)
 			{
-				this.i = i2;
+				this.i = value;
 			}
 		}
 
@@ -91,55 +88,52 @@ namespace EmailParserBackendApi
 			return result;
 		}
 
-		public bool IsEqualTo(int i2)
+		public bool IsEqualTo(int value)
 		{
 			bool result;
 			lock (this.i_lock)
 			{
-				result = (this.i == i2);
+				result = (this.i == value);
 			}
 			return result;
 		}
 
-		public bool IsGreaterThan(int i2)
-		{
-			object obj = this.i_lock;
-			bool result;
-			lock (obj)
-			{
-				result = (this.i > i2);
-			}
-			return result;
-		}
-
-		public bool IsLessThan(int i2)
+		public bool IsGreaterThan(int value)
 		{
 			bool result;
 			lock (this.i_lock)
 			{
-				result = (this.i < i2);
+				result = (this.i > value);
 			}
 			return result;
 		}
 
-		public bool IsGreaterOrEqualThan(int i2)
+		public bool IsLessThan(int value)
 		{
-			object obj = this.i_lock;
 			bool result;
-			lock (obj)
+			lock (this.i_lock)
 			{
-				result = (this.i >= i2);
+				result = (this.i < value);
 			}
 			return result;
 		}
 
-		public bool IsLessOrEqualThan(int i2)
+		public bool IsGreaterOrEqualThan(int value)
 		{
-			object obj = this.i_lock;
 			bool result;
-			lock (obj)
+			lock (this.i_lock)
 			{
-				result = (this.i <= i2);
+				result = (this.i >= value);
+			}
+			return result;
+		}
+
+		public bool IsLessOrEqualThan(int value)
+		{
+			bool result;
+			lock (this.i_lock)
+			{
+				result = (this.i <= value);
 			}
 			return result;
 		}
@@ -149,8 +143,7 @@ namespace EmailParserBackendApi
 		/// </summary>
 		public void Increment()
 		{
-			object obj = this.i_lock;
-			lock (obj)
+			lock (this.i_lock)
 			{
 				this.i++;
 			}
@@ -158,8 +151,7 @@ namespace EmailParserBackendApi
 
 		public void Decrement()
 		{
-			object obj = this.i_lock;
-			lock (obj)
+			lock (this.i_lock)
 			{
 				this.i--;
 			}
@@ -178,8 +170,7 @@ namespace EmailParserBackendApi
 		public ConcurrentString(string initial_value)
 		{
 			this.s_lock = new object();
-			object obj = this.s_lock;
-			lock (obj)
+			lock (this.s_lock)
 			{
 				this.s = initial_value;
 			}
@@ -189,12 +180,11 @@ namespace EmailParserBackendApi
 		/// string.Copy throws ArgumentNullException on null, so a null value can only come from the
 		/// constructor.
 		/// </summary>
-		public void SetValue(string s2)
+		public void SetValue(string value)
 		{
-			object obj = this.s_lock;
-			lock (obj)
+			lock (this.s_lock)
 			{
-				this.s = string.Copy(s2);
+				this.s = string.Copy(value);
 			}
 		}
 
@@ -231,14 +221,14 @@ namespace EmailParserBackendApi
 		/// <summary>
 		/// A held null never equals anything, not even null.
 		/// </summary>
-		public bool IsEqualTo(string s2)
+		public bool IsEqualTo(string value)
 		{
 			bool result;
 			lock (this.s_lock)
 			{
 				if (this.s != null)
 				{
-					result = this.s.Equals(s2);
+					result = this.s.Equals(value);
 				}
 				else
 				{
@@ -248,14 +238,14 @@ namespace EmailParserBackendApi
 			return result;
 		}
 
-		public bool Contains(string s2)
+		public bool Contains(string value)
 		{
 			bool result;
 			lock (this.s_lock)
 			{
 				if (this.s != null)
 				{
-					result = this.s.Contains(s2);
+					result = this.s.Contains(value);
 				}
 				else
 				{
@@ -399,39 +389,39 @@ namespace EmailParserBackendApi
 			{
 				try
 				{
-					int i = 0;
-					int j = this.list.Count - 1;
-					int num = 0;
-					while (i <= j)
+					int low = 0;
+					int high = this.list.Count - 1;
+					int first_new_index = 0;
+					while (low <= high)
 					{
-						int num2 = (i + j) / 2;
-						if (history_id == this.list[num2].Item1)
+						int middle = (low + high) / 2;
+						if (history_id == this.list[middle].Item1)
 						{
-							num = num2 + 1;
+							first_new_index = middle + 1;
 							break;
 						}
-						if (history_id < this.list[num2].Item1)
+						if (history_id < this.list[middle].Item1)
 						{
-							j = num2 - 1;
-							num = j;
+							high = middle - 1;
+							first_new_index = high;
 						}
 						else
 						{
-							i = num2 + 1;
-							num = i;
+							low = middle + 1;
+							first_new_index = low;
 						}
 					}
-					if (num >= 0)
+					if (first_new_index >= 0)
 					{
-						if (num <= this.list.Count - 1)
+						if (first_new_index <= this.list.Count - 1)
 						{
-							return this.list.GetRange(num, this.list.Count - num);
+							return this.list.GetRange(first_new_index, this.list.Count - first_new_index);
 						}
 						result = new List<Tuple<ulong, T>>();
 					}
 					else
 					{
-						// num is negative only when history_id is below the oldest held id, so
+						// first_new_index is negative only when history_id is below the oldest held id, so
 						// nothing has been read yet and all items are new.
 						result = new List<Tuple<ulong, T>>(this.list);
 					}
@@ -450,30 +440,29 @@ namespace EmailParserBackendApi
 		/// </summary>
 		public ulong AddItem(T item)
 		{
-			ulong num;
+			ulong new_id;
 			lock (this.mutex)
 			{
 				if (this.list.Count == 0)
 				{
-					num = 1UL;
+					new_id = 1UL;
 				}
 				else
 				{
-					num = this.list.Last<Tuple<ulong, T>>().Item1 + 1UL;
+					new_id = this.list.Last<Tuple<ulong, T>>().Item1 + 1UL;
 				}
-				this.list.Add(new Tuple<ulong, T>(num, item));
+				this.list.Add(new Tuple<ulong, T>(new_id, item));
 				if (this.list.Count > OutputList<T>.max_allowed_items)
 				{
 					this.list.RemoveAt(0);
 				}
 			}
-			return num;
+			return new_id;
 		}
 
 		public void DebugClear()
 		{
-			object obj = this.mutex;
-			lock (obj)
+			lock (this.mutex)
 			{
 				this.list.Clear();
 			}
@@ -492,45 +481,45 @@ namespace EmailParserBackendApi
 			{
 				try
 				{
-					long num = 0L;
-					long[] array2 = new long[this.list.Count];
+					long total_size = 0L;
+					long[] entry_sizes = new long[this.list.Count];
 					if (typeof(T) == typeof(string))
 					{
 						for (int i = 0; i < this.list.Count; i++)
 						{
-							long byteCount = (long)Encoding.Unicode.GetByteCount(this.list[i].Item2 as string);
-							array2[i] = byteCount;
-							num += byteCount;
+							long byteCount = Encoding.Unicode.GetByteCount(this.list[i].Item2 as string);
+							entry_sizes[i] = byteCount;
+							total_size += byteCount;
 						}
 					}
 					if (typeof(T) == typeof(EmailParserBackendApi.Model.Event))
 					{
 						for (int j = 0; j < this.list.Count; j++)
 						{
-							long byteCount2;
+							long byteCount;
 							if ((this.list[j].Item2 as EmailParserBackendApi.Model.Event).event_extra_info == null)
 							{
-								byteCount2 = 0L;
+								byteCount = 0L;
 							}
 							else
 							{
-								byteCount2 = (long)Encoding.Unicode.GetByteCount((this.list[j].Item2 as EmailParserBackendApi.Model.Event).event_extra_info);
+								byteCount = Encoding.Unicode.GetByteCount((this.list[j].Item2 as EmailParserBackendApi.Model.Event).event_extra_info);
 							}
-							array2[j] = byteCount2;
-							num += byteCount2;
+							entry_sizes[j] = byteCount;
+							total_size += byteCount;
 						}
 					}
-					if (num > OutputList<T>.max_allowed_size_in_bytes)
+					if (total_size > OutputList<T>.max_allowed_size_in_bytes)
 					{
-						long num2 = num - OutputList<T>.max_allowed_size_in_bytes;
-						int num3 = 0;
-						while (num2 > 0L && this.list.Count > 0)
+						long excess = total_size - OutputList<T>.max_allowed_size_in_bytes;
+						int removed_count = 0;
+						while (excess > 0L && this.list.Count > 0)
 						{
 							this.list.RemoveAt(0);
-							// array2 follows the original order, so num3 walks the removed entries
+							// entry_sizes follows the original order, so removed_count walks the removed entries
 							// in step with RemoveAt(0).
-							num2 -= array2[num3];
-							num3++;
+							excess -= entry_sizes[removed_count];
+							removed_count++;
 						}
 					}
 				}
@@ -571,11 +560,11 @@ namespace EmailParserBackendApi
 			int result;
 			try
 			{
-				char c = this.config_file_format[0];
-				char c2 = this.config_file_format[2];
-				int num = int.Parse(c.ToString());
-				int num2 = int.Parse(c2.ToString());
-				result = num * 10 + num2;
+				char major_digit = this.config_file_format[0];
+				char minor_digit = this.config_file_format[2];
+				int major = int.Parse(major_digit.ToString());
+				int minor = int.Parse(minor_digit.ToString());
+				result = major * 10 + minor;
 			}
 			catch
 			{

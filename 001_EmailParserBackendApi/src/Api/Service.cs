@@ -2217,10 +2217,7 @@ namespace EmailParserBackendApi.Api
         public List<Item> GetList(ListType list_type)
 
         {
-            // Copying the lock object into a local does not change locking, since it is still the
-            // same shared instance.
-            object locker = mutex_operation_in_progress;
-            lock (locker)
+            lock (mutex_operation_in_progress)
             {
                 try
                 {

@@ -17,7 +17,7 @@ namespace EmailParserBackendApi.InternalServices
         static OutputList<Event> outputted_events = new OutputList<Event>();
 
         // syncronises current status messages setting
-        static object obj = new object();
+        static object output_channels_lock = new object();
 
         public enum MessageType
         {
@@ -55,7 +55,7 @@ namespace EmailParserBackendApi.InternalServices
 
                 ulong return_id;
 
-                lock (obj) { // lock obj to protect output channels
+                lock (output_channels_lock) { // protects the output channels
                     if (message_type == MessageType.debug && !is_debug_mode_enabled) {
                         return 0; // exit early
                     }
