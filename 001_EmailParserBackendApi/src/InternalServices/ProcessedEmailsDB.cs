@@ -205,13 +205,13 @@ namespace EmailParserBackendApi.InternalServices
                     // Rows in the child table are deleted before the parent row.
                     using (SQLiteCommand deleteCommand = new SQLiteCommand("DELETE FROM additional_fields WHERE email_id=@emailID", db_connection))
                     {
-                        int r1 = deleteCommand.Parameters.Add(parameterEmailID);
-                        int r2 = deleteCommand.ExecuteNonQuery();
+                        deleteCommand.Parameters.Add(parameterEmailID);
+                        deleteCommand.ExecuteNonQuery();
                     }
                     using (SQLiteCommand deleteCommand = new SQLiteCommand("DELETE FROM processed_emails WHERE email_id=@emailID", db_connection))
                     {
-                        int r1 = deleteCommand.Parameters.Add(parameterEmailID);
-                        int r2 = deleteCommand.ExecuteNonQuery();
+                        deleteCommand.Parameters.Add(parameterEmailID);
+                        deleteCommand.ExecuteNonQuery();
                     }
 
                     using (SQLiteCommand insertCommand = new SQLiteCommand("INSERT INTO processed_emails(email_id,log,label_text,label_color) VALUES(@emailID,@log,@label_text,@label_color)", db_connection))
@@ -219,10 +219,10 @@ namespace EmailParserBackendApi.InternalServices
                         SQLiteParameter parameterLog = new SQLiteParameter("@log", log);
                         SQLiteParameter parameterLabelText = new SQLiteParameter("@label_text", email.label_text);
                         SQLiteParameter parameterLabelColor = new SQLiteParameter("@label_color", LabelColorToInt(email.label_color));
-                        int r1 = insertCommand.Parameters.Add(parameterEmailID);
-                        int r2 = insertCommand.Parameters.Add(parameterLog);
-                        int r3 = insertCommand.Parameters.Add(parameterLabelText);
-                        int r4 = insertCommand.Parameters.Add(parameterLabelColor);
+                        insertCommand.Parameters.Add(parameterEmailID);
+                        insertCommand.Parameters.Add(parameterLog);
+                        insertCommand.Parameters.Add(parameterLabelText);
+                        insertCommand.Parameters.Add(parameterLabelColor);
                         insertCommand.ExecuteNonQuery();
                     }
 
@@ -235,14 +235,14 @@ namespace EmailParserBackendApi.InternalServices
                     using (SQLiteCommand insertCommand = new SQLiteCommand(storeFieldsQuery, db_connection))
                     {
                         //emailParameter must be created at the top
-                        int r1 = insertCommand.Parameters.Add(parameterEmailID);
-                        int r2 = insertCommand.Parameters.Add(parameterFieldName);
-                        int r3 = insertCommand.Parameters.Add(parameterFieldValue);
+                        insertCommand.Parameters.Add(parameterEmailID);
+                        insertCommand.Parameters.Add(parameterFieldName);
+                        insertCommand.Parameters.Add(parameterFieldValue);
 
                         using (SQLiteCommand clearCommand = new SQLiteCommand("DELETE FROM additional_fields WHERE email_id= @emailID", db_connection))
                         {
                             clearCommand.Parameters.Add(parameterEmailID);
-                            int r4 = clearCommand.ExecuteNonQuery();
+                            clearCommand.ExecuteNonQuery();
 
                             //Insert fields, skipping Fragment_ fields
 
@@ -252,7 +252,7 @@ namespace EmailParserBackendApi.InternalServices
                                 {
                                     parameterFieldName.Value = fieldName;
                                     parameterFieldValue.Value = entryValue;
-                                    int r5 = insertCommand.ExecuteNonQuery();
+                                    insertCommand.ExecuteNonQuery();
                                 }
                                 
                             }
@@ -287,7 +287,7 @@ namespace EmailParserBackendApi.InternalServices
                     using (SQLiteCommand command = new SQLiteCommand("SELECT field_name,field_value from processed_emails fp join additional_fields ff on fp.email_id=ff.email_id where fp.email_id=@emailID", db_connection))
                     {
                         SQLiteParameter parameter = new SQLiteParameter("@emailID", email_source_id.ToString() + "_" + email_uid);
-                        int r1 = command.Parameters.Add(parameter);
+                        command.Parameters.Add(parameter);
                         using (SQLiteDataReader reader = command.ExecuteReader())
                         {
                             while (reader.Read())
@@ -477,7 +477,7 @@ namespace EmailParserBackendApi.InternalServices
                 using (SQLiteCommand command = new SQLiteCommand("SELECT count(*) from processed_emails WHERE email_id=@uid", db_connection))
                 {
                     SQLiteParameter parameter = new SQLiteParameter("@uid", email_source_id.ToString() + "_" + email_uid);
-                    int r1 = command.Parameters.Add(parameter);
+                    command.Parameters.Add(parameter);
                     var return_value = (Int64)command.ExecuteScalar();
 
                     return ( return_value > 0);
@@ -499,7 +499,7 @@ namespace EmailParserBackendApi.InternalServices
                 using (SQLiteCommand command = new SQLiteCommand("SELECT label_text,label_color from processed_emails where email_id=@uid", db_connection))
                 {
                     SQLiteParameter parameter = new SQLiteParameter("@uid", email_source_id.ToString() + "_" + email_uid);
-                    int r1 = command.Parameters.Add(parameter);
+                    command.Parameters.Add(parameter);
                     using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())

@@ -50,49 +50,49 @@ namespace EmailParserBackendApi.Model.Actions
 
             string filenameWithoutSubject = Regex.Replace(EmailProcessor.email_being_processed.fields.GetValue(FieldNames.EMAIL_SUBJECT), EXPRESSION, replacement);
 
-            string path3 = path + Path.DirectorySeparatorChar + filenameWithoutSubject;
+            string path_without_extension = path + Path.DirectorySeparatorChar + filenameWithoutSubject;
 
             FieldValueList new_fields = new FieldValueList();
             if (save_as_format == EmailFormat.MSG)
             {
-                string path5 = path3 + ".msg";
-                string path4 = Path.GetTempFileName();
+                string saved_file_path = path_without_extension + ".msg";
+                string temp_eml_path = Path.GetTempFileName();
 
-                OutputHandler.SendMessage("Saving email to file: " + path5);
+                OutputHandler.SendMessage("Saving email to file: " + saved_file_path);
 
-                bool r = EmailProcessor.email_being_processed.mailbee_email.SaveMessage(path4);
+                EmailProcessor.email_being_processed.mailbee_email.SaveMessage(temp_eml_path);
 
                 // now, convert the file to MSG format
                 MailBee.Outlook.MsgConvert converter = new MailBee.Outlook.MsgConvert();
 
                 // delete previous file, if any
-                if (File.Exists(path5))
-                    File.Delete(path5);
+                if (File.Exists(saved_file_path))
+                    File.Delete(saved_file_path);
 
-                converter.EmlToMsg(path4, path5);
+                converter.EmlToMsg(temp_eml_path, saved_file_path);
 
                 // delete temp file
-                File.Delete(path4);
+                File.Delete(temp_eml_path);
 
-                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(path5));
-                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, path5);
+                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(saved_file_path));
+                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, saved_file_path);
 
-                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(path5));
-                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, path5);
+                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(saved_file_path));
+                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, saved_file_path);
             }
             else // assume EML
             {
-                string path5 = path3 + ".eml";
+                string saved_file_path = path_without_extension + ".eml";
 
-                OutputHandler.SendMessage("Saving email to file: " + path5);
+                OutputHandler.SendMessage("Saving email to file: " + saved_file_path);
 
-                bool r = EmailProcessor.email_being_processed.mailbee_email.SaveMessage(path5);
+                EmailProcessor.email_being_processed.mailbee_email.SaveMessage(saved_file_path);
 
-                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(path5));
-                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, path5);
+                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(saved_file_path));
+                EmailProcessor.email_being_processed.fields.SetValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, saved_file_path);
 
-                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(path5));
-                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, path5);
+                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES, Path.GetFileName(saved_file_path));
+                new_fields.AddValue(FieldNames.EMAIL_EXTRACTED_FILES_FULLPATH, saved_file_path);
             }
 
 
