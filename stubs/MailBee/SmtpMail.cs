@@ -8,7 +8,6 @@ using System.Text;
 using MailBee.Mime;
 using MailBee.Security;
 using MailKit.Net.Smtp;
-using MailKit.Security;
 
 namespace MailBee.SmtpMail
 {
@@ -83,8 +82,8 @@ namespace MailBee.SmtpMail
     }
 
     /// <summary>
-    /// Sends one message through SmtpServers[0]. TLS: implicit on port 465, otherwise STARTTLS
-    /// when the server offers it (MailKit's SecureSocketOptions.Auto).
+    /// Sends one message through SmtpServers[0]. TLS as its SslMode asks: implicit (OnConnect),
+    /// STARTTLS (UseStartTls) or none (Manual, the default).
     /// </summary>
     public class Smtp : IDisposable
     {
