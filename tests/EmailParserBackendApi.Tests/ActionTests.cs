@@ -71,12 +71,15 @@ namespace EmailParserBackendApi.Tests
                 folder.Add(new ActionCSV { name = "csv", apply_to_output_from_id = folder.source.id, csv_file_path = Path.Combine(dir, "log.csv"), columns = new List<string> { "$total", "$items" }, separator = ';' });
                 folder.Add(new ActionCSV { name = "csv quoted", apply_to_output_from_id = folder.source.id, csv_file_path = Path.Combine(dir, "quoted.csv"), columns = new List<string> { "$note", "$total" }, separator = ';' });
                 folder.Add(new ActionTXT { name = "txt without path", apply_to_output_from_id = folder.source.id, TXT_file_path = "[[$missing]]" });
+                folder.Add(new ActionTXT { name = "txt named by a field", apply_to_output_from_id = folder.source.id, TXT_file_path = Path.Combine(dir, "[[$name]].txt"), text_template = "[[$total]]" });
                 folder.Add(new ActionCSV { name = "csv without file name", apply_to_output_from_id = folder.source.id, csv_file_path = dir, columns = new List<string> { "$total" } });
 
                 Email invoice = Invoice(folder);
                 invoice.fields.SetValue("$note", "Paris; \"north\"");
                 string output = Process(folder, invoice);
-                Process(folder, folder.Load(folder.Write("invoice2.eml", EmailFolder.Invoice.Replace("Invoice 1001", "Invoice 1002"))));
+                Email second = folder.Load(folder.Write("invoice2.eml", EmailFolder.Invoice.Replace("Invoice 1001", "Invoice 1002")));
+                second.fields.SetValue("$name", "../outside");
+                Process(folder, second);
 
                 // ASCII text, no line break, the last value of a multi-value field; the second email appends.
                 Assert.Equal("Invoice 1001 for order 77 ? inkInvoice 1002 for order 77 ? ", File.ReadAllText(Path.Combine(dir, "alice@shop.example.txt")));
@@ -84,6 +87,9 @@ namespace EmailParserBackendApi.Tests
                 Assert.Equal(new[] { "order;item", "120.50;pen", ";ink" }, File.ReadAllLines(Path.Combine(dir, "log.csv")));
                 // A value holding the separator or quotes is quoted.
                 Assert.Equal(new[] { "\"Paris; \"\"north\"\"\";120.50" }, File.ReadAllLines(Path.Combine(dir, "quoted.csv")));
+                // A field value cannot lead the path out of the folder.
+                Assert.True(File.Exists(Path.Combine(dir, "..outside.txt")));
+                Assert.False(File.Exists(Path.Combine(dir, "..", "outside.txt")));
                 Assert.Contains("No File Path was specified for a text file to write", output);
                 Assert.Contains("The file path to write does not contain a valid path with a file name.", output);
             }
@@ -130,6 +136,7 @@ namespace EmailParserBackendApi.Tests
         [InlineData(BifurcatorLeftSideType.FieldExpression, "[[#subject]]", BifurcatorCondition.ContainsCaseSensitive, "INVOICE", false)]
         [InlineData(BifurcatorLeftSideType.FieldExpression, "[[#subject]]", BifurcatorCondition.MatchesRegExp, @"Invoice \d+ for order \d+", true)]
         [InlineData(BifurcatorLeftSideType.FieldExpression, "[[#subject]]", BifurcatorCondition.MatchesRegExp, @"\d+", false)]
+        [InlineData(BifurcatorLeftSideType.FieldExpression, "120x50", BifurcatorCondition.MatchesRegExp, "[[$total]]", false)]
         [InlineData(BifurcatorLeftSideType.LastActionOutput, "", BifurcatorCondition.ContainsCaseSensitive, "Completed writing of the text.", true)]
         [InlineData(BifurcatorLeftSideType.LastActionOutput, "", BifurcatorCondition.ContainsCaseSensitive, "Email title", false)]
         [InlineData(BifurcatorLeftSideType.FullEmailOutput, "", BifurcatorCondition.ContainsCaseSensitive, "Email title: Invoice 1001", true)]
@@ -188,6 +195,7 @@ namespace EmailParserBackendApi.Tests
             {
                 string dir = folder.source.folder_path;
                 folder.Add(new ActionRunExternalProgram { name = "program", apply_to_output_from_id = folder.source.id, program_path = "/bin/echo", parameters = "program saw [[$total]]" });
+                folder.Add(new ActionRunExternalProgram { name = "program with a value", apply_to_output_from_id = folder.source.id, program_path = "/bin/sh", parameters = "-c \"echo \\\"[$1]\\\"\" sh [[$note]]" });
                 folder.Add(new ActionRunExternalProgram { name = "noisy program", apply_to_output_from_id = folder.source.id, program_path = "/bin/sh", parameters = "-c \"seq 1 20000 >&2; echo noisy program finished\"" });
                 folder.Add(new ActionRunExternalProgram { name = "missing program", apply_to_output_from_id = folder.source.id, program_path = Path.Combine(dir, "no_such_program"), parameters = "" });
                 folder.Add(new ActionRunShellCommand { name = "shell", apply_to_output_from_id = folder.source.id, shell_command = "printf '%s\\n' [[$note]] >> " + Path.Combine(dir, "shell.txt") });
@@ -201,9 +209,11 @@ namespace EmailParserBackendApi.Tests
                 Email newsletter = folder.Load(folder.Write("newsletter.eml", EmailFolder.Newsletter));
                 // Quotes, $( ) and backquotes in a value reach the shell as plain text.
                 newsletter.fields.SetValue("$note", "it's \"$(touch " + Path.Combine(dir, "injected") + ")\" `id`");
-                Process(folder, newsletter);
+                string newsletter_output = Process(folder, newsletter);
 
                 Assert.Contains("program saw 120.50", output);
+                // Each value is one argument, passed as it is.
+                Assert.Contains(System.Net.WebUtility.HtmlEncode("[it's \"$(touch " + Path.Combine(dir, "injected") + ")\" `id`]"), newsletter_output);
                 Assert.Contains("noisy program finished", output);
                 Assert.Contains("20000", output);
                 Assert.Contains("no_such_program", output.Substring(output.IndexOf("missing program")));

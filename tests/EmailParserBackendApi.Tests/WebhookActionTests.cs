@@ -50,7 +50,7 @@ namespace EmailParserBackendApi.Tests
                     apply_to_output_from_id = folder.source.id,
                     verb = verb,
                     url = recorder.base_uri + "orders/[[$order]]?subject=[[#subject]]",
-                    headers = new List<NameValueTuple> { new NameValueTuple("X-Sender", "[[SenderEmailAddress]]"), new NameValueTuple("Content-Type", "application/json") },
+                    headers = new List<NameValueTuple> { new NameValueTuple("X-Sender", "[[SenderEmailAddress]]"), new NameValueTuple("Content-Type", "application/json; charset=utf-8") },
                     authorization_type = authorization,
                     basic_auth_user = "user",
                     basic_auth_password = "pass",

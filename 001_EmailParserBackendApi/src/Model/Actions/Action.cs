@@ -78,7 +78,9 @@ namespace EmailParserBackendApi.Model.Actions
             Url,
             Json,
             CSV,
-            HTML
+            HTML,
+            RegExp,
+            CommandLineArgument
         }
 
         public Action()
@@ -259,6 +261,12 @@ namespace EmailParserBackendApi.Model.Actions
                     return field_value;
                 case FieldValueEncodeType.HTML:
                     return System.Web.HttpUtility.HtmlEncode(field_value);
+                case FieldValueEncodeType.RegExp:
+                    return System.Text.RegularExpressions.Regex.Escape(field_value);
+                case FieldValueEncodeType.CommandLineArgument:
+                    // One quoted argument: quotes, and the backslashes before a quote or the end,
+                    // are escaped as the started program splits its command line.
+                    return "\"" + System.Text.RegularExpressions.Regex.Replace(field_value, @"(\\*)(""|\z)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Length > 0 ? "\\\"" : "")) + "\"";
                 default:
                     return field_value;
             }

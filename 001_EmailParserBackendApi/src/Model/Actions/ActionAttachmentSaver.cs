@@ -174,7 +174,7 @@ namespace EmailParserBackendApi.Model.Actions
         /// characters are removed, and a value made only of spaces and dots becomes empty so it
         /// cannot produce "." or ".." segments. Null values pass through unchanged.
         /// </summary>
-        private static FieldValueList get_field_values_as_folder_names(FieldValueList fields)
+        internal static FieldValueList get_field_values_as_folder_names(FieldValueList fields)
         {
             var result = new FieldValueList();
             var invalid_chars = Path.GetInvalidFileNameChars();

@@ -147,7 +147,8 @@ namespace EmailParserBackendApi.Model.Actions
 
                 case BifurcatorCondition.MatchesRegExp:
                     OutputHandler.SendMessage("Evaluating " + leftSideValueTruncated + " matches RegExp\n" + rightSideValueTruncated);
-                    Regex rx = new Regex(@"^(?:" + rightSideValue + @")$");
+                    // Field values stand for themselves in the pattern.
+                    Regex rx = new Regex(@"^(?:" + ReplacePlaceHoldersWithFieldValues(right_side, EmailProcessor.email_being_processed.fields, FieldValueEncodeType.RegExp) + @")$");
                     result = rx.IsMatch(leftSideValue);
                     break;
 

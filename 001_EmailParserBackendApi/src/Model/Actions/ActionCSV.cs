@@ -173,7 +173,7 @@ namespace EmailParserBackendApi.Model.Actions
         private string GetFileToUploadNameFromPath()
         {
             string fullPathToFileReplaced = System.Environment.ExpandEnvironmentVariables(ReplacePlaceHoldersWithFieldValues(csv_file_path.Trim(),
-                                                                                                                                                    EmailParserBackendApi.InternalServices.EmailProcessor.email_being_processed.fields,
+                                                                                                                                                    ActionAttachmentSaver.get_field_values_as_folder_names(EmailParserBackendApi.InternalServices.EmailProcessor.email_being_processed.fields),
                                                                                                                                                     Action.FieldValueEncodeType.None));
             try
             {

@@ -42,7 +42,7 @@ namespace EmailParserBackendApi.Model.Actions
 
         protected override void RunSpecific()
         {
-            string path = ReplacePlaceHoldersWithFieldValues(save_emails_to, EmailProcessor.email_being_processed.fields);
+            string path = ReplacePlaceHoldersWithFieldValues(save_emails_to, ActionAttachmentSaver.get_field_values_as_folder_names(EmailProcessor.email_being_processed.fields));
 
             string EXPRESSION = @"[<>:""/\\|?*]";
 

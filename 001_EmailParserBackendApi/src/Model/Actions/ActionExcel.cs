@@ -174,7 +174,7 @@ namespace EmailParserBackendApi.Model.Actions
 
         private string GetComputedExcelFilePath()
         {
-            string excel_file_path_computed = ReplacePlaceHoldersWithFieldValues(excel_file_path.Trim(), EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None);
+            string excel_file_path_computed = ReplacePlaceHoldersWithFieldValues(excel_file_path.Trim(), ActionAttachmentSaver.get_field_values_as_folder_names(EmailProcessor.email_being_processed.fields), FieldValueEncodeType.None);
             excel_file_path_computed = Environment.ExpandEnvironmentVariables(excel_file_path_computed);
             try
             {

@@ -172,7 +172,7 @@ namespace EmailParserBackendApi.Model.Actions
                                 {
                                     if (name_value_i.name.Equals("Content-Type", StringComparison.InvariantCultureIgnoreCase))
                                     {
-                                        request.Content.Headers.ContentType = new MediaTypeHeaderValue(name_value_i.value);
+                                        request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(name_value_i.value);
                                     }
                                 }
                                 break;

@@ -37,7 +37,7 @@ protected override void RunSpecific()
 {
     /// Prepare the program starting params
     string filename = ReplacePlaceHoldersWithFieldValues(program_path, InternalServices.EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None);
-    string arguments = ReplacePlaceHoldersWithFieldValues(parameters, InternalServices.EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None);
+    string arguments = ReplacePlaceHoldersWithFieldValues(parameters, InternalServices.EmailProcessor.email_being_processed.fields, FieldValueEncodeType.CommandLineArgument);
 
     ProcessStartInfo process_start_info = new ProcessStartInfo(filename, arguments);
     process_start_info.RedirectStandardOutput = true;

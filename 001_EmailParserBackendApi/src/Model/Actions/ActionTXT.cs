@@ -71,7 +71,7 @@ namespace EmailParserBackendApi.Model.Actions
                 text_file_encoding = System.Text.Encoding.UTF8;
             }
 
-            string TXT_file_path_altered = Environment.ExpandEnvironmentVariables(this.ReplacePlaceHoldersWithFieldValues(this.TXT_file_path, EmailProcessor.email_being_processed.fields, FieldValueEncodeType.None));
+            string TXT_file_path_altered = Environment.ExpandEnvironmentVariables(this.ReplacePlaceHoldersWithFieldValues(this.TXT_file_path, ActionAttachmentSaver.get_field_values_as_folder_names(EmailProcessor.email_being_processed.fields), FieldValueEncodeType.None));
 
             if (TXT_file_path_altered.Trim().Length == 0)
             {
