@@ -135,7 +135,7 @@ namespace EmailParserBackendApi.Model.Sources
             try
             {
                 #region Activates imap idling if connection was lost, or gets a new list of emails UID if the connection was lost
-                if (!IsConnectionToServerAlive())
+                if (!IsConnectionToServerAlive() || !is_initialized_dictionary_of_email_uid_date_used_to_detect_new_emails)
                 {
                     SetStatus("Connecting to IMAP server...");
                     GetCachedLoggedOnImapInterface();
@@ -183,8 +183,9 @@ namespace EmailParserBackendApi.Model.Sources
                                 {
                                     // The dictionary is cleared before the download so that UIDs
                                     // from an older state do not count as known. If the download
-                                    // then fails, the dictionary stays empty.
+                                    // then fails, the dictionary stays empty and unused.
                                     dictionary_of_email_uid_date_used_to_detect_new_emails.Clear();
+                                    is_initialized_dictionary_of_email_uid_date_used_to_detect_new_emails = false;
                                 }
                                 // Fetches the internal date of every message in the selected
                                 // folder ("1:*"). This builds the baseline of known UIDs, so
@@ -204,17 +205,14 @@ namespace EmailParserBackendApi.Model.Sources
                                     // loaded.
                                     EmailSourcesStateKeeper.Report(this, serializeUidsAndDatesDictionary(dictionary_of_email_uid_date_used_to_detect_new_emails));
                                 }
+                                // Set only once the download has succeeded. After this,
+                                // reportAboutNewEmails treats every UID missing from the
+                                // dictionary as new; after a failure the next check downloads again.
+                                is_initialized_dictionary_of_email_uid_date_used_to_detect_new_emails = true;
                             }
                             catch (Exception exc)
                             {
                                 OutputHandler.SendMessage("SENDING 5b " + DebugGetSourceDescription() + " " + exc.Message, OutputHandler.MessageType.debug);
-                            }
-                            finally
-                            {
-                                // Set even when the download failed. After this,
-                                // reportAboutNewEmails treats every UID missing from the
-                                // dictionary as new.
-                                is_initialized_dictionary_of_email_uid_date_used_to_detect_new_emails = true;
                             }
 
                         }
@@ -1063,9 +1061,11 @@ namespace EmailParserBackendApi.Model.Sources
             } while (tries < 9);
             if (!idling_success)
             {
-                // When the new connection never idles it is left as is, and the current idle
+                // When the new connection never idles it is dropped, and the current idle
                 // interface stays unchanged.
                 OutputHandler.SendMessage("SENDING 7", OutputHandler.MessageType.debug);
+                imap_interface_for_idling_temp.Abort();
+                imap_interface_for_idling_temp.Dispose();
                 return;
             }
 
