@@ -1090,9 +1090,10 @@ namespace EmailParserBackendApi.InternalServices {
                         fields_xml.AppendLine(field_xml.Replace("<Field>", "<Field>\n<is_var_for_further_expressions_bool>" + is_variable + "</is_var_for_further_expressions_bool>"));
                     }
                 }
-                // The greedy match spans from the first <fields> to the last </fields>, so
-                // everything in between is replaced.
-                result = Regex.Replace(result, @"<fields>[\S\s]*</fields>", "<fields>" + fields_xml.ToString() + "</fields>");
+                // Each fields section is matched alone; the first one that holds fields gets them
+                // all, later ones are emptied, and sections without fields stay as they are.
+                int sections_with_fields = 0;
+                result = Regex.Replace(result, @"<fields>[\S\s]*?</fields>", section => !section.Value.Contains("<Field>") ? section.Value : sections_with_fields++ == 0 ? "<fields>" + fields_xml.ToString() + "</fields>" : "<fields></fields>");
             }
             return result;
         }
