@@ -17,13 +17,13 @@ namespace EmailParserFrontendApp.InternalServices
         {
             try
             {
-                ItemCollapsedStateChanged?.Invoke(null, null);
                 // The set makes collapsing twice or expanding an absent id a no-op, so stored ids
                 // stay unique.
                 var settings = new HashSet<int>(Properties.Settings.Default.CollapsedItemIds);
                 if (is_collapsed) settings.Add(id); else settings.Remove(id);
                 Properties.Settings.Default.CollapsedItemIds = settings.ToArray();
                 Properties.Settings.Default.Save();
+                ItemCollapsedStateChanged?.Invoke(null, null);
             }
             catch { }
         }

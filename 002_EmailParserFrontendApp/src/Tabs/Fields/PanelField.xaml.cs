@@ -101,6 +101,10 @@ namespace EmailParserFrontendApp.Tabs.Fields
 
                 //also register to property change of this field to monitor when the source field changes its name
                 //because then the combobox with possible source field names needs to be updated.
+                if (input_field != null)
+                {
+                    input_field.PropertyChanged -= Get_field_from_field_PropertyChanged;
+                }
                 input_field = ItemsStore.fields.FirstOrDefault(f => f.name.Equals(field.get_field_from));
                 if (input_field != null)
                 {
@@ -346,7 +350,10 @@ namespace EmailParserFrontendApp.Tabs.Fields
         private void PanelField_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             //if the field has been updated and it's a new get_field_from, then register to the new field again for changes to the source field name.
-
+            if (input_field != null)
+            {
+                input_field.PropertyChanged -= Get_field_from_field_PropertyChanged;
+            }
             input_field = ItemsStore.fields.FirstOrDefault(f => f.name.Equals((this.DataContext as Field).get_field_from));
             if (input_field != null)
             {

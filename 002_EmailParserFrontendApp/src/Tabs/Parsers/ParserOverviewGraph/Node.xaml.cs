@@ -126,10 +126,10 @@ namespace EmailParserFrontendApp.Tabs.Parsers.ParserOverviewGraph
 
 			if (node_type == NodeType.NormalField)
 			{
-				the_expected_size = MeasureString(GetNodeName(), textblock_field_name_when_default);
+				the_expected_size = MeasureString(GetNodeName(), textblock_field_name_when_normal);
 			} else
 			{
-				the_expected_size = MeasureString(GetNodeName(), textblock_field_name_when_normal);
+				the_expected_size = MeasureString(GetNodeName(), textblock_field_name_when_default);
 			}
 
 			// Over-long names are capped at MaxWidth + 10 and the marker is shown. Nothing here
