@@ -175,7 +175,15 @@ namespace EmailParserBackendApi.InternalServices
                 string destination_file_path = Path.GetTempFileName();
                 // Flushing before the copy puts every buffered line into the snapshot.
                 log?.Flush();
-                try { File.Copy(log_file_path, destination_file_path, overwrite: true); } catch { File.Delete(destination_file_path); throw; }
+                try
+                {
+                    File.Copy(log_file_path, destination_file_path, overwrite: true);
+                }
+                catch
+                {
+                    File.Delete(destination_file_path);
+                    throw;
+                }
                 var local_copy = File.ReadAllText(destination_file_path);
                 File.WriteAllText(destination_file_path, local_copy);
                 // Ids are drawn at random from 0..int.MaxValue-1 and redrawn until unused, so two

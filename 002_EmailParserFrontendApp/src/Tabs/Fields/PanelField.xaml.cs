@@ -350,6 +350,7 @@ namespace EmailParserFrontendApp.Tabs.Fields
         private void PanelField_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             //if the field has been updated and it's a new get_field_from, then register to the new field again for changes to the source field name.
+
             if (input_field != null)
             {
                 input_field.PropertyChanged -= Get_field_from_field_PropertyChanged;
